@@ -1,0 +1,10 @@
+using System;
+
+namespace DalviLio {
+  /// <summary>
+  /// Exposes the wrapped component-store object for code that still needs the legacy API.
+  /// </summary>
+  public interface ICDRLegacy {
+    Object GetLegacyObject();
+  }
+}

@@ -1,0 +1,7 @@
+using System.Threading.Tasks;
+
+namespace DalviLio {
+  public interface IUpdatable {
+    Task UpdateAsync();
+  }
+}

@@ -1,0 +1,133 @@
+using System;
+using System.Threading.Tasks;
+
+namespace DalviLio
+{
+	internal class OnepixPatient : IOnepixPatient
+	{
+		internal CDRDATALib.ICDRPatient _cdrPatient = null;
+		private IOnepixStudy _studyItem = null;
+		private string _name = null;
+		private string _uniqueID = string.Empty;
+
+		/// <summary>
+		/// Hash of name plus ID. string.GetHashCode is not stable across processes or runtimes, so
+		/// this value must not be persisted or compared between runs.
+		/// </summary>
+		private void RecalcUniqueID()
+		{
+			var uniqueId = (Name + ID).GetHashCode().ToString();
+			_uniqueID = uniqueId;
+		}
+
+		public string UniqueID 
+		{
+			get
+			{
+				return _uniqueID;
+			}
+		}
+
+		public string ID 
+		{ 
+			get
+			{
+				return _cdrPatient.IDNumber;
+			}
+			set
+			{
+				_cdrPatient.IDNumber = value;
+				RecalcUniqueID();
+			}
+		}
+
+		public string FirstName 
+		{ 
+			get
+			{
+				return _cdrPatient.FirstName;
+			}
+			set
+			{
+				_cdrPatient.FirstName = value;
+				// Name is rebuilt from the COM fields on each change, so it stays in the "Last,
+				// First" form. Name's setter ignores input.
+				_name = _cdrPatient.LastName + ", " + _cdrPatient.FirstName;
+				RecalcUniqueID();
+			}
+		}
+
+		public string LastName 
+		{
+			get
+			{
+				return _cdrPatient.LastName;
+			}
+			set
+			{
+				_cdrPatient.LastName = value;
+				_name = _cdrPatient.LastName + ", " + _cdrPatient.FirstName;
+				RecalcUniqueID();
+			}
+		}
+
+		public string Name 
+		{
+			get
+			{
+				return _name;
+			}
+			set
+			{
+				;// ignore -> name == lastname, firstname
+			}
+		}
+
+		public string OtherID 
+		{ 
+			get
+			{
+				return _cdrPatient.OtherID;
+			}
+			set
+			{
+				_cdrPatient.OtherID = value;
+			}
+		}
+
+		public IOnepixStudy CreateStudy()
+		{
+			// Only the last created study is kept; creating another replaces the reference.
+			_studyItem = ((IDalviLioFactoryInternal)DalviLioFactory.Instance).CreateOnepixStudy(this);
+			return _studyItem;
+		}
+
+		public async Task UpdateAsync()
+		{
+			await DalviLioFactory.Instance.UpdateStrategy.UpdateAsync(this);
+		}
+
+		public object GetLegacyObject()
+		{
+			return _cdrPatient;
+		}
+
+		internal OnepixPatient()
+		{
+		}
+
+		internal OnepixPatient(CDRDATALib.ICDRPatient cDRPatient)
+		{
+			_cdrPatient = cDRPatient;
+			_name = _cdrPatient.LastName + ", " + _cdrPatient.FirstName;
+			RecalcUniqueID();
+		}
+
+		public async Task DeleteAsync(bool recurse, bool purge)
+		{
+			// Note the argument order here: purge is passed before recurse, unlike this method's
+			// own parameter order.
+			await DalviLioFactory.Instance.UpdateStrategy.DeleteAsync(this, purge, recurse);
+		}
+	}
+}

@@ -1,0 +1,42 @@
+using System.CodeDom.Compiler;
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Runtime.Versioning;
+
+namespace GartaNo;
+
+/// <summary>
+/// Extends an image interface that is not declared in these files, so only the two members here add
+/// to it.
+/// </summary>
+[ComImport]
+[Guid("1A1FCB5F-4B41-44FF-B82C-96B6C88C09EA")]
+[TypeIdentifier]
+public interface IOnepixImage : ICDRImage3
+{
+	/// <summary>
+	/// Read-only; no setter is declared, so an assignment will not compile.
+	/// </summary>
+	[DispId(4001)]
+	int NoteCount
+	{
+		[MethodImpl(MethodImplOptions.InternalCall)]
+		[DispId(4001)]
+		get;
+	}
+
+	[DispId(4002)]
+	string SourceUUID
+	{
+		[MethodImpl(MethodImplOptions.InternalCall)]
+		[DispId(4002)]
+		[return: MarshalAs(UnmanagedType.BStr)]
+		get;
+		[MethodImpl(MethodImplOptions.InternalCall)]
+		[DispId(4002)]
+		[param: In]
+		[param: MarshalAs(UnmanagedType.BStr)]
+		set;
+	}
+}

@@ -1,0 +1,29 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Runtime.Versioning;
+
+namespace GartaNo;
+
+[ComImport]
+[Guid("5D11F336-093D-4DD5-A30F-A44206E05F48")]
+[TypeIdentifier]
+public interface IOnepixStudy : ICDRStudy
+{
+	/// <summary>
+	/// DateTime is marshaled as a COM DATE, which stores no time zone.
+	/// </summary>
+	[DispId(2001)]
+	DateTime UnlockDate
+	{
+		[MethodImpl(MethodImplOptions.InternalCall)]
+		[DispId(2001)]
+		get;
+		[MethodImpl(MethodImplOptions.InternalCall)]
+		[DispId(2001)]
+		[param: In]
+		set;
+	}
+}

@@ -1,0 +1,312 @@
+using System;
+using System.Linq;
+using System.Drawing;
+using System.Windows.Media.Imaging;
+using System.Windows;
+using System.Windows.Media;
+using CDRDATALib;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Runtime.InteropServices;
+namespace ZenriVio
+{
+    class AddImage
+    {
+        public void AddImageToOnepix([In, MarshalAs(UnmanagedType.IDispatch)]object pImage, [In, MarshalAs(UnmanagedType.IDispatch)]object pViewSetItem, string imagePath)
+        {
+            CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix] imagePath: " + imagePath);
+
+            CDRDATALib.ICDRImage2 image = pImage as CDRDATALib.ICDRImage2;
+            CDRDATALib.ICDRViewSetItem viewSetItem = pViewSetItem as CDRDATALib.ICDRViewSetItem;
+            
+            // The COM objects must expose these interfaces. Otherwise nothing is written and the
+            // caller gets an exception.
+            if (image == null || viewSetItem == null)
+            {
+                CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix] error: null queryInterface");
+                throw (new Exception("QueryInterface error"));
+            }
+            CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix] QueryInterface");
+
+            CDRDataFactory fact = (CDRDataFactory)Activator.CreateInstance(System.Type.GetTypeFromCLSID(new Guid("169591B7-5A92-11D5-81EA-00B0D0403E92")));
+            CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix] Factory");
+            CDRDATALib.ICDRImage2 tempImage = fact.CreateUnassignedImage() as CDRDATALib.ICDRImage2;
+            CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix] CreateUnassigned");
+            if (tempImage == null)
+            {
+                CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix] AcquireImage invalid unassigned image from factory");
+                throw new Exception("Invalid anassigned image from factory");
+            }
+            // Starts from an empty unassigned image. The pixels are copied into the caller's image
+            // only at the end.
+            tempImage.Clear();
+            
+            CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix] AcquireNewImage");
+
+            //Rotate파일만 덮어씌우기
+            using (Image downImg = Image.FromFile(imagePath))
+            {
+                downImg.RotateFlip(RotateFlipType.Rotate90FlipNone);
+                downImg.Save(imagePath, ImageFormat.Tiff);
+            }
+
+            // The stream is never closed here, so the file stays open after return. The decoder
+            // reads frames lazily from it with BitmapCacheOption.Default.
+            FileStream stream = new FileStream(imagePath, FileMode.Open, FileAccess.Read, FileShare.Read);
+            CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix] Read");
+            TiffBitmapDecoder decoder = new TiffBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+            CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix] Decode");
+            BitmapSource myBitmapSource = decoder.Frames[0];
+            CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix] oneframe");
+            bool haveToflip = false;
+            bool haveToMirrorFlip = false;
+            int haveToRotate = 0;
+            // View types and orientations not handled here keep rotation 0, with only the
+            // unconditional mirror below.
+            switch (viewSetItem.Type)
+            {
+                case CDRDatatypeEnum.CDR_BITEWINGS_RIGHT:
+                    if (viewSetItem.Orientation == (int)CDROrientationEnum.CDR_RIGHT)
+                    {
+                        haveToRotate = 270;
+                        haveToflip = true;
+                    }
+                    break;
+                case CDRDatatypeEnum.CDR_OCCLUSAL_LOWERARCH:
+                    if (viewSetItem.Orientation == (int)CDROrientationEnum.CDR_RIGHT)
+                    {
+                        haveToRotate = 90;
+                        haveToflip = true;
+                    }
+                    break;
+                case CDRDatatypeEnum.CDR_CEPH_LATERAL_RIGHT:
+                    if (viewSetItem.Orientation == (int)CDROrientationEnum.CDR_RIGHT)
+                    {
+                        haveToRotate = 270;
+                        haveToflip = true;
+                    }
+                    else
+                    {
+                        haveToRotate = 180;
+                        haveToflip = true;
+                    }
+                    break;
+                case CDRDatatypeEnum.CDR_CEPH_PA:
+                    if (viewSetItem.Orientation == (int)CDROrientationEnum.CDR_RIGHT)
+                    {
+                        haveToRotate = 270;
+                        haveToflip = true;
+                    }
+                    // The vertical flip is set for CEPH_PA whatever the orientation, so the
+                    // assignment inside the if only adds the rotation.
+                    haveToflip = true;
+                    break;
+                case CDRDatatypeEnum.CDR_CEPH_AP:
+                    haveToRotate = 180;
+                    haveToflip = true;
+                    break;
+                case CDRDatatypeEnum.CDR_CEPH_LATERAL_LEFT:
+                    haveToRotate = 180;
+                    haveToMirrorFlip = true;
+                    break;
+                case CDRDatatypeEnum.CDR_VIEW_REF_PA:
+                    haveToflip = true;
+                    break;
+                case CDRDatatypeEnum.CDR_VIEW_REF_AP:
+                    haveToMirrorFlip = true;
+                    break;
+            }
+            // Order matters: rotation first, then mirror, then vertical flip. Each step wraps the
+            // previous source, and reordering them changes the result for non-symmetric cases.
+            TransformedBitmap tb = new TransformedBitmap();
+            tb.BeginInit();
+            tb.Source = myBitmapSource;
+            // RotateTransform takes degrees. A value of 0 (unlisted view types) leaves the pixels
+            // as they are.
+            RotateTransform rotateTransform = new RotateTransform(haveToRotate);
+            tb.Transform = rotateTransform;
+            tb.EndInit();
+            myBitmapSource = tb;
+
+            TransformedBitmap tb2 = new TransformedBitmap();
+            tb2.BeginInit();
+            tb2.Source = myBitmapSource;
+            // This horizontal mirror is applied to every image, whatever the view type. When
+            // haveToMirrorFlip is also set, the second mirror cancels it.
+            ScaleTransform transform = new ScaleTransform(-1, 1, 0, 0);
+            tb2.Transform = transform;
+            tb2.EndInit();
+            myBitmapSource = tb2;
+            if (haveToMirrorFlip)
+            {
+                TransformedBitmap tb_mirror = new TransformedBitmap();
+                tb_mirror.BeginInit();
+                tb_mirror.Source = myBitmapSource;
+                ScaleTransform trans_mirror = new ScaleTransform(-1, 1, 0, 0);
+                tb_mirror.Transform = trans_mirror;
+                tb_mirror.EndInit();
+                myBitmapSource = tb_mirror;
+            }
+            if (haveToflip)
+            {
+                TransformedBitmap tb_flip = new TransformedBitmap();
+                tb_flip.BeginInit();
+                tb_flip.Source = myBitmapSource;
+                ScaleTransform trans_flip = new ScaleTransform(1, -1, 0, 0);
+                tb_flip.Transform = trans_flip;
+                tb_flip.EndInit();
+                myBitmapSource = tb_flip;
+            }
+
+            int width = myBitmapSource.PixelWidth;
+            int height = myBitmapSource.PixelHeight;
+            // Stride is rounded up to whole bytes for one row, e.g. width 1000 at 16 bpp gives
+            // 2000 bytes. The buffers hold exactly height rows.
+            int stride = (myBitmapSource.PixelWidth * myBitmapSource.Format.BitsPerPixel + 7) / 8;
+            int bytesNumber = myBitmapSource.PixelHeight * stride;
+            byte[] mydata = new byte[bytesNumber];
+            byte[] mydataFlipped = new byte[bytesNumber];
+
+            myBitmapSource.CopyPixels(mydata, stride, 0);
+            tempImage.Width = width;
+            tempImage.Height = height;
+#region monochrome
+            CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix] Convert to monochrome");
+            // Integer division gives 2 for 16 bpp, 3 for 24 bpp and 1 for 8 bpp. The loops below
+            // read only the low two bytes of each pixel.
+            int bytesPerPixel = myBitmapSource.Format.BitsPerPixel / 8;
+            ushort maxVal = (ushort)(0);
+            ushort minVal = (ushort)(65535);
+            if (bytesPerPixel > 1)
+            {
+                for (int i = 0; i < height; i++)
+                {
+                    int idx = stride * i;
+                    for (int j = 0; j < width; j++)
+                    {
+                        ushort val = (ushort)(mydata[idx + j * bytesPerPixel] | mydata[idx + j * bytesPerPixel + 1] << 8);
+                        // With else-if, a pixel that sets a new maximum is never also tested as a
+                        // minimum. minVal is not read again after this loop.
+                        if (val > maxVal)
+                        {
+                            maxVal = val;
+                        }
+                        else if (val < minVal)
+                        {
+                            minVal = val;
+                        }
+                    }
+                }
+            }
+            else
+            {
+                for (int i = 0; i < height; i++)
+                {
+                    int idx = stride * i;
+                    for (int j = 0; j < width; j++)
+                    {
+                        byte val = mydata[idx + j];
+                        if (val > maxVal)
+                        {
+                            maxVal = val;
+                        }
+                        else if (val < minVal)
+                        {
+                            minVal = val;
+                        }
+                    }
+                }
+            }
+            short bitStored = 8;
+
+            // Rounds log2 of the brightest raw value to the nearest power of two, e.g. maxVal 3000
+            // gives log2 12 and a mask of 4095. A zero maxVal makes Math.Log return negative
+            // infinity, so the cast result is not defined by the shown code.
+            int log2 = (int)(Math.Log(maxVal) / Math.Log(2) + 0.5);
+            ushort maxIntensityOneBits = (ushort)((1 << log2) - 1);
+            if (bytesPerPixel > 1)
+            {
+                for (int i = height - 1; i >= 0; i--)
+                {
+                    int idx = stride * i;
+                    for (int j = 0; j < width; j++)
+                    {
+                        // Inverts each 16-bit sample against that mask, then shifts right by 4,
+                        // e.g. mask 4095 and raw 1000 give 3095 >> 4 = 193. The subtraction wraps
+                        // when a sample exceeds the mask.
+                        ushort val = (ushort)((ushort)(maxIntensityOneBits - ((ushort)(mydata[idx + j * bytesPerPixel] | mydata[idx + j * bytesPerPixel + 1] << 8))) >> 4);
+                        mydataFlipped[idx + j * bytesPerPixel] = (byte)(val & 255);
+                        mydataFlipped[idx + j * bytesPerPixel + 1] = (byte)((val >> 8) & 255);
+                    }
+                }
+                // BitsStored is 12 while the shifted values fit in 12 bits. That holds only when
+                // the mask is 65535 or less.
+                bitStored = 12;
+            }
+            else
+            {
+                for (int i = height - 1; i >= 0; i--)
+                {
+                    int idx = stride * i;
+                    for (int j = 0; j < width; j++)
+                    {
+                        // An 8-bit sample is inverted against the rounded mask, and the byte cast
+                        // wraps any sample above it.
+                        byte val = (byte)(maxIntensityOneBits - mydata[idx + j]);
+                        mydataFlipped[idx + j] = val;
+                    }
+                }
+                bitStored = 8;
+            }
+
+#endregion monochrome
+
+            CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix] Set propeties of tempImage");
+            // Width and Height are set again with the other properties so that they sit beside the
+            // pixel layout fields.
+            tempImage.Comments = Path.GetFileName(imagePath);
+            tempImage.ImageDate = DateTime.Now;
+            tempImage.AcqDate = DateTime.Now;
+            tempImage.Width = width;
+            tempImage.Height = height;
+            tempImage.Depth = bitStored;
+            tempImage.BitsAlloc = (short)myBitmapSource.Format.BitsPerPixel;
+            tempImage.BitsStored = bitStored;
+            tempImage.HighBit = (short)(bitStored - 1);
+            // PixelRep 0 means unsigned samples. MONOCHROME1 means lower values display brighter,
+            // which matches the inversion above.
+            tempImage.PixelRep = (int)0;
+            tempImage.SamplesPerPixel = 1;
+            tempImage.Photometric = CDRDATALib.PHOTOMETRIC_REPRESENTATION.PHOTO_REP_MONOCHROME1;
+            tempImage.ClassUID = "1.2.840.10008.5.1.4.1.1.1.3";
+            object temppixel = mydataFlipped as object;
+            // 24-bit input skips the monochrome result and is stored as RGB. The loop swaps bytes
+            // 0 and 2 of each triple to turn BGR into RGB, assuming stride is a multiple of 3 with
+            // no row padding.
+            if (myBitmapSource.Format.BitsPerPixel == 24)
+            {
+                CaltetixAcquisitionModule.WriteLog("[AcquireImage] bitsper pixel 24");
+                tempImage.BitsAlloc = 8;
+                tempImage.BitsStored = 8;
+                tempImage.Depth = 8;
+                tempImage.HighBit = 7;
+                tempImage.Photometric = PHOTOMETRIC_REPRESENTATION.PHOTO_REP_RGB;
+                tempImage.SamplesPerPixel = 3;
+                for (int i = 0; i < bytesNumber; i = i + 3)
+                {
+                    byte temp = mydata[i];
+                    mydata[i] = mydata[i + 2];
+                    mydata[i + 2] = temp;
+                }
+                temppixel = mydata as object;
+            }
+            tempImage.PutPixelsSingleDim(width, (short)myBitmapSource.Format.BitsPerPixel, ref temppixel);
+
+            // This is the only write into the caller's image. Any exception earlier leaves it
+            // unchanged.
+            image.CopyFrom(tempImage, 0);
+
+            CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix]AcquireImage");
+        }
+    }
+}
