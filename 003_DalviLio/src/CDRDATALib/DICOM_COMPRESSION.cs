@@ -2,10 +2,8 @@ using System.Runtime.InteropServices;
 namespace CDRDATALib
 {
 	/// <summary>
-	/// TypeIdentifier ties this embedded enum to the type library's, so values are matched by type
-	/// rather than by assembly.
+	/// Mirrors the type library's enum; only the values go over COM, as plain integers.
 	/// </summary>
-	[TypeIdentifier("8d82b9c6-374c-48f9-ae2a-a51fb7f44752", "CDRDATALib.DICOM_COMPRESSION")]
 	public enum DICOM_COMPRESSION
 	{
 		/// <summary>
@@ -16,6 +14,16 @@ namespace CDRDATALib
 		DICOM_RLE,
 		DICOM_JPEG,
 		DICOM_JPEG_2000,
-		DICOM_JPEG_2000_LOSSLESS
+		DICOM_JPEG_2000_LOSSLESS,
+
+		/// <summary>
+		/// Names the import plug-in uses for its four compression choices (uncompressed, RLE, lossy
+		/// and lossless JPEG). No copy of the type library gives them values, so they stand for the
+		/// values above that carry the same compression.
+		/// </summary>
+		COMP_UNCOMPRESSED_IMPLICIT_LITTLE_ENDIAN = DICOM_UNCOMPRESSED,
+		COMP_RLE = DICOM_RLE,
+		COMP_JPEG_LOSSY = DICOM_JPEG,
+		COMP_JPEG_LOSSLESS = DICOM_JPEG_2000_LOSSLESS
 	}
 }

@@ -24,7 +24,7 @@ namespace CDRDATALib
         /// The index base is set by the COM server, and this code does not fix it.
         /// </summary>
         [DispId(0)]
-        CDRChangeItem this[[In] int Index] { [DispId(0)][return: MarshalAs(UnmanagedType.Interface)]
+        ICDRChangeItem this[[In] int Index] { [DispId(0)][return: MarshalAs(UnmanagedType.Interface)]
             [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
             get;
             [DispId(0)]
@@ -48,7 +48,7 @@ namespace CDRDATALib
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
         [DispId(1120)]
-        void Add([In] [MarshalAs(UnmanagedType.Interface)] CDRChangeItem pItem);
+        void Add([In] [MarshalAs(UnmanagedType.Interface)] ICDRChangeItem pItem);
 
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
         [DispId(1121)]

@@ -18,13 +18,13 @@ namespace CDRDATALib
 		void FreePixelData();
 
 		/// <summary>
-		/// The pixels come back as a VARIANT (often a SAFEARRAY) marshaled to object; width and bit
-		/// depth come through the out parameters.
+		/// The pixels come back as a VARIANT (often a SAFEARRAY), typed dynamic so callers assign it to
+		/// byte[]; width and bit depth come through the out parameters.
 		/// </summary>
 		[DispId(1)]
 		[return: MarshalAs(UnmanagedType.Struct)]
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
-		object GetPixelsSingleDim([Out, Optional, DefaultParameterValue(0)] out int pWidth, [Out, Optional, DefaultParameterValue((short)0)] out short pBitDepth);
+		dynamic GetPixelsSingleDim([Out, Optional, DefaultParameterValue(0)] out int pWidth, [Out, Optional, DefaultParameterValue((short)0)] out short pBitDepth);
 
 		/// <summary>
 		/// Marshaled as BSTR both ways; a null set is sent as a null BSTR.
@@ -229,6 +229,14 @@ namespace CDRDATALib
 		bool AddNew();
 
 		/// <summary>
+		/// Returns a success flag rather than throwing, so a false result must be checked by the
+		/// caller.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.InternalCall)]
+		[DispId(1112)]
+		bool Update();
+
+		/// <summary>
 		/// Style defaults to 0 when left out; its meaning is set by the COM server.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
@@ -237,14 +245,14 @@ namespace CDRDATALib
 
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(1130)]
 		[return: MarshalAs(UnmanagedType.Interface)]
-		CDRNoteList GetNoteList();
+		ICDRNoteList GetNoteList();
 
 		/// <summary>
 		/// The returned list is a live COM object, not a managed copy.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime), DispId(1131)]
 		[return: MarshalAs(UnmanagedType.Interface)]
-		CDRChangeList GetChangeList();
+		ICDRChangeList GetChangeList();
 
 		/// <summary>
 		/// Loading is reported by the bool result; check IsLoaded before reading pixels.

@@ -57,7 +57,7 @@ namespace CDRDATALib
 		[DispId(3100)]
 		[MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
 		[return: MarshalAs(UnmanagedType.Interface)]
-		CDRImageThumb GetImageThumb();
+		ICDRImageThumb GetImageThumb();
 
 		/// <summary>
 		/// Success is reported by the bool result, not by an exception.

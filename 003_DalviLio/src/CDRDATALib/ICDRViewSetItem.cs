@@ -7,16 +7,17 @@ using System.Runtime.Versioning;
 namespace CDRDATALib;
 
 /// <summary>
-/// Embedded interop type: only the members declared here exist on the managed side, and each DispId
+/// Interop type: only the members declared here exist on the managed side, and each DispId
 /// must match the COM type library or late-bound calls reach the wrong member.
+/// A managed implementation (stubs/CDRData) declares each _VtblGap name as a public virtual
+/// empty method: C# cannot implement it explicitly, and Mono loads no class that lacks it.
 /// </summary>
 [ComImport]
 [Guid("46E4ACBA-6946-4E7F-BC40-63CDE045F2A5")]
-[TypeIdentifier]
 public interface ICDRViewSetItem
 {
 	/// <summary>
-	/// DispIds here skip 1005, 1012 and 1013, so a new member must take the library's own id rather
+	/// DispIds here skip 1012 and 1013, so a new member must take the library's own id rather
 	/// than the next free number.
 	/// </summary>
 	[DispId(1001)]
@@ -67,6 +68,22 @@ public interface ICDRViewSetItem
 		get;
 		[MethodImpl(MethodImplOptions.InternalCall)]
 		[DispId(1004)]
+		[param: In]
+		set;
+	}
+
+	/// <summary>
+	/// Unlike the neighbouring fields, this one is a 32-bit int; changing it to short would corrupt
+	/// the call frame.
+	/// </summary>
+	[DispId(1005)]
+	int Source
+	{
+		[MethodImpl(MethodImplOptions.InternalCall)]
+		[DispId(1005)]
+		get;
+		[MethodImpl(MethodImplOptions.InternalCall)]
+		[DispId(1005)]
 		[param: In]
 		set;
 	}
@@ -146,6 +163,13 @@ public interface ICDRViewSetItem
 		[param: In]
 		set;
 	}
+
+	/// <summary>
+	/// Reserves the slots of DispIds 1012 and 1013, which are not declared here, so that SeriesUID
+	/// maps to its real vtable entry.
+	/// </summary>
+	[SpecialName]
+	void _VtblGap1_4();
 
 	/// <summary>
 	/// SeriesUID carries DispId 1014 although it is declared last; declaration order here does not

@@ -12,7 +12,6 @@ namespace CDRImageProcessLib;
 /// </summary>
 [ComImport]
 [Guid("405E099A-F90B-4EB3-86A2-D9B49F99D7F9")]
-[TypeIdentifier]
 public interface ICDRImageProcessorGeneric : ICDRImageProcessor
 {
 	/// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using CDRDATALib;
 
 namespace GartaNo
 {
@@ -11,7 +12,6 @@ namespace GartaNo
     /// </summary>
     [ComImport]
     [Guid("7CB9AF96-0817-4FDD-B250-26AFFC31FEE1")]
-    [TypeIdentifier]
     public interface ICalmelinViewSet : IEnumerable
     {
         /// <summary>
@@ -43,7 +43,7 @@ namespace GartaNo
         /// DispId 0 makes this the default member, so late-bound callers index the set directly.
         /// </summary>
         [DispId(0)]
-        CalmelinViewSetItem this[[In] int Index] { [return: MarshalAs(UnmanagedType.Interface)] [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] [DispId(0)] get; [param: In] [param: MarshalAs(UnmanagedType.Interface)] [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] [DispId(0)] set; }
+        ICalmelinViewSetItem this[[In] int Index] { [return: MarshalAs(UnmanagedType.Interface)] [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] [DispId(0)] get; [param: In] [param: MarshalAs(UnmanagedType.Interface)] [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)] [DispId(0)] set; }
 
         /// <summary>
         /// Count of mount items, which is separate from SeriesCount of referenced series.
@@ -74,7 +74,7 @@ namespace GartaNo
 
         [DispId(1120)]
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
-        void Add([In] [MarshalAs(UnmanagedType.Interface)] CalmelinViewSetItem pItem);
+        void Add([In] [MarshalAs(UnmanagedType.Interface)] ICalmelinViewSetItem pItem);
 
         [DispId(1121)]
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
@@ -118,5 +118,22 @@ namespace GartaNo
         [DispId(1132)]
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
         void RemoveSeriesUID([In] [MarshalAs(UnmanagedType.BStr)] string SeriesUID);
+
+        /// <summary>
+        /// Fills the view set from the DICOM files at FileName; used by callers but declared in no
+        /// copy of the type library, so its DispId is unknown and it is reached by name only.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        bool ImportDicom([In] [MarshalAs(UnmanagedType.BStr)] string FileName);
+    }
+
+    /// <summary>
+    /// The same view set interface under the product's other name (Onepix = Calmelin); the server's
+    /// view sets implement this one, so a cast to either name holds.
+    /// </summary>
+    [ComImport]
+    [Guid("7CB9AF96-0817-4FDD-B250-26AFFC31FEE1")]
+    public interface IOnepixViewSet : ICalmelinViewSet
+    {
     }
 }

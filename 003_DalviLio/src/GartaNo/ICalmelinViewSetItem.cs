@@ -1,5 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using CDRDATALib;
 
 namespace GartaNo
 {
@@ -8,7 +9,6 @@ namespace GartaNo
     /// </summary>
     [ComImport]
     [Guid("E16BDFBD-CFAA-4EED-8C3B-820300ED4205")]
-    [TypeIdentifier]
     public interface ICalmelinViewSetItem
     {
         /// <summary>
@@ -100,5 +100,15 @@ namespace GartaNo
         [return: MarshalAs(UnmanagedType.BStr)]
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
         string GetSeriesUID([In] short idx);
+    }
+
+    /// <summary>
+    /// The same slot interface under the product's other name (Onepix = Calmelin); the server's
+    /// slots implement this one, so a cast to either name holds.
+    /// </summary>
+    [ComImport]
+    [Guid("E16BDFBD-CFAA-4EED-8C3B-820300ED4205")]
+    public interface IOnepixViewSetItem : ICalmelinViewSetItem
+    {
     }
 }

@@ -3,6 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
+using CDRDATALib;
 
 namespace GartaNo;
 
@@ -12,7 +13,6 @@ namespace GartaNo;
 /// </summary>
 [ComImport]
 [Guid("F23CC9F5-DD15-4157-9ECF-C92200661CB2")]
-[TypeIdentifier]
 public interface IDalviLioFactory
 {
 	[MethodImpl(MethodImplOptions.InternalCall)]

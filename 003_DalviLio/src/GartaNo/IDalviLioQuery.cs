@@ -15,7 +15,6 @@ namespace GartaNo;
 [ComImport]
 [Guid("2FC2C9B5-C075-4F07-9BF2-3108587C81E8")]
 [DefaultMember("Item")]
-[TypeIdentifier]
 public interface IDalviLioQuery : IEnumerable
 {
 	/// <summary>
@@ -94,11 +93,11 @@ public interface IDalviLioQuery : IEnumerable
       [MarshalAs(UnmanagedType.Struct)] object SearchLevel);
 
 	/// <summary>
-	/// Returns a late-bound object that callers must cast to the expected interface, which can fail
+	/// Returns a late-bound object that callers assign to the expected interface, which can fail
 	/// at run time.
 	/// </summary>
 	[MethodImpl(MethodImplOptions.InternalCall)]
 	[DispId(1102)]
 	[return: MarshalAs(UnmanagedType.IDispatch)]
-	object GetData([In] int nIndex);
+	dynamic GetData([In] int nIndex);
 }

@@ -3,6 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
+using CDRDATALib;
 
 namespace GartaNo;
 
@@ -12,7 +13,6 @@ namespace GartaNo;
 /// </summary>
 [ComImport]
 [Guid("1A1FCB5F-4B41-44FF-B82C-96B6C88C09EA")]
-[TypeIdentifier]
 public interface IOnepixImage : ICDRImage3
 {
 	/// <summary>
@@ -39,4 +39,14 @@ public interface IOnepixImage : ICDRImage3
 		[param: MarshalAs(UnmanagedType.BStr)]
 		set;
 	}
+}
+
+/// <summary>
+/// The same image interface under the product's other name (Onepix = Calmelin); the server's
+/// images implement this one, so a cast to either name holds.
+/// </summary>
+[ComImport]
+[Guid("1A1FCB5F-4B41-44FF-B82C-96B6C88C09EA")]
+public interface ICalmelinImage : IOnepixImage
+{
 }

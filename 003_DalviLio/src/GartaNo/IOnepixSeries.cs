@@ -3,12 +3,12 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
+using CDRDATALib;
 
 namespace GartaNo;
 
 [ComImport]
 [Guid("1E4B089B-70F3-41F9-BE5F-13CEBA7A2BF1")]
-[TypeIdentifier]
 public interface IOnepixSeries : ICDRSeries
 {
 	/// <summary>
@@ -52,4 +52,19 @@ public interface IOnepixSeries : ICDRSeries
 	[DispId(2001)]
 	[return: MarshalAs(UnmanagedType.Interface)]
 	IOnepixViewSet CreateOnepixViewSet();
+}
+
+/// <summary>
+/// The same series interface under the product's other name (Onepix = Calmelin), where
+/// CreateOnepixViewSet is named CreateCalmelinViewSet; the server's series implement this one, so a
+/// cast to either name holds.
+/// </summary>
+[ComImport]
+[Guid("1E4B089B-70F3-41F9-BE5F-13CEBA7A2BF1")]
+public interface ICalmelinSeries : IOnepixSeries
+{
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	[DispId(2001)]
+	[return: MarshalAs(UnmanagedType.Interface)]
+	ICalmelinViewSet CreateCalmelinViewSet();
 }

@@ -4,12 +4,12 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
+using CDRDATALib;
 
 namespace GartaNo;
 
 [ComImport]
 [Guid("5D11F336-093D-4DD5-A30F-A44206E05F48")]
-[TypeIdentifier]
 public interface IOnepixStudy : ICDRStudy
 {
 	/// <summary>
@@ -26,4 +26,14 @@ public interface IOnepixStudy : ICDRStudy
 		[param: In]
 		set;
 	}
+}
+
+/// <summary>
+/// The same study interface under the product's other name (Onepix = Calmelin); the server's
+/// studies implement this one, so a cast to either name holds.
+/// </summary>
+[ComImport]
+[Guid("5D11F336-093D-4DD5-A30F-A44206E05F48")]
+public interface ICalmelinStudy : IOnepixStudy
+{
 }

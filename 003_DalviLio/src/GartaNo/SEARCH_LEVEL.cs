@@ -5,7 +5,6 @@ namespace GartaNo
     /// <summary>
     /// Values are fixed integers shared with the component; keep them unchanged.
     /// </summary>
-    [TypeIdentifier("32ec307c-dcbb-4c4c-af0b-be90c6c5ff6c", "GartaNo.SEARCH_LEVEL")]
     public enum SEARCH_LEVEL
     {
         UNDEFINED_LEVEL = -1,

@@ -5,10 +5,12 @@ namespace CDRDATALib
     using System.Runtime.InteropServices;
 
     /// <summary>
-    /// Embedded COM interop type (TypeIdentifier); the CLR matches it to the real interface by this
+    /// COM interop type; the CLR matches it to the real interface by this
     /// GUID, so the GUID and member order must stay as declared.
+    /// A managed implementation (stubs/CDRData) declares each _VtblGap name as a public virtual
+    /// empty method: C# cannot implement it explicitly, and Mono loads no class that lacks it.
     /// </summary>
-    [ComImport, Guid("95458b50-3a47-11d5-81ce-00b0d0403e92"), TypeIdentifier]
+    [ComImport, Guid("95458b50-3a47-11d5-81ce-00b0d0403e92")]
     public interface ICDRImage2 : ICDRImage
     {
         /// <summary>
@@ -23,18 +25,26 @@ namespace CDRDATALib
         /// Seven unused vtable slots; keep the count so Number lands on its real slot.
         /// </summary>
         [SpecialName]
-        void _VtblGap2_7();
+        void _VtblGap2_5();
+        /// <summary>
+        /// A property with both accessors takes two vtable slots, get before set. Strings cross as
+        /// BSTRs.
+        /// </summary>
+        [DispId(0x3f3)]
+        string UID { [MethodImpl(MethodImplOptions.InternalCall), DispId(0x3f3)] [return: MarshalAs(UnmanagedType.BStr)] get; [MethodImpl(MethodImplOptions.InternalCall), DispId(0x3f3)] [param: In, MarshalAs(UnmanagedType.BStr)] set; }
+
         [DispId(0x3f4)]
         short Number
         {
             [DispId(0x3f4), MethodImpl(MethodImplOptions.InternalCall)] get;
             [DispId(0x3f4), MethodImpl(MethodImplOptions.InternalCall)] [param: In] set;
         }
-        /// <summary>
-        /// Four skipped slots sit between Number and Width.
-        /// </summary>
-        [SpecialName]
-        void _VtblGap3_4();
+        [DispId(0x3f5)]
+        string ImageType { [MethodImpl(MethodImplOptions.InternalCall), DispId(0x3f5)] [return: MarshalAs(UnmanagedType.BStr)] get; [MethodImpl(MethodImplOptions.InternalCall), DispId(0x3f5)] [param: In, MarshalAs(UnmanagedType.BStr)] set; }
+
+        [DispId(0x3f6)]
+        int ImageSource { [MethodImpl(MethodImplOptions.InternalCall), DispId(0x3f6)] get; [MethodImpl(MethodImplOptions.InternalCall), DispId(0x3f6)] [param: In] set; }
+
         [DispId(0x3f7)]
         int Width
         {
@@ -124,8 +134,8 @@ namespace CDRDATALib
             [DispId(0x408), MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.BStr)] get;
             [DispId(0x408), MethodImpl(MethodImplOptions.InternalCall)] [param: In, MarshalAs(UnmanagedType.BStr)] set;
         }
-        [SpecialName]
-        void _VtblGap6_2();
+        [DispId(0x409)]
+        DateTime ModifiedDate { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(0x409)] get; [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(0x409)] [param: In] set; }
         /// <summary>
         /// Read-only here: only a getter is declared, so the file name cannot be assigned through
         /// this interface.
@@ -212,6 +222,28 @@ namespace CDRDATALib
         {
             [DispId(0x8ad), MethodImpl(MethodImplOptions.InternalCall)] get;
             [DispId(0x8ad), MethodImpl(MethodImplOptions.InternalCall)] [param: In] set;
+        }
+        [DispId(0x8ae)]
+        short PlanarConfig { [MethodImpl(MethodImplOptions.InternalCall), DispId(0x8ae)] get; [MethodImpl(MethodImplOptions.InternalCall), DispId(0x8ae)] [param: In] set; }
+
+        /// <summary>
+        /// Returns the image look-up table as a COM interface.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(0x46C)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        CDRImageLUT GetImageLUT();
+
+        /// <summary>
+        /// The value is carried as the underlying int of DICOM_COMPRESSION.
+        /// </summary>
+        [DispId(2320)]
+        DICOM_COMPRESSION Compression
+        {
+            [DispId(2320)]
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)] get;
+            [param: In]
+            [DispId(2320)]
+            [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)] set;
         }
     }
 }

@@ -5,9 +5,9 @@ namespace CDRDATALib
     using System.Runtime.InteropServices;
 
     /// <summary>
-    /// Embedded interop type; identity comes from this GUID, not from the assembly it lives in.
+    /// Interop type; identity comes from this GUID, not from the assembly it lives in.
     /// </summary>
-    [ComImport, TypeIdentifier, Guid("4484e2d5-bc91-4c57-844a-9b2acc2e7aa1")]
+    [ComImport, Guid("4484e2d5-bc91-4c57-844a-9b2acc2e7aa1")]
     public interface ICDRPatient
     {
         /// <summary>
@@ -36,5 +36,23 @@ namespace CDRDATALib
             [DispId(0x3eb), MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.BStr)] get;
             [DispId(0x3eb), MethodImpl(MethodImplOptions.InternalCall)] [param: In, MarshalAs(UnmanagedType.BStr)] set;
         }
+        /// <summary>
+        /// Copies from another patient object passed as an interface; passing null is left to the COM
+        /// side.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(1114)]
+        void CopyFrom(
+          [In] [MarshalAs(UnmanagedType.Interface)] ICDRPatient pPatient);
+        /// <summary>
+        /// Used by callers but declared in no copy of the type library: DispIds and slots unknown.
+        /// UID "" marks a patient not stored yet; AddNew stores it, Update saves changes.
+        /// </summary>
+        string UID { [return: MarshalAs(UnmanagedType.BStr)] get; [param: In, MarshalAs(UnmanagedType.BStr)] set; }
+        string OtherID { [return: MarshalAs(UnmanagedType.BStr)] get; [param: In, MarshalAs(UnmanagedType.BStr)] set; }
+        [return: MarshalAs(UnmanagedType.Interface)]
+        ICDRStudy CreateStudy();
+        bool AddNew();
+        bool Update();
     }
 }

@@ -5,9 +5,11 @@ namespace CDRDATALib
     using System.Runtime.InteropServices;
 
     /// <summary>
-    /// Embedded interop type; gaps below stand in for members not declared in this copy.
+    /// Interop type; gaps below stand in for members not declared in this copy.
+    /// A managed implementation (stubs/CDRData) declares each _VtblGap name as a public virtual
+    /// empty method: C# cannot implement it explicitly, and Mono loads no class that lacks it.
     /// </summary>
-    [ComImport, Guid("e38632a5-bec0-499a-9cb5-37b3ec6c7404"), TypeIdentifier]
+    [ComImport, Guid("e38632a5-bec0-499a-9cb5-37b3ec6c7404")]
     public interface ICDRSeries
     {
         [DispId(0x3e9)]
@@ -17,10 +19,24 @@ namespace CDRDATALib
             [DispId(0x3e9), MethodImpl(MethodImplOptions.InternalCall)] [param: In, MarshalAs(UnmanagedType.BStr)] set;
         }
         /// <summary>
-        /// Four skipped slots sit between UID and Modality.
+        /// A COM DATE maps to DateTime, which keeps no time zone; the stored value is taken as local.
+        /// </summary>
+        [DispId(1002)]
+        DateTime Date
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(1002)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(1002)]
+            [param: In]
+            set;
+        }
+        /// <summary>
+        /// Two skipped slots sit between Date and Modality.
         /// </summary>
         [SpecialName]
-        void _VtblGap1_4();
+        void _VtblGap1_2();
         [DispId(0x3ec)]
         string Modality
         {
@@ -51,5 +67,11 @@ namespace CDRDATALib
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0x458)] [return: MarshalAs(UnmanagedType.Interface)]
         ICDRImage CreateImage();
+        /// <summary>
+        /// Used by callers but declared in no copy of the type library: DispIds and slots unknown.
+        /// </summary>
+        string Physician { [return: MarshalAs(UnmanagedType.BStr)] get; [param: In, MarshalAs(UnmanagedType.BStr)] set; }
+        bool AddNew();
+        bool Update();
     }
 }

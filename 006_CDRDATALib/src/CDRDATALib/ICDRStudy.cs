@@ -5,17 +5,51 @@ namespace CDRDATALib
     using System.Runtime.InteropServices;
 
     /// <summary>
-    /// Embedded interop type; sixteen unused slots precede GetPatient.
+    /// Interop type; UID, ViewSetUID and unused slots, sixteen in all, precede GetPatient.
+    /// A managed implementation (stubs/CDRData) declares each _VtblGap name as a public virtual
+    /// empty method: C# cannot implement it explicitly, and Mono loads no class that lacks it.
     /// </summary>
-    [ComImport, TypeIdentifier, Guid("10f972b4-4235-4609-8b20-9a1806c02fdd")]
+    [ComImport, Guid("10f972b4-4235-4609-8b20-9a1806c02fdd")]
     public interface ICDRStudy
     {
+        [DispId(1001)]
+        string UID
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(1001)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(1001)]
+            [param: In]
+            [param: MarshalAs(UnmanagedType.BStr)]
+            set;
+        }
         [SpecialName]
-        void _VtblGap1_16();
+        void _VtblGap1_10();
+        /// <summary>
+        /// ViewSetUID links a study to its view layout; items in that layout refer to images through
+        /// their own UIDs.
+        /// </summary>
+        [DispId(1007)]
+        string ViewSetUID
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(1007)]
+            [return: MarshalAs(UnmanagedType.BStr)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [DispId(1007)]
+            [param: In]
+            [param: MarshalAs(UnmanagedType.BStr)]
+            set;
+        }
+        [SpecialName]
+        void _VtblGap2_2();
         [DispId(0x3f2), MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.Interface)]
         ICDRPatient GetPatient();
         [SpecialName]
-        void _VtblGap2_1();
+        void _VtblGap3_1();
         /// <summary>
         /// Returns false on failure without throwing, so the result must be checked.
         /// </summary>
@@ -23,5 +57,16 @@ namespace CDRDATALib
         bool Update();
         [DispId(0x458), MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.Interface)]
         ICDRSeries CreateSeries();
+        /// <summary>
+        /// The members below are used by callers but stand in no copy of the type library; their
+        /// DispIds and slots are unknown (presumably inside the gaps above), so a real server is
+        /// reached for them by name only.
+        /// </summary>
+        string Description { [return: MarshalAs(UnmanagedType.BStr)] get; [param: In, MarshalAs(UnmanagedType.BStr)] set; }
+        string Comments { [return: MarshalAs(UnmanagedType.BStr)] get; [param: In, MarshalAs(UnmanagedType.BStr)] set; }
+        DateTime Date { get; [param: In] set; }
+        string ReferringPhysician { [return: MarshalAs(UnmanagedType.BStr)] get; [param: In, MarshalAs(UnmanagedType.BStr)] set; }
+        void CopyFrom([In, MarshalAs(UnmanagedType.Interface)] ICDRStudy pStudy);
+        bool AddNew();
     }
 }

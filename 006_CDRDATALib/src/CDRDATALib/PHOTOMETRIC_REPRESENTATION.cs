@@ -3,9 +3,8 @@ namespace CDRDATALib
     using System.Runtime.InteropServices;
 
     /// <summary>
-    /// Embedded enum matched by scope GUID and full name; renaming the type breaks the match.
+    /// Mirrors the type library's enum; only the values go over COM, as plain integers.
     /// </summary>
-    [TypeIdentifier("8d82b9c6-374c-48f9-ae2a-a51fb7f44752", "CDRDATALib.PHOTOMETRIC_REPRESENTATION")]
     public enum PHOTOMETRIC_REPRESENTATION
     {
         PHOTO_REP_MONOCHROME1 = 0,

@@ -9,7 +9,6 @@ namespace CDRXrayLib
     /// identity, so the GUID and member order must stay as the library declares them.
     /// </summary>
     [Guid("6F43A6F0-37FB-11D5-81CB-00B0D0403E92")]
-    [TypeIdentifier]
     [ComImport]
     public interface ICDRAcquire
     {

@@ -9,7 +9,6 @@ namespace stdole
     /// Standard OLE picture interface, reached only through IDispatch late binding.
     /// </summary>
     [Guid("7BF80981-BF32-101A-8BBB-00AA00300CAB")]
-    [TypeIdentifier]
     [DefaultMember("Handle")]
     [ComImport]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
