@@ -63,7 +63,7 @@ namespace ZenriVio
             int haveToRotate = 0;
             // View types and orientations not handled here keep rotation 0, with only the
             // unconditional mirror below.
-            switch (viewSetItem.Type)
+            switch ((CDRDatatypeEnum)viewSetItem.Type)
             {
                 case CDRDatatypeEnum.CDR_BITEWINGS_RIGHT:
                     if (viewSetItem.Orientation == (int)CDROrientationEnum.CDR_RIGHT)
@@ -219,10 +219,9 @@ namespace ZenriVio
             }
             short bitStored = 8;
 
-            // Rounds log2 of the brightest raw value to the nearest power of two, e.g. maxVal 3000
-            // gives log2 12 and a mask of 4095. A zero maxVal makes Math.Log return negative
-            // infinity, so the cast result is not defined by the shown code.
-            int log2 = (int)(Math.Log(maxVal) / Math.Log(2) + 0.5);
+            // The smallest all-ones mask that holds the brightest raw value, e.g. maxVal 3000 or
+            // 2100 gives log2 12 and a mask of 4095, so no sample exceeds the mask.
+            int log2 = (int)Math.Ceiling(Math.Log(maxVal + 1) / Math.Log(2));
             ushort maxIntensityOneBits = (ushort)((1 << log2) - 1);
             if (bytesPerPixel > 1)
             {
@@ -232,8 +231,7 @@ namespace ZenriVio
                     for (int j = 0; j < width; j++)
                     {
                         // Inverts each 16-bit sample against that mask, then shifts right by 4,
-                        // e.g. mask 4095 and raw 1000 give 3095 >> 4 = 193. The subtraction wraps
-                        // when a sample exceeds the mask.
+                        // e.g. mask 4095 and raw 1000 give 3095 >> 4 = 193.
                         ushort val = (ushort)((ushort)(maxIntensityOneBits - ((ushort)(mydata[idx + j * bytesPerPixel] | mydata[idx + j * bytesPerPixel + 1] << 8))) >> 4);
                         mydataFlipped[idx + j * bytesPerPixel] = (byte)(val & 255);
                         mydataFlipped[idx + j * bytesPerPixel + 1] = (byte)((val >> 8) & 255);
@@ -250,8 +248,7 @@ namespace ZenriVio
                     int idx = stride * i;
                     for (int j = 0; j < width; j++)
                     {
-                        // An 8-bit sample is inverted against the rounded mask, and the byte cast
-                        // wraps any sample above it.
+                        // An 8-bit sample is inverted against the mask.
                         byte val = (byte)(maxIntensityOneBits - mydata[idx + j]);
                         mydataFlipped[idx + j] = val;
                     }

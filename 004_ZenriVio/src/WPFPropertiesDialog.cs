@@ -12,6 +12,8 @@ namespace ZenriVio
     /// </summary>
     public partial class WPFPropertiesDialog : Window
     {
+        private bool autoContrast = true;
+
         /// <summary>
         /// Loads the six capture settings from the shared settings file into the controls. Any
         /// failure while reading or parsing is swallowed, so the fields keep whatever was filled in
@@ -50,17 +52,17 @@ namespace ZenriVio
                     // Attributes.Item(2) is the third attribute, which depends on the name, type,
                     // value order that buttonOk_Click writes. Reordering those SetAttribute calls
                     // breaks loading.
-                    CONFIG_MIN_INCIDENT_THRESHOLD_LINE = UInt16.Parse(cat.SelectNodes("//settings[@name='SettingsIncidentThreshold']").Item(0).Attributes.Item(2).Value);
-                    CONFIG_MIN_INTEG_END_THRESHOLD_LINE = UInt16.Parse(cat.SelectNodes("//settings[@name='SettingsIntegEndThreshold']").Item(0).Attributes.Item(2).Value);
-                    CONFIG_INTEG_TIME = Double.Parse(cat.SelectNodes("//settings[@name='SettingsIntegTime']").Item(0).Attributes.Item(2).Value);
-                    CONFIG_ACQUISITION_TIMEOUT = Double.Parse(cat.SelectNodes("//settings[@name='SettingsAcquisitionTime']").Item(0).Attributes.Item(2).Value);
-                    CONFIG_NUMBER_OF_AVERAGE = UInt16.Parse(cat.SelectNodes("//settings[@name='SettingsNumberOfAverage']").Item(0).Attributes.Item(2).Value);
+                    CONFIG_MIN_INCIDENT_THRESHOLD_LINE = UInt16.Parse(cat.SelectNodes("settings[@name='SettingsIncidentThreshold']").Item(0).Attributes.Item(2).Value);
+                    CONFIG_MIN_INTEG_END_THRESHOLD_LINE = UInt16.Parse(cat.SelectNodes("settings[@name='SettingsIntegEndThreshold']").Item(0).Attributes.Item(2).Value);
+                    CONFIG_INTEG_TIME = Double.Parse(cat.SelectNodes("settings[@name='SettingsIntegTime']").Item(0).Attributes.Item(2).Value);
+                    CONFIG_ACQUISITION_TIMEOUT = Double.Parse(cat.SelectNodes("settings[@name='SettingsAcquisitionTime']").Item(0).Attributes.Item(2).Value);
+                    CONFIG_NUMBER_OF_AVERAGE = UInt16.Parse(cat.SelectNodes("settings[@name='SettingsNumberOfAverage']").Item(0).Attributes.Item(2).Value);
 
-                    CONFIG_CONTINUOUS_CAPTURE = int.Parse(cat.SelectNodes("//settings[@name='SettingsContinuousCapture']").Item(0).Attributes.Item(2).Value);
+                    CONFIG_CONTINUOUS_CAPTURE = int.Parse(cat.SelectNodes("settings[@name='SettingsContinuousCapture']").Item(0).Attributes.Item(2).Value);
 
-                    // Parsed but never shown or stored. A missing or non-boolean entry throws
-                    // here, so the mode radio buttons below are never set.
-                    bool CONFIG_AUTO_CONTRAST = bool.Parse(cat.SelectNodes("//settings[@name='SettingsAutoContrast']").Item(0).Attributes.Item(2).Value);
+                    // Not shown here, only kept for buttonOk_Click to write back. A missing or
+                    // non-boolean entry throws here, so the fields below are never set.
+                    autoContrast = bool.Parse(cat.SelectNodes("settings[@name='SettingsAutoContrast']").Item(0).Attributes.Item(2).Value);
                     tboxIncidentThreshold.Text = CONFIG_MIN_INCIDENT_THRESHOLD_LINE.ToString();
                     tboxIntegEndThreshold.Text = CONFIG_MIN_INTEG_END_THRESHOLD_LINE.ToString();
                     // Parse and ToString both use the current culture, so "100.5" round-trips only
@@ -111,7 +113,6 @@ namespace ZenriVio
         }
         private void buttonOk_Click(object sender, RoutedEventArgs e)
         {
-            // Only flg[0] to flg[3] feed ret in the loop below.
             bool[] flg = new bool[5];
             bool ret = true;
             for (int i = 0; i < 5; i++)
@@ -132,7 +133,7 @@ namespace ZenriVio
 
             flg[4] = UInt16.TryParse(tboxNumberOfAverage.Text, out numberOfAverage);
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < 5; i++)
             {
                 if (flg[i] == false)
                     ret = false;
@@ -172,7 +173,7 @@ namespace ZenriVio
                 cat = (XmlElement)nlist.Item(0);
 
                 // RemoveAll drops attributes as well as children, so the name must be set again.
-                // Any setting under this category other than the six below is not written back.
+                // Any setting under this category other than the seven below is not written back.
                 cat.RemoveAll();
 
                 cat.SetAttribute("name", "Software\\Schick Technologies, Inc.\\CDR\\Caltetix");
@@ -220,6 +221,12 @@ namespace ZenriVio
             setting.SetAttribute("name", "SettingsContinuousCapture");
             setting.SetAttribute("type", "int");
             setting.SetAttribute("value", continuousCapture.ToString());
+            cat.AppendChild(setting);
+
+            setting = xdoc.CreateElement("settings");
+            setting.SetAttribute("name", "SettingsAutoContrast");
+            setting.SetAttribute("type", "bool");
+            setting.SetAttribute("value", autoContrast.ToString());
             cat.AppendChild(setting);
             // Overwrites the shared file in place. An I/O failure here is not caught and
             // propagates out of the click handler.

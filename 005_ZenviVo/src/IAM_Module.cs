@@ -10,6 +10,7 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Interop;
 using System.Xml;
+using IAM_API = MiteVio.IAM_API;
 
 namespace ZenviVo
 {
@@ -75,9 +76,7 @@ namespace ZenviVo
                     Directory.CreateDirectory(path);
                 FileStream fs = new FileStream(path + @"KavoIOModule.txt", FileMode.Append);
                 StreamWriter streamWriter = new StreamWriter(fs);
-                // "hh" is the 12-hour clock, so morning and afternoon entries share the same hour
-                // values.
-                streamWriter.WriteLine(DateTime.Now.ToString("hh.mm.ss.ffffff") + " : " + line);
+                streamWriter.WriteLine(DateTime.Now.ToString("HH.mm.ss.ffffff") + " : " + line);
                 streamWriter.Close();
                 fs.Dispose();
             }
@@ -396,6 +395,7 @@ namespace ZenviVo
             {
                 MakeWindTopMost();
             });
+            t.IsBackground = true;
             t.Start();
             return retVal;
         }

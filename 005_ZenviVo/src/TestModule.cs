@@ -11,7 +11,6 @@ using System.Security.Permissions;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using SourceIdLib;
 using stdole;
 using CDRXrayLib;
 using System.IO;
@@ -23,6 +22,7 @@ using System.Windows.Media.Imaging;
 using System.Xml.Serialization;
 using System.Xml;
 using ZenviVo.Properties;
+using IAM_API = MiteVio.IAM_API;
 
 
 namespace ZenviVo
@@ -183,7 +183,7 @@ namespace ZenviVo
                 }
                 FileStream fs = new FileStream(folderPath + "KavoIOModule.txt", FileMode.Append);
                 StreamWriter writer = new StreamWriter(fs);
-                writer.WriteLine(DateTime.Now.ToString("hh.mm.ss.ffffff") + " : " + line);
+                writer.WriteLine(DateTime.Now.ToString("HH.mm.ss.ffffff") + " : " + line);
                 writer.Close();
                 fs.Dispose();
             }
@@ -192,6 +192,26 @@ namespace ZenviVo
 
             }
         }
+
+        /// <summary>
+        /// Writes the line after the given prefix; WPFSettingWindow logs through it with an empty
+        /// prefix.
+        /// </summary>
+        public static void WriteLog(string line, string prefix)
+        {
+            WriteLog(prefix + line);
+        }
+
+        /// <summary>
+        /// Binning mode (1 or 2) chosen in WPFSettingWindow; the window's combo shows it when the
+        /// settings file has none.
+        /// </summary>
+        public static int BinMode { get; set; } = 1;
+
+        /// <summary>
+        /// Whether 16-bit raw images are used, as set in WPFSettingWindow.
+        /// </summary>
+        public static bool Use16BitRawImage { get; set; } = true;
 
         /// <summary>
         /// Each new instance deletes the previous log and starts it with an OS header.
@@ -391,6 +411,8 @@ namespace ZenviVo
                         next = false;
                         WriteLog("CloseBadWindow done");
                     }
+                    else
+                        Thread.Sleep(100);
 
                 }
             }
@@ -464,6 +486,7 @@ namespace ZenviVo
                 Thread th = new Thread(() => {
                     CloseBadWindow();
                 });
+                th.IsBackground = true;
                 th.Start();
                 throw new Exception("Manual take not available for this module");
             }
@@ -489,7 +512,8 @@ namespace ZenviVo
             string tiffPath = xmlPath;
 
 
-            System.Windows.Media.Imaging.BitmapDecoder decoder = new System.Windows.Media.Imaging.TiffBitmapDecoder(new FileStream(tiffPath, FileMode.Open, FileAccess.Read, FileShare.Read), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+            FileStream tiffStream = new FileStream(tiffPath, FileMode.Open, FileAccess.Read, FileShare.Read);
+            System.Windows.Media.Imaging.BitmapDecoder decoder = new System.Windows.Media.Imaging.TiffBitmapDecoder(tiffStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
             int oneFrameWidth = decoder.Frames[0].PixelWidth;
             int oneFrameHeight = decoder.Frames[0].PixelHeight;
             // Row stride is rounded up to whole bytes. A 1000-pixel row at 16 bpp takes 2000
@@ -628,7 +652,7 @@ namespace ZenviVo
                                                       "-i \"(0020,0037)=1\\0\\0\\0\\1\\0 \" " +
                                                       "-i \"(0018,5101)=AP \" " +
                                                       "-i \"(0028,0030)=" + meeeepos.Replace(',', '.') + "\\" + meeeepos.Replace(',', '.');
-                        Process.Start(procStartInfo);
+                        Process.Start(procStartInfo).WaitForExit();
                         WriteLog("ADDING NEW TAGS: (0020,0032)=0\\0\\" + meeeeepos.Replace(',', '.') + "     (0020, 1041)=" + meeeeepos.Substring(0, meeeeepos.Length - 1).Replace(',', '.'));
                         WriteLog("ADDING1 NEW TAGS: " + procStartInfo.Arguments);
                         imgstub.ImportDicomImage(tmpfilename + filename);
@@ -666,6 +690,7 @@ namespace ZenviVo
                 catch { }
             }
             myprogressBur.Close();
+            tiffStream.Dispose();
         }
 
         //// rotate method
@@ -993,6 +1018,7 @@ namespace ZenviVo
                             min = pixval;
                     }
                 }
+                bmp.Dispose();
                 double contrast = (max - min) / (double)255;
                 // When the spread is under 80% of full scale, the first pixel bytes are set to a
                 // black value and a white value. This puts both extremes into the data that the
@@ -1086,10 +1112,11 @@ namespace ZenviVo
                 }
             }
             short newBitsPerPixel = 8;
-            // Inversion ceiling from the brightest value: q is log2(max1) rounded, and val_max is
-            // 2^q - 1. For max1 = 4000, log2 is about 11.97, so q = 12 and val_max = 4095. For an
-            // 8-bit max1 of 200, log2 is about 7.64, so q = 8 and val_max = 255.
-            int q = (int)(Math.Log((double)max1) / Math.Log(2.0) + 0.5);
+            // Inversion ceiling from the brightest value: q is the fewest bits that hold max1, and
+            // val_max is 2^q - 1 >= max1. For max1 = 4000, q = 12 and val_max = 4095. For an
+            // 8-bit max1 of 200, q = 8 and val_max = 255.
+            int q = 0;
+            while ((1 << q) - 1 < max1) q++;
             UInt16 val_max = (UInt16)((1 << q) - 1); // 2 pow q - 1;
             if (bytesperpixel > 1)
             {
@@ -1207,11 +1234,11 @@ namespace ZenviVo
                         if (node1.Name.Contains("pixel_size_mm") || node1.Name.Contains("voxel_size_mm"))
                         {
                             string xx = node1.Attributes.GetNamedItem("x").Value;
-                            string yy = node1.Attributes.GetNamedItem("x").Value;
+                            string yy = node1.Attributes.GetNamedItem("y").Value;
                             string psize = xx + @"\" + yy;
                             // The size attribute is in millimetres and is scaled by 1000 into the
                             // micron fields.
-                            metadataValue = (short)(Convert.ToDouble(xx.Replace('.', ',').Trim()) * 1000.0);
+                            metadataValue = (short)(Convert.ToDouble(xx.Trim(), System.Globalization.CultureInfo.InvariantCulture) * 1000.0);
 
                             CDRimage.MicronsPerPixel = metadataValue;
                             CDRimage.MicronsPerPixelCal = metadataValue;
@@ -1241,7 +1268,7 @@ namespace ZenviVo
                                     // Milliseconds are turned into whole seconds, truncated, so
                                     // "2000" gives "2sec" and "160" gives "0sec". A full example
                                     // of the result is "16 bits no LUT (70kV 7mA 2sec)".
-                                    xray += " " + (int)(Convert.ToDouble(msec.Replace('.', ',').Trim()) / 1000.0) + "sec";
+                                    xray += " " + (int)(Convert.ToDouble(msec.Trim(), System.Globalization.CultureInfo.InvariantCulture) / 1000.0) + "sec";
                                 }
                                 if(indef != "")
                                 {
@@ -1258,7 +1285,7 @@ namespace ZenviVo
                                 }
                                 if (msec != "")
                                 {
-                                    xray += " " + (int)(Convert.ToDouble(msec.Replace('.', ',').Trim()) / 1000.0) + "sec";
+                                    xray += " " + (int)(Convert.ToDouble(msec.Trim(), System.Globalization.CultureInfo.InvariantCulture) / 1000.0) + "sec";
                                 }
                                 CDRimage.SensorMode = hmtl + "(" + xray + ")";
                             }
@@ -1269,6 +1296,7 @@ namespace ZenviVo
                         myimage.Dispose();
                     }
                 }
+                myimage.Dispose();
 
             }
             catch
@@ -1325,17 +1353,18 @@ namespace ZenviVo
             CDRimage.PutPixelsSingleDim(oneFrameWidth, (short)oneframe.Format.BitsPerPixel, ref type_to_put);
             image.CopyFrom(CDRimage, 0);
 
-            image.GetSeries().Modality = modality1;
+            // An unassigned host image has no series: then only the pixels and attributes are set.
+            if (kaka != null) kaka.Modality = modality1;
             // The image placed in the host series is marked "OT". Its Comments field is set to the
             // new CT child series UID, so the two can be linked.
-            if (modality1 == "CBCT")
+            if (modality1 == "CBCT" && kaka != null)
             {
-                image.GetSeries().Modality = "OT";
+                kaka.Modality = "OT";
             }
             // Create a child series
-            if (modality1 == "CBCT")
+            if (modality1 == "CBCT" && kaka != null)
             {
-                CDRDATALib.ICDRStudy study1 = image.GetSeries().GetStudy();
+                CDRDATALib.ICDRStudy study1 = kaka.GetStudy();
                 CDRDATALib.ICDRSeries child_series = study1.CreateSeries();
                 child_series.Modality = "CT";
                 child_series.Number = "1";

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Xml;
 using System.IO;
+using IAM_API = MiteVio.IAM_API;
 
 namespace ZenviVo
 {

@@ -12,6 +12,7 @@ using System.Xml;
 using System.Windows.Threading;
 using System.Threading;
 using NLog;
+using TestModule = ZenviVo.TestModule;
 
 namespace MiteVio
 {
@@ -37,7 +38,7 @@ namespace MiteVio
 
         public static void WriteLog(string line)
         {
-            _logger.Debug(DateTime.Now.ToString("hh.mm.ss.ffffff") + " : " + line);
+            _logger.Debug(DateTime.Now.ToString("HH.mm.ss.ffffff") + " : " + line);
         }
 
         public Queue<AcquiringImageInfo> imagesQueue = new Queue<AcquiringImageInfo>();
@@ -69,6 +70,7 @@ namespace MiteVio
 
         public IAM_Module(string ID, string name)
         {
+            _logger = _logger ?? LogManager.GetCurrentClassLogger();
             module_nci = new IAM_API.nci_configuration();
             module_nci.api_version = 2;
             module_nci.struct_size = Marshal.SizeOf(module_nci);
@@ -212,8 +214,8 @@ namespace MiteVio
                 case 1: module_nci.brand = IAM_API.eNciBrand.nci_brand_instrumentariumdental; break;
                 case 3: module_nci.brand = IAM_API.eNciBrand.nci_brand_kavo; break;
             }
-            // The brand from the file or current setting is applied after the dialog's choice and
-            // overwrites it whenever prevBrand is 1, 2 or 3.
+            // A confirmed dialog choice replaces the brand from the file or current setting.
+            if (ok) prevBrand = selectedValue;
             switch (prevBrand)
             {
                 case 2: module_nci.brand = IAM_API.eNciBrand.nci_brand_soredex; break;
@@ -301,6 +303,7 @@ namespace MiteVio
             }
             // A topmost thread starts on every call, even when opening failed.
             System.Threading.Thread thrd = new Thread(() => { MakeWindTopMost(); });
+            thrd.IsBackground = true;
             thrd.Start();
             return retVal;
         }
@@ -324,6 +327,7 @@ namespace MiteVio
                 retVal = false;
             }
             System.Threading.Thread thrd = new Thread(() => {MakeWindTopMost();});
+            thrd.IsBackground = true;
             thrd.Start();          
             return retVal;
         }

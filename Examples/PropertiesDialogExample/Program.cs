@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Microsoft.Win32;
+
+namespace PropertiesDialogExample
+{
+    /// <summary>
+    /// Opens the ZenriVio or the VistaEasy WinForms properties dialog the way the acquisition
+    /// host's ShowPropertiesDialog would: PropertiesDialogExample.exe zenrivio|vistaeasy
+    /// </summary>
+    static class Program
+    {
+        [STAThread]
+        static int Main(string[] args)
+        {
+            string module = args.Length > 0 ? args[0].ToLowerInvariant() : "";
+            if(module != "zenrivio" && module != "vistaeasy")
+            {
+                Console.WriteLine("usage: PropertiesDialogExample.exe zenrivio|vistaeasy");
+                return 1;
+            }
+
+            // The host installs the shared settings file; an empty one stands in for it here.
+            string settingsFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Schick Technologies", "CDR");
+            if(!File.Exists(Path.Combine(settingsFolder, "CDRSettings.xml")))
+            {
+                Directory.CreateDirectory(settingsFolder);
+                File.WriteAllText(Path.Combine(settingsFolder, "CDRSettings.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<CDRSettings />");
+            }
+
+            Application.EnableVisualStyles();
+            Form dialog;
+            if(module == "zenrivio")
+            {
+                dialog = new ZenriVio.PropertiesDialog();
+            }
+            else
+            {
+                // The scanner program's installer registers it; the stand-in beside this program
+                // is registered when no installed program is.
+                string key = Environment.Is64BitOperatingSystem ? @"SOFTWARE\Wow6432Node\Duerr\vistascan" : @"SOFTWARE\Duerr\vistascan";
+                RegistryKey vistascan = Registry.LocalMachine.CreateSubKey(key);
+                string app = vistascan.GetValue("VistaScanEasyApp") as string;
+                if(app == null || !File.Exists(app.Replace(" /Vistascaneasy", "")))
+                {
+                    vistascan.SetValue("VistaScanEasyApp", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VistaScan.exe") + " /Vistascaneasy");
+                }
+                vistascan.Close();
+                dialog = new VistaEasy.PropertiesDialog();
+            }
+
+            DialogResult result = dialog.ShowDialog();
+            Console.WriteLine(module + " properties dialog: " + result);
+            return 0;
+        }
+    }
+}

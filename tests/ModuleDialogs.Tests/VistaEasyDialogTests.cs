@@ -1,0 +1,75 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Xunit;
+using static ModuleDialogs.Tests.Settings;
+
+namespace ModuleDialogs.Tests
+{
+    [Collection("CDRSettings")]
+    public class VistaEasyDialogTests
+    {
+        const string VistaEasyXC = "<category name='Software\\Schick Technologies, Inc.\\CDR\\VistaEasyXC'>"
+            + "<settings name='PrescanWindowUndecorated' type='ushort' value='0' /><settings name='AutoClosePrescanWindow' type='ushort' value='1' />"
+            + "<settings name='MinimizeScanDialog' type='ushort' value='0' /><settings name='UseVistaEasyView' type='ushort' value='1' />"
+            + "<settings name='x1' type='ushort' value='10' /><settings name='x2' type='ushort' value='20' />"
+            + "<settings name='y1' type='ushort' value='30' /><settings name='y2' type='ushort' value='40' /></category>";
+
+        [Fact]
+        public void LoadsSettingsListsTheScannerDevicesAndModesAndSaves()
+        {
+            // The dialog starts the scanner program that the registry names; here, the stand-in.
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            File.WriteAllText(Path.Combine(folder, "devices.txt"), "Scanner A|Standard|Fine\nScanner B|Fast\n");
+            string key = Environment.Is64BitOperatingSystem ? @"SOFTWARE\Wow6432Node\Duerr\vistascan" : @"SOFTWARE\Duerr\vistascan";
+            using(RegistryKey vistascan = Registry.LocalMachine.CreateSubKey(key))
+                vistascan.SetValue("VistaScanEasyApp", Path.Combine(folder, "VistaScan.exe") + " /Vistascaneasy");
+            string running = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Duerr", "jobs", "running.dat");
+            File.Delete(running);
+
+            using(new Settings(VistaEasyXC))
+            using(var dialog = new VistaEasy.PropertiesDialog())
+            {
+                try
+                {
+                    Assert.False(Find<CheckBox>(dialog, "PrescanWindowUndecoratedCheckBox").Checked);
+                    Assert.True(Find<CheckBox>(dialog, "UseVistaEasyViewCheckBox").Checked);
+                    Assert.Equal("10", Find<TextBox>(dialog, "x1_tb").Text);
+                    Assert.Equal("40", Find<TextBox>(dialog, "y2_tb").Text);
+
+                    dialog.Show();
+                    ComboBox devices = Find<ComboBox>(dialog, "devicesComboBox"), modes = Find<ComboBox>(dialog, "modesComboBox");
+                    Stopwatch wait = Stopwatch.StartNew();
+                    while(!devices.Enabled && wait.Elapsed.TotalSeconds < 30)
+                        Application.DoEvents();
+                    Assert.Equal(new[] { "Scanner A", "Scanner B" }, devices.Items.Cast<string>());
+
+                    devices.SelectedIndex = 0;
+                    typeof(VistaEasy.PropertiesDialog).GetMethod("devicesComboBox_SelectionChangeCommitted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { devices, EventArgs.Empty });
+                    Assert.Equal(new[] { "Standard", "Fine" }, modes.Items.Cast<string>());
+
+                    modes.SelectedIndex = 1;
+                    Find<CheckBox>(dialog, "MinimizeScanDialogCheckBox").Checked = true;
+                    Find<TextBox>(dialog, "x2_tb").Text = "25";
+                    Find<Button>(dialog, "SaveButton").PerformClick();
+
+                    Assert.Equal("1", Value("VistaEasyXC", "MinimizeScanDialog"));
+                    Assert.Equal("25", Value("VistaEasyXC", "x2"));
+                    Assert.Equal("Scanner A", Value("VistaEasyXC", "SelectedDevice"));
+                    Assert.Equal("Fine", Value("VistaEasyXC", "SelectedMode"));
+                    Assert.Equal("999", Value("Other", "SettingsIncidentThreshold"));
+                }
+                finally
+                {
+                    // Closing ends the scanner program that the dialog started.
+                    dialog.Close();
+                    File.Delete(running);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,111 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using IAM_API = MiteVio.IAM_API;
+using Xunit;
+using ZenviVo;
+using Status = ZenviVo.TestModule.ImageStatus;
+
+namespace PrivaVex.Tests
+{
+    // ZenviVo.IAM_Module as TestModule drives it (AutoAcquire on: Init, Show; AcquireImage: patient,
+    // Update; GetImageStatus: getStatus), against the device stand-in stubs/ncihl-sdk. The SDK is
+    // one session per process, so the tests of this class run one after the other.
+    public class IamModuleTests : IDisposable
+    {
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "privavex-" + Guid.NewGuid().ToString("N")) + "/";
+        readonly IAM_Module _module;
+
+        public IamModuleTests()
+        {
+            Environment.SetEnvironmentVariable("NCIHL_TEMPLATE_IMAGES", null);
+            _module = new IAM_Module(_dir);
+        }
+
+        public void Dispose()
+        {
+            IAM_API.NCI_CloseS(IAM_API.eNciCloseArg.nci_close_force);
+            Directory.Delete(_dir, true);
+        }
+
+        [Fact]
+        public void SessionSendsPatientAndQueuesTheAcquiredImage()
+        {
+            Assert.True(_module.Init());
+            Assert.True(_module.isOpened);
+            IAM_Module.isReady = false;
+            Assert.Equal(Status.AA_TRIGGERING, _module.getStatus());   // device connected
+            Assert.True(IAM_Module.isReady);
+            Assert.Equal(Status.AA_TRIGGERING, _module.getStatus());   // timeout: no event
+
+            _module.SetPatientNameAndId("Remote Sensor", "111");
+            Assert.True(_module.Update());
+            var cfg = new IAM_API.nci_configuration { struct_size = Marshal.SizeOf(typeof(IAM_API.nci_configuration)) };
+            Assert.Equal(0, IAM_API.NCI_GetS(ref cfg));
+            Assert.Equal("111", cfg.patient_id);
+            Assert.Equal("Remote Sensor", cfg.patient_name);
+
+            Assert.True(_module.ShowAcquisitionDialog());
+            Assert.Equal(Status.AA_IMAGE_AVAILABLE, _module.getStatus());
+            var image = Assert.Single(_module.imagesQueue);
+            Assert.Equal(IAM_API.eNciImageState.nci_image_intraoral, image.imageType);
+            Assert.Equal(_dir, Path.GetDirectoryName(image.imageFilePath) + "/");
+            Assert.True(File.Exists(image.imageFilePath));
+            Assert.False(IAM_Module.isReady);
+
+            Assert.True(_module.Uninit());
+            Assert.False(_module.isOpened);
+            Assert.Empty(_module.imagesQueue);
+            Assert.Equal(Status.AA_NOT_READY, _module.getStatus());   // closed: the SDK call fails
+            Assert.False(_module.Uninit());
+        }
+
+        [Fact]
+        public void OnlyTheLastImageOfASeriesIsDiscarded()
+        {
+            Environment.SetEnvironmentVariable("NCIHL_TEMPLATE_IMAGES", "2");
+            Assert.True(_module.Init());
+            _module.getStatus();
+            Assert.True(_module.ShowAcquisitionDialog());
+            Assert.Equal(Status.AA_IMAGE_AVAILABLE, _module.getStatus());
+            Assert.Equal(Status.AA_IMAGE_AVAILABLE, _module.getStatus());
+            Assert.Equal(2, _module.imagesQueue.Count);
+            Assert.Equal(2, _module.processed_image_index);
+
+            // The stand-in names each file after its image id; a discarded id is unknown to it.
+            string[] ids = Array.ConvertAll(_module.imagesQueue.ToArray(), i => Path.GetFileNameWithoutExtension(i.imageFilePath));
+            Assert.Equal(0, IAM_API.NCI_DiscardS(ids[0]));
+            Assert.True(IAM_API.NCI_DiscardS(ids[1]) < 0);
+            Assert.Equal("unknown image id", _module.GetLastError());
+        }
+
+        [Fact]
+        public void HiddenGuiEndsOneTakeOrIsShownAgain()
+        {
+            Assert.True(_module.Init());
+            _module.getStatus();
+            Assert.True(_module.ShowAcquisitionDialog());
+            Assert.Equal(Status.AA_IMAGE_AVAILABLE, _module.getStatus());
+            Assert.Equal(Status.AA_NO_AUTO_ACQUIRE, _module.getStatus(true));   // hidden, one take
+
+            Assert.True(_module.ShowAcquisitionDialog());
+            Assert.Equal(Status.AA_IMAGE_AVAILABLE, _module.getStatus());
+            Assert.Equal(Status.AA_NOT_READY, _module.getStatus(false));   // hidden: shown again
+            Assert.Equal(Status.AA_IMAGE_AVAILABLE, _module.getStatus());
+            Assert.Equal(3, _module.imagesQueue.Count);
+        }
+
+        [Fact]
+        public void AlreadyOpenedSessionIsAdopted()
+        {
+            Assert.True(_module.Init());
+            Assert.False(_module.Init());   // this module is open already
+
+            var other = new IAM_Module(_dir);
+            Assert.True(other.Init());      // the SDK says "already opened": adopted
+            Assert.True(other.isOpened);
+            Assert.Contains("already", other.GetLastError());
+            Assert.True(other.Uninit());
+        }
+    }
+}
