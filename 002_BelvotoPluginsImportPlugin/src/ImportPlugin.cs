@@ -79,13 +79,13 @@ namespace Belvoto.Plugins.ImportPlugin
         {
             try
             {
-                IOnepixViewSet ViewSet = studyPluginContext.Viewset;
+                ICalmelinViewSet ViewSet = studyPluginContext.Viewset;
                 if (ViewSet == null)
                 {
                     return;
                 }
 
-                IOnepixStudy Study = studyPluginContext.Viewset.Series?.Study;
+                ICalmelinStudy Study = studyPluginContext.Viewset.Series?.Study;
 
                 // Settings are kept per user; missing values are written back with their defaults
                 // so later runs find them.
@@ -129,8 +129,8 @@ namespace Belvoto.Plugins.ImportPlugin
 
                 ImportDialog dlg = new ImportDialog(defaultCompression, defaultSize, deleteImages, ViewSet, studyPluginContext);
                 Window parentWindow = (Window)HwndSource.FromHwnd(studyPluginContext.ParentHwnd).RootVisual;
-                // The dialog result is cast straight to bool, so it must be true or false.
-                var result = (bool)await MaterialDesignThemes.Wpf.DialogHostEx.ShowDialog(parentWindow, dlg);
+                // Only a result of true imports; a dialog closed with false or no result does not.
+                var result = await MaterialDesignThemes.Wpf.DialogHostEx.ShowDialog(parentWindow, dlg) is true;
                 studyPluginContext.Log(PluginLogLevel.Info, "---------- staring import");
 
                 if (result)
@@ -154,7 +154,7 @@ namespace Belvoto.Plugins.ImportPlugin
             }
         }
 
-        private void CreateProgressDialogWithAction(Window Parent, Action<ProgressDialog> run, string title)
+        private void CreateProgressDialogWithAction(Window Parent, Func<ProgressDialog, Task> run, string title)
         {
             ProgressDialog progress = new ProgressDialog(run);
             progress.Owner = Parent;
@@ -167,7 +167,7 @@ namespace Belvoto.Plugins.ImportPlugin
                 throw progress.Exception;
         }
 
-        private Action<ProgressDialog> ImportImages(IOnepixStudy Study, IOnepixViewSet viewSet, ImportDialog.ImportDialogContext importDialogContext, IOnepixStudyPluginContext onepixStudyPluginContext)
+        private Func<ProgressDialog, Task> ImportImages(ICalmelinStudy Study, ICalmelinViewSet viewSet, ImportDialog.ImportDialogContext importDialogContext, IOnepixStudyPluginContext onepixStudyPluginContext)
         {
             return async (ProgressDialog progress) =>
             {
@@ -175,7 +175,7 @@ namespace Belvoto.Plugins.ImportPlugin
                 CDRDataFactory factory = new CDRDataFactoryClass();
                 CDRDATALib.ICDRDataQuery Query = factory.CreateDataQuery();
                 Query.Study_UID = Study.UID;
-                Query.DoQuery(SEARCH_LEVEL.SERIES_LEVEL);
+                Query.DoQuery(GartaNo.SEARCH_LEVEL.SERIES_LEVEL);
 
                 // The new series gets one more than the highest existing number, or 1 if the study
                 // has none; short.Parse throws on a number that is not numeric.
@@ -192,7 +192,7 @@ namespace Belvoto.Plugins.ImportPlugin
                     }
                 }
 
-                IOnepixSeries series = Study.CreateSeries();
+                ICalmelinSeries series = Study.CreateSeries();
                 series.Modality = "OT"; //set to secondary capture
                 series.Number = number;
                 series.Date = DateTime.Now;
@@ -225,12 +225,13 @@ namespace Belvoto.Plugins.ImportPlugin
                 {
                     // The layout slot is found from the digits after "ImageBuf". First throws when
                     // no slot matches, so the null test below never fires from here.
-                    IOnepixViewSetItem vsi = viewSet.ViewSetItems.First(x => x.Number == int.Parse(imageInfo.NumberViewSetItem.Replace("ImageBuf", "")));
+                    ICalmelinViewSetItem vsi = viewSet.ViewSetItems.First(x => x.Number == int.Parse(imageInfo.NumberViewSetItem.Replace("ImageBuf", "")));
 
                     if (vsi != null)
                     {
-                        // Images are converted concurrently; each success is attached to its slot
-                        // and the progress dialog is updated on its own thread.
+                        // Each image is converted in turn up to its save, which runs on while the
+                        // next is converted; each success is attached to its slot and the progress
+                        // dialog is updated on its own thread.
                         tasks.Add(addImageToSeries(series, imageInfo, (DICOM_COMPRESSION)compression, importDialogContext, vsi, imgNum++, (image, error) => {
                             if (error != null)
                             {
@@ -246,7 +247,7 @@ namespace Belvoto.Plugins.ImportPlugin
                                 progress.Title = progress.Header = string.Format("{0} {1}/{2}", Properties.Resources.ImportingImage, 1 + finishedCount, importDialogContext.ImportImages.Count);
                                 // finishedCount is increased here on the dialog thread, so the
                                 // counter is only changed from one thread. With 4 images the bar
-                                // shows 50 after the first success and reaches 100 on the fourth.
+                                // shows 25 after the first success and reaches 100 on the fourth.
                                 progress.Value = ((1 + Math.Min(finishedCount++, importDialogContext.ImportImages.Count)) / (float)importDialogContext.ImportImages.Count) * 100;
                             });
                         }));
@@ -294,12 +295,12 @@ namespace Belvoto.Plugins.ImportPlugin
             };
         }
 
-        private static async Task addImageToSeries(IOnepixSeries series, ImageItem imageInfo, DICOM_COMPRESSION comp, ImportDialog.ImportDialogContext importDialogContext, IOnepixViewSetItem vsi, int imgNumber, Action<IOnepixImage, Exception> finishedCallback)
+        private static async Task addImageToSeries(ICalmelinSeries series, ImageItem imageInfo, DICOM_COMPRESSION comp, ImportDialog.ImportDialogContext importDialogContext, ICalmelinViewSetItem vsi, int imgNumber, Action<ICalmelinImage, Exception> finishedCallback)
         {
             string filename = imageInfo.Path;
 
-            IOnepixImage onepixImage = series.CreateImage();
-            ICDRImage2 img = ((ICDRLegacy)onepixImage).GetLegacyObject();
+            ICalmelinImage onepixImage = series.CreateImage();
+            ICDRImage2 img = (ICDRImage2)((ICDRLegacy)onepixImage).GetLegacyObject();
             string fileExtension = Path.GetExtension(imageInfo.Path)?.ToLower();
 
             using (var imageStreamSource = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
@@ -375,7 +376,9 @@ namespace Belvoto.Plugins.ImportPlugin
                     swapped = false;
                     bitmapSource = new FormatConvertedBitmap(bitmapSource, PixelFormats.Rgb24, null, 0);
                 }
-                else if (bitmapSource.Format == PixelFormats.Indexed8 || bitmapSource.Format == PixelFormats.BlackWhite)
+                else if (bitmapSource.Format == PixelFormats.Indexed8 || bitmapSource.Format == PixelFormats.BlackWhite
+                    || bitmapSource.Format == PixelFormats.Indexed1 || bitmapSource.Format == PixelFormats.Indexed2 || bitmapSource.Format == PixelFormats.Indexed4
+                    || bitmapSource.Format == PixelFormats.Bgr555 || bitmapSource.Format == PixelFormats.Bgr565)
                 {
                     swapped = false;
                     bitmapSource = new FormatConvertedBitmap(bitmapSource, PixelFormats.Rgb24, null, 0);
@@ -389,6 +392,11 @@ namespace Belvoto.Plugins.ImportPlugin
                 {
                     swapped = false;
                     bitmapSource = new FormatConvertedBitmap(bitmapSource, PixelFormats.Rgb24, null, 0);
+                }
+                else if (bitmapSource.Format.BitsPerPixel == 32 && bitmapSource.Format != PixelFormats.Bgra32)
+                {
+                    // The 32-bit path below reads blue, green, red and a straight alpha.
+                    bitmapSource = new FormatConvertedBitmap(bitmapSource, PixelFormats.Bgra32, null, 0);
                 }
 
                 // Any grey source, converted or native, takes the windowing path below.
@@ -627,12 +635,9 @@ namespace Belvoto.Plugins.ImportPlugin
                             for (int x = 0; x < sw; x++)
                             {
                                 ushort val = (ushort)(imgbuf[offset + x * bytesPerPixel] | (imgbuf[offset + x * bytesPerPixel + 1] << 8));
-                                // Because of the else, a value that raises max is never tested
-                                // against min, so a strictly rising first run can leave min above
-                                // the true minimum.
                                 if (val > max)
                                     max = val;
-                                else if (val < min)
+                                if (val < min)
                                     min = val;
                             }
                         }
@@ -647,17 +652,18 @@ namespace Belvoto.Plugins.ImportPlugin
                                 byte val = imgbuf[offset + x];
                                 if (val > max)
                                     max = val;
-                                else if (val < min)
+                                if (val < min)
                                     min = val;
                             }
                         }
                     }
 
-                    // Rounded log2 of the largest sample decides the shift, e.g. max 65535 gives
+                    // The bit length of the largest sample decides the shift, e.g. max 65535 has
                     // 16 bits, so samples are shifted right by 4 to fit the 12 bits declared
-                    // below; a max of 4095 rounds to 12 and is left unshifted. If every sample is
-                    // 0, Math.Log(0) is negative infinity and the cast result is not meaningful.
-                    int bits = (int)(Math.Log(max) / Math.Log(2) + 0.5);
+                    // below; a max of 4095 has 12 and is left unshifted.
+                    int bits = 0;
+                    while ((max >> bits) != 0)
+                        bits++;
                     if (bytesPerPixel > 1)
                     {
                         int rightshift = 0;

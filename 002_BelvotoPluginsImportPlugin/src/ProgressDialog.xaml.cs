@@ -1,11 +1,12 @@
 using System;
+using System.Threading.Tasks;
 using System.Windows;
 
 namespace Belvoto.Plugins.ImportPlugin
 {
     public partial class ProgressDialog : Window
     {
-        private Action<ProgressDialog> _run;
+        private Func<ProgressDialog, Task> _run;
 
         public string Header { get => (string)GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
         public double Value { get => (double)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
@@ -13,7 +14,7 @@ namespace Belvoto.Plugins.ImportPlugin
         public static DependencyProperty HeaderProperty = DependencyProperty.Register(nameof(Header), typeof(string), typeof(ProgressDialog), new PropertyMetadata("Progress"));
         public static DependencyProperty ValueProperty = DependencyProperty.Register(nameof(Value), typeof(double), typeof(ProgressDialog), new PropertyMetadata((double)0d));
 
-        public ProgressDialog(Action<ProgressDialog> run)
+        public ProgressDialog(Func<ProgressDialog, Task> run)
         {
             InitializeComponent();
             DataContext = this;
@@ -27,17 +28,17 @@ namespace Belvoto.Plugins.ImportPlugin
         {
             try
             {
-                var DoRun = new System.Threading.Tasks.Task(() => _run(this));
                 // Runs the job on the thread pool, so the job must reach Value and other
                 // dependency properties through the Dispatcher. An exception from the job surfaces
                 // at this await.
                 await System.Threading.Tasks.Task.Run(() => _run(this));
-                Exception = DoRun.Exception;
             }
             catch (Exception ex)
             {
-                // Failures from the job are shown to the user here.
-                MessageBox.Show(ex.ToString(), "Import plugin Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                // A failed job does not close the window itself: it is closed here and the
+                // failure kept for the owner to throw again.
+                Exception = ex;
+                Close();
             }
         }
     }

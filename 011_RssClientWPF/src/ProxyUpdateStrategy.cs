@@ -68,8 +68,8 @@ namespace RssClientWPF
                 DicomCompressionType oldCompression = image.Compression;
                 // The export is written uncompressed, so the image's own setting is switched only
                 // for the duration of the export and then put back.
-                image.Compression = DicomCompressionType.UncompressedLittleEndian;
-                await image.ExportAsync(tmpFilePath, ImageExportType.EXPORT_BITMAP);
+                image.Compression = DicomCompressionType.Uncompressed;
+                await image.ExportAsync(tmpFilePath, ImageExportType.Dicom);
                 image.Compression = oldCompression;
                 // The queued entry keeps the original compression, which is the image's setting
                 // before the export rather than the uncompressed format the file was written in.
@@ -82,7 +82,7 @@ namespace RssClientWPF
             if (viewset.UID != null)
             {
                 string tmpFilePath = Path.GetTempFileName();
-                await viewset.ExportAsync(tmpFilePath, ImageExportType.EXPORT_BITMAP);
+                await viewset.ExportAsync(tmpFilePath, ImageExportType.Dicom);
                 // Only one view set is kept, so a later export replaces the earlier path.
                 _exportedViewSet = tmpFilePath;
             }

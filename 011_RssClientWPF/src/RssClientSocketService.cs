@@ -574,7 +574,7 @@ namespace RssClientWPF
                                 var version = FileVersionInfo.GetVersionInfo(foundPluginInterface.Assembly.Location).FileVersion;
                                 var currentPluginFileName = pluginFile.ToUpper();
 
-                                var loadedPlugin = _studyPlugins.FirstOrDefault(p => p.UUID == plugin.UUID.ToUpper());
+                                var loadedPlugin = _studyPlugins.FirstOrDefault(p => p.UUID.ToUpper() == plugin.UUID.ToUpper());
                                 if (loadedPlugin == null)
                                 {
                                     _logger.Info("Loaded Study plugin '{0}' v{1}", currentPluginFileName, version);
@@ -704,6 +704,7 @@ namespace RssClientWPF
                 tmpSb.Append("------------------------------------------------\r\n");
                 tmpSb.Append("SetClientRegistry() - Invalid root key:  " + cols[0] + "\r\n");
                 tmpSb.Append("------------------------------------------------\r\n");
+                _logger.Error(tmpSb.ToString());
                 return false;
             }
 
@@ -765,7 +766,7 @@ namespace RssClientWPF
                     }
                     else
                     {
-                        tmpKey.Close();
+                        tmpKey?.Close();
                         StringBuilder tmpSb = new StringBuilder();
                         tmpSb.Append("------------------------------------------------\r\n");
                         tmpSb.Append("SetClientRegistry() - Unknown key type:  " + tmpStrType + "\r\n");
@@ -791,7 +792,6 @@ namespace RssClientWPF
                         tmpKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Melretra Technologies, Inc.\CDR\CDRDI", RegistryKeyPermissionCheck.ReadWriteSubTree);
                         if (tmpKey == null)
                         {
-                            tmpKey.Close();
                             StringBuilder tmpSb = new StringBuilder();
                             tmpSb.Append("------------------------------------------------\r\n");
                             tmpSb.Append("SetClientRegistry() - Unable to create key: HKEY_LOCAL_MACHINE\\\\SOFTWARE\\\\Melretra Technologies, Inc.\\\\CDR\\\\CDRDI\r\n");
@@ -830,7 +830,7 @@ namespace RssClientWPF
         private static bool IsWithinFolder(string folder, string filePath)
         {
             string root = Path.GetFullPath(string.IsNullOrEmpty(folder) ? "." : folder);
-            if (string.IsNullOrEmpty(folder) && !root.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal))
+            if (!root.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal))
                 root += Path.DirectorySeparatorChar;
             string full = Path.GetFullPath(filePath);
             return full.Length > root.Length && full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
@@ -982,12 +982,14 @@ namespace RssClientWPF
                 _logger.Error("ex: " + e.ToString());
             }
 
+            bool tmpWasInitialized = false;
             if (!this._AcquisitionInfo.ContainsKey(moduleToken))
             {
                 _logger.Error(string.Format("_AcquisitionInfo does not contain moduleToken {0}", moduleToken));
             }
             else
             {
+                tmpWasInitialized = this._AcquisitionInfo[moduleToken].AcquisitionControl != null;
                 _logger.Info(string.Format("uninitialize module {0} ({1})", _AcquisitionInfo[moduleToken].ProgramID, moduleToken));
                 this._AcquisitionInfo[moduleToken].AcquisitionControl = null;
             }
@@ -995,7 +997,7 @@ namespace RssClientWPF
             System.GC.Collect();
             _logger.Debug("Released COM object: '" + moduleToken.ToString() + "'");
 
-            if (--this._nbrOfModules == 0)
+            if (tmpWasInitialized && --this._nbrOfModules == 0)
             {
                 _logger.Info("Module reference count == 0, unloading appdomain");
                 CoFreeUnusedLibraries();
@@ -1059,6 +1061,10 @@ namespace RssClientWPF
                     _logger.Error(tmpSb.ToString());
                     return 0;
                 }
+            }
+            else
+            {
+                return 0;
             }
             this._nbrOfModules++;
             return 1;
@@ -1245,7 +1251,7 @@ namespace RssClientWPF
 
                                 if (sysPath != null)
                                 {
-                                    string finalPath = sysPath + tmpCorFile;
+                                    string finalPath = Path.Combine(sysPath, tmpCorFile);
 
                                     try
                                     {
@@ -1447,7 +1453,7 @@ namespace RssClientWPF
                                 _logger.Debug("getimagestatus " + (tmpStatus).ToString());
 
                                 //if it is an acq ctrl, get the sensor ID
-                                ICalibProps tmpCalibProps = (ICalibProps)this._AcquisitionInfo[currentModule].AcquisitionControl;
+                                ICalibProps tmpCalibProps = this._AcquisitionInfo[currentModule].AcquisitionControl as ICalibProps;
                                 if (tmpCalibProps != null)
                                 {
                                     string tmpSensorID = tmpCalibProps.SensorID;
@@ -1611,7 +1617,8 @@ namespace RssClientWPF
 
                         case "run":
                             {
-                                InitializePlugin(currentPlugin);
+                                if (!InitializePlugin(currentPlugin))
+                                    break;
                                 CDRDataFactoryClass tmpDF = new CDRDataFactoryClass();
                                 ICDRViewSet tmpVs = tmpDF.CreateUnassignedViewSet();
 
@@ -1728,7 +1735,8 @@ namespace RssClientWPF
 
                         case "run2":
                             {
-                                InitializePlugin(currentPlugin);
+                                if (!InitializePlugin(currentPlugin))
+                                    break;
 
                                 CDRDataFactoryClass tmpDF = new CDRDataFactoryClass();
                                 ICDRViewSet tmpVs = tmpDF.CreateUnassignedViewSet();
@@ -1827,7 +1835,7 @@ namespace RssClientWPF
                                                 {
                                                     StringBuilder tmpSb = new StringBuilder();
                                                     tmpSb.Append("------------------------------------------------\r\n");
-                                                    tmpSb.Append("OnPluginReceived() - splitLine.Length != 10 (" + e.Connection.ConnectionId + ")\r\n");
+                                                    tmpSb.Append("OnPluginReceived() - splitLine.Length != 12 (" + e.Connection.ConnectionId + ")\r\n");
                                                     tmpSb.Append("------------------------------------------------\r\n");
                                                     _logger.Error(tmpSb.ToString());
                                                 }
@@ -1879,7 +1887,7 @@ namespace RssClientWPF
                                 if (tmpVs.ImportDicom(exportPath))
                                 {
                                     DalviLio.DalviLioFactory.Instance.ClearAllReferences();
-                                    var combConViewset = DalviLio.DalviLioFactory.Instance.WrapOnepixViewSet(tmpVs);
+                                    var combConViewset = DalviLio.DalviLioFactory.Instance.WrapCalmelinViewSet(tmpVs);
                                     var progID = _PluginInfo[currentPlugin].ProgramID;
 
                                     var plugin = _studyPluginNameToPlugin[progID];
@@ -1911,6 +1919,7 @@ namespace RssClientWPF
                                             _progressWindow.Owner = Application.Current.MainWindow;
                                             _progressWindow.ProgressBar.IsIndeterminate = true;
                                             _progressWindow.ProgressBar.Minimum = 0;
+                                            _progressWindow.ProgressBar.Value = 0;
                                             _progressWindow.Show();
                                         });
 
@@ -1921,6 +1930,7 @@ namespace RssClientWPF
                                         {
                                             TMPIMAGEHEADER tmpIH = new()
                                             {
+                                                deleteFile = true,
                                                 vsiNbr = 0,
                                                 fileLength = (uint)new FileInfo(exportedViewSetPath).Length,
                                                 filePath = exportedViewSetPath
@@ -1933,6 +1943,7 @@ namespace RssClientWPF
 
                                             TMPIMAGEHEADER tmpIH = new()
                                             {
+                                                deleteFile = true,
                                                 vsiNbr = 1,
                                                 fileLength = (uint)new FileInfo(se.Path).Length,
                                                 filePath = se.Path,
@@ -1969,7 +1980,7 @@ namespace RssClientWPF
                                     e.Connection.BeginSend(GetByteArray("0"));
                                 }
                             }
-                            break;
+                            return;
 
                         case "go":
                             {
@@ -2036,6 +2047,14 @@ namespace RssClientWPF
                                 else
                                 {
                                     e.Connection.BeginSend(tmpData);
+
+                                    if (tmpLastImage && this._progressWindow.IsVisible)
+                                    {
+                                        Application.Current.Dispatcher.Invoke(() =>
+                                        {
+                                            this._progressWindow.Hide();
+                                        });
+                                    }
                                 }
                             }
                             return;
@@ -2232,11 +2251,15 @@ namespace RssClientWPF
 
             if (_closingConnectionMap.ContainsKey(connection.ConnectionId))
             {
-                _logger.Debug("OnDisconnected(): removed " + (connection).ConnectionId + " " + this._connectionMap[(connection).ConnectionId] + " from closingConnectionMap");
+                _logger.Debug("OnDisconnected(): removed " + (connection).ConnectionId + " " + this._closingConnectionMap[(connection).ConnectionId] + " from closingConnectionMap");
                 this._closingConnectionMap.TryRemove(connection.ConnectionId, out _);
             }
 
-            this._reverseConnectionMap.TryRemove(this._connectionMap[connection.ConnectionId], out _);
+            // A replaced connection has left _connectionMap; the reverse entry is then the new connection's.
+            if (this._connectionMap.TryGetValue(connection.ConnectionId, out var tmpType))
+            {
+                this._reverseConnectionMap.TryRemove(tmpType, out _);
+            }
 
             if (this._progressWindow.IsVisible)
             {
@@ -2264,7 +2287,8 @@ namespace RssClientWPF
 
         public override void OnDisconnected(ConnectionEventArgs e)
         {
-            _logger.Debug("OnDisconnected(): " + (e.Connection).ConnectionId + " " + this._connectionMap[(e.Connection).ConnectionId]);
+            this._connectionMap.TryGetValue(e.Connection.ConnectionId, out var tmpType);
+            _logger.Debug("OnDisconnected(): " + (e.Connection).ConnectionId + " " + tmpType);
             OnDisconnectedEx(e.Connection);
         }
 

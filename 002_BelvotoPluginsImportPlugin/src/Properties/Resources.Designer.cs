@@ -175,11 +175,11 @@ namespace Belvoto.Plugins.ImportPlugin.Properties {
         
         /// <summary>
         ///   Looks up a localized icon similar to (Icon).
+        ///   The icon file is kept as a stream resource, so the .resx builds without serialized objects.
         /// </summary>
         public static System.Drawing.Icon Icon1 {
             get {
-                object obj = ResourceManager.GetObject("Icon1", resourceCulture);
-                return ((System.Drawing.Icon)(obj));
+                return new System.Drawing.Icon(ResourceManager.GetStream("Icon1", resourceCulture));
             }
         }
         

@@ -2,11 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using CalmelinCore.Imaging;
 using DalviLio.Exceptions;
-using DalviLio.CDRData;
-using Dicom.Imaging.Render;
-using DalviLio.Prism;
 using System.Windows.Media;
 using System.Windows;
 
@@ -501,7 +497,7 @@ namespace DalviLio
             // Subtracts the caption strip. For example, a view rect height of 300 with a caption
             // of 20 gives 280.
             get { return _viewSetItem.ViewRectHeight - _viewSetItem.CaptionHeight; }
-            set { throw new NotImplementedException("set_Width not implemented for ICDRViewSet"); }
+            set { throw new NotImplementedException("set_Height not implemented for ICDRViewSet"); }
         }
 
         public double XPos
@@ -543,8 +539,8 @@ namespace DalviLio
 
         public List<ToothInfo> Teeth
         {
-            get { throw new NotImplementedException("set_Teeth not implemented for ICDRViewSet"); }
-            set { throw new NotImplementedException("get_Teeth not implemented for ICDRViewSet"); }
+            get { throw new NotImplementedException("get_Teeth not implemented for ICDRViewSet"); }
+            set { throw new NotImplementedException("set_Teeth not implemented for ICDRViewSet"); }
         }
 
         public void AddImage(string imageUID, string seriesUID)

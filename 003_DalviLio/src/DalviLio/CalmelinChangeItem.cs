@@ -1,4 +1,3 @@
-using DalviLio.CDRData;
 using System;
 
 namespace DalviLio

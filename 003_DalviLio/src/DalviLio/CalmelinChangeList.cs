@@ -1,5 +1,3 @@
-using CalmelinCore.Logging;
-using DalviLio.CDRData;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -114,9 +114,7 @@ namespace DalviLio
 
     public async Task DeleteAsync(bool recurse, bool purge)
     {
-      // The recurse argument is not passed on; purge is passed in the second position and false in
-      // the third.
-      await DalviLioFactory.Instance.UpdateStrategy.DeleteAsync(this, purge, false);
+      await DalviLioFactory.Instance.UpdateStrategy.DeleteAsync(this, recurse, purge);
     }
 
     /// <summary>
@@ -234,8 +232,7 @@ namespace DalviLio
 
               // The loop always reads slot 0, because each unmount shifts the next image into that
               // slot. An empty UID, a failed lookup or an image whose data does not load ends the
-              // loop; if LoadImageData fails, nothing is unmounted and the same image is tried
-              // again.
+              // loop, leaving the rest of the slot's images in the source.
               while (vsi.ImageCount > 0)
               {
                 // Moving bottom to top because GetImageUID(0) changes as we unmount
@@ -260,7 +257,7 @@ namespace DalviLio
                   {
                     // create a copy of the series
                     targetSeries = targetStudy.CreateSeries() as GartaNo.ICalmelinSeries;
-                    targetSeries.CopyFrom(sourceImage as GartaNo.ICDRSeries);
+                    targetSeries.CopyFrom(sourceImage.GetSeries());
                     targetSeries.UID = "";
                     targetSeries.AddNew();
                   }
@@ -276,9 +273,8 @@ namespace DalviLio
                     targetViewSet = ovs.CreateCalmelinViewSet();
                     targetViewSet.CopyFrom(viewset);
                     targetViewSet.UID = "";
-                    // Each removal shortens the list while j keeps increasing, so the loop may
-                    // skip some UIDs instead of clearing them all.
-                    for (int j=0; j<targetViewSet.SeriesCount; j++)
+                    // Removed from the end, so each removal leaves the indexes still to visit in place.
+                    for (int j=targetViewSet.SeriesCount - 1; j>=0; j--)
                       targetViewSet.RemoveSeriesUID(targetViewSet.GetSeriesUID((short)j));
                     foreach (GartaNo.ICalmelinViewSetItem x in targetViewSet)
                     {
@@ -308,6 +304,8 @@ namespace DalviLio
                   var sourceImageDB = sourceImage as CDRDATADBLib.ICDRImageDB;
                   (sourceImageDB as ICDRImageDB)?.Delete(true);
                 }
+                else
+                  break;
               }
             }
 
@@ -324,7 +322,7 @@ namespace DalviLio
               targetViewSet = ovs.CreateCalmelinViewSet();
               targetViewSet.CopyFrom(viewset);
               targetViewSet.UID = "";
-              for (int j = 0; j < targetViewSet.SeriesCount; j++)
+              for (int j = targetViewSet.SeriesCount - 1; j >= 0; j--)
                 targetViewSet.RemoveSeriesUID(targetViewSet.GetSeriesUID((short)j));
             }
 
@@ -355,7 +353,7 @@ namespace DalviLio
                 {
                   // create a copy of the series
                   targetSeries = targetStudy.CreateSeries() as GartaNo.ICalmelinSeries;
-                  targetSeries.CopyFrom(img as GartaNo.ICDRSeries);
+                  targetSeries.CopyFrom(img.GetSeries());
                   targetSeries.UID = "";
                   targetSeries.AddNew();
                   // This path is reached only when no mounted image was moved, so the series is

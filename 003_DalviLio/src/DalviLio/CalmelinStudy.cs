@@ -151,10 +151,10 @@ namespace DalviLio
 
       for (int i = 1; i <= cFound; i++)
       {
-        GartaNo.ICDRImage img = q.GetData(i);
+        CDRDATALib.ICDRImage img = q.GetData(i);
         if (img != null && img.LoadImageData())
         {
-          GartaNo.ICDRPatient patient = img.GetSeries().GetStudy().GetPatient();
+          CDRDATALib.ICDRPatient patient = img.GetSeries().GetStudy().GetPatient();
 
           if (patient != null)
             patient.CopyFrom((dynamic)targetPatient.GetLegacyObject());

@@ -163,9 +163,9 @@ namespace DalviLio
     {
       calmelinViewSetItem.ViewSet = this;
       _viewSetItems.Add(calmelinViewSetItem);
-      // Only items created by CalmelinViewSetItem can be added; any other ICalmelinViewSetItem
+      // Only items created by OnepixViewSetItem can be added; any other ICalmelinViewSetItem
       // makes the cast throw.
-      _calmelinVS.Add((GartaNo.CalmelinViewSetItem)((CalmelinViewSetItem)calmelinViewSetItem)._viewSetItem);
+      _calmelinVS.Add((GartaNo.CalmelinViewSetItem)((OnepixViewSetItem)calmelinViewSetItem)._viewSetItem);
     }
 
     public void Remove(ICalmelinViewSetItem calmelinViewSetItem)
@@ -173,7 +173,7 @@ namespace DalviLio
       _viewSetItems.Remove(calmelinViewSetItem);
       if (_calmelinVS != null)
       {
-        var item = ((CalmelinViewSetItem)calmelinViewSetItem)._viewSetItem;
+        var item = ((OnepixViewSetItem)calmelinViewSetItem)._viewSetItem;
 
         var cnt = _calmelinVS.Count;
         var nidx = -1;
@@ -267,9 +267,7 @@ namespace DalviLio
 
     public async Task DeleteAsync(bool recurse = false, bool purge = false)
     {
-      // The arguments are passed in the order purge, then recurse, which is the reverse of the
-      // study's call.
-      await DalviLioFactory.Instance.UpdateStrategy.DeleteAsync(this, purge, recurse);
+      await DalviLioFactory.Instance.UpdateStrategy.DeleteAsync(this, recurse, purge);
     }
   }
 }

@@ -84,26 +84,26 @@ namespace DalviLio
 			return obj;
 		}
 
-		public IOnepixQuery CreateOnepixQuery(Dicom.DicomDataset ds)
+		public ICalmelinQuery CreateOnepixQuery(Dicom.DicomDataset ds)
 		{
-			return OnepixQueryFactory.Instance.CreateQuery(ds);
+			return CalmelinQueryFactory.Instance.CreateQuery(ds);
 		}
 
-		public IOnepixPatient CreateOnepixPatient()
+		public ICalmelinPatient CreateCalmelinPatient()
 		{
 			var newCdrPatient = (CDRDATALib.ICDRPatient)((GartaNo.DalviLioFactory)new GartaNo.DalviLioFactory()).CreatePatient();
 				return new OnepixPatient(newCdrPatient);
 		}
-		public IOnepixPatient WrapCDRPatient(CDRDATALib.ICDRPatient cdrPatient, bool replaceCachedObject = false)
+		public ICalmelinPatient WrapCDRPatient(CDRDATALib.ICDRPatient cdrPatient, bool replaceCachedObject = false)
 		{
 			// A cached wrapper is returned as-is unless replaceCachedObject is true. The "as" cast
 			// yields null when the UID is cached under a wrapper of another type.
 			IDalviLioObject obj = GetReference(cdrPatient.UID);
 			if (obj != null && !replaceCachedObject)
 			{
-				return obj as IOnepixPatient;
+				return obj as ICalmelinPatient;
 			}
-			IOnepixPatient onepixPatient = new OnepixPatient(cdrPatient);
+			ICalmelinPatient onepixPatient = new OnepixPatient(cdrPatient);
 			// An empty UID is never cached, so each call with it returns a new wrapper rather than
 			// a shared one.
 			if (!"".Equals(cdrPatient.UID))
@@ -113,23 +113,23 @@ namespace DalviLio
 			return onepixPatient;
 		}
 
-		IOnepixStudy IDalviLioFactoryInternal.CreateOnepixStudy(IOnepixPatient patient)
+		ICalmelinStudy IDalviLioFactoryInternal.CreateCalmelinStudy(ICalmelinPatient patient)
 		{
 			var cdrStudy = ((OnepixPatient)patient)._cdrPatient.CreateStudy();
 			// The date is local time from DateTime.Now. New studies are not cached until they are
 			// wrapped by UID.
 			cdrStudy.Date = DateTime.Now;
-			return new OnepixStudy(cdrStudy) { Patient = patient };
+			return new CalmelinStudy(cdrStudy) { Patient = patient };
 		}
 
-		public IOnepixStudy WrapCDRStudy(CDRDATALib.ICDRStudy cdrStudy, bool replaceCachedObject = false)
+		public ICalmelinStudy WrapCDRStudy(CDRDATALib.ICDRStudy cdrStudy, bool replaceCachedObject = false)
 		{
 			IDalviLioObject obj = GetReference(cdrStudy.UID);
 			if (obj != null && !replaceCachedObject)
 			{
-				return obj as IOnepixStudy;
+				return obj as ICalmelinStudy;
 			}
-			IOnepixStudy onepixStudy = new OnepixStudy(cdrStudy);
+			ICalmelinStudy onepixStudy = new CalmelinStudy(cdrStudy);
 			if (!"".Equals(cdrStudy.UID))
 			{
 				UpdateReference(cdrStudy.UID, onepixStudy);
@@ -137,21 +137,21 @@ namespace DalviLio
 			return onepixStudy;
 
 		}
-		IOnepixSeries IDalviLioFactoryInternal.CreateOnepixSeries(IOnepixStudy study)
+		ICalmelinSeries IDalviLioFactoryInternal.CreateCalmelinSeries(ICalmelinStudy study)
 		{
-			var cdrSeries = ((OnepixStudy)study)._cdrStudy.CreateSeries();
+			var cdrSeries = ((CalmelinStudy)study)._cdrStudy.CreateSeries();
 			cdrSeries.Date = DateTime.Now;
-			return new OnepixSeries(cdrSeries) { Study = study };
+			return new CalmelinSeries(cdrSeries) { Study = study };
 		}
 
-		public IOnepixSeries WrapCDRSeries(CDRDATALib.ICDRSeries cdrSeries, bool replaceCachedObject = false)
+		public ICalmelinSeries WrapCDRSeries(CDRDATALib.ICDRSeries cdrSeries, bool replaceCachedObject = false)
 		{
 			IDalviLioObject obj = GetReference(cdrSeries.UID);
 			if (obj != null && !replaceCachedObject)
 			{
-				return obj as IOnepixSeries;
+				return obj as ICalmelinSeries;
 			}
-			IOnepixSeries onepixSeries = new OnepixSeries(cdrSeries);
+			ICalmelinSeries onepixSeries = new CalmelinSeries(cdrSeries);
 			if (!"".Equals(cdrSeries.UID))
 			{
 				UpdateReference(cdrSeries.UID, onepixSeries);
@@ -160,36 +160,36 @@ namespace DalviLio
 
 		}
 
-		IOnepixImage IDalviLioFactoryInternal.CreateOnepixImage(IOnepixSeries series)
+		ICalmelinImage IDalviLioFactoryInternal.CreateCalmelinImage(ICalmelinSeries series)
 		{
 			// Image wrappers are always new and never cached, even in WrapCDRImage.
-			return new OnepixImage(((OnepixSeries)series)._cdrSeries.CreateImage());
+			return new OnepixImage(((CalmelinSeries)series)._cdrSeries.CreateImage());
 		}
-		public IOnepixImage WrapCDRImage(CDRDATALib.ICDRImage cdrImage, bool replaceCachedObject = false)
+		public ICalmelinImage WrapCDRImage(CDRDATALib.ICDRImage cdrImage, bool replaceCachedObject = false)
 		{
 			return new OnepixImage(cdrImage);
 		}
 
-		public IOnepixViewSet CreateOnepixViewSet()
+		public ICalmelinViewSet CreateCalmelinViewSet()
         {
 			// A view set made here belongs to no study. Only its series gets a creation date.
 			var vs = ((GartaNo.DalviLioFactory)new GartaNo.DalviLioFactory()).CreateUnassignedViewSet();
 
-			IOnepixViewSet retVal = new OnepixViewSet(vs);
+			ICalmelinViewSet retVal = new CalmelinViewSet(vs);
 			vs.GetSeries().Date = DateTime.Now;
 			return retVal;
         }
 
-		public IOnepixViewSet WrapCDRViewSet(CDRDATALib.ICDRViewSet cdrViewSet, bool replaceCachedObject = false)
+		public ICalmelinViewSet WrapCDRViewSet(CDRDATALib.ICDRViewSet cdrViewSet, bool replaceCachedObject = false)
 		{
 			IDalviLioObject obj = GetReference(cdrViewSet.UID);
 			if (obj != null && !replaceCachedObject)
 			{
-				return (obj as IOnepixViewSet);
+				return (obj as ICalmelinViewSet);
             }
-			// This wraps as CDRViewSet, while WrapOnepixViewSet wraps as OnepixViewSet. Both share
+			// This wraps as CDRViewSet, while WrapCalmelinViewSet wraps as CalmelinViewSet. Both share
 			// the one cache keyed by UID.
-			IOnepixViewSet retVal = new CDRViewSet(cdrViewSet);
+			ICalmelinViewSet retVal = new CDRViewSet(cdrViewSet);
 			// Unlike the patient, study and series wrappers, an empty view set UID throws instead
 			// of returning an uncached wrapper.
 			if (!"".Equals(cdrViewSet.UID))
@@ -202,34 +202,33 @@ namespace DalviLio
             }
             return retVal;
 		}
-        IOnepixViewSet IDalviLioFactoryInternal.CreateOnepixViewSet(IOnepixStudy study)
+        ICalmelinViewSet IDalviLioFactoryInternal.CreateCalmelinViewSet(ICalmelinStudy study)
         {            
-            IOnepixViewSet retVal;
+            ICalmelinViewSet retVal;
             var factory = (GartaNo.DalviLioFactory)new GartaNo.DalviLioFactory();
-            var cdrStudy = (GartaNo.ICDRStudy)((OnepixStudy)study)._cdrStudy;
-            // The study is passed by ref as the GartaNo interface, so it is cast from the
-            // CDRDATALib study first.
+            var cdrStudy = (CDRDATALib.ICDRStudy)((CalmelinStudy)study)._cdrStudy;
+            // The study is passed by ref, so it is held in a local first.
             var vs = factory.CreateViewSet(ref cdrStudy);
 
 			// The view set and its series both get the local creation time; they are set
 			// separately, so the two values can differ slightly.
 			vs.GetSeries().Date = DateTime.Now;
 			vs.Date = DateTime.Now;
-			retVal = new OnepixViewSet(vs);
+			retVal = new CalmelinViewSet(vs);
             // The series wrapper is built directly and linked back to the study; it is not put in
             // the cache.
-            retVal.Series = new OnepixSeries((CDRDATALib.ICDRSeries)vs.GetSeries());
-			((OnepixSeries)retVal.Series).Study = study;
+            retVal.Series = new CalmelinSeries((CDRDATALib.ICDRSeries)vs.GetSeries());
+			((CalmelinSeries)retVal.Series).Study = study;
             return retVal;
         }
-        public IOnepixViewSet WrapOnepixViewSet(GartaNo.IOnepixViewSet onepixViewSet, bool replaceCachedObject = false)
+        public ICalmelinViewSet WrapCalmelinViewSet(GartaNo.ICalmelinViewSet onepixViewSet, bool replaceCachedObject = false)
         {
             IDalviLioObject obj = GetReference(onepixViewSet.UID);
             if (obj != null && !replaceCachedObject)
             {
-                return obj as IOnepixViewSet;
+                return obj as ICalmelinViewSet;
 			}
-			IOnepixViewSet retVal = new OnepixViewSet(onepixViewSet);
+			ICalmelinViewSet retVal = new CalmelinViewSet(onepixViewSet);
 			if (!"".Equals(onepixViewSet.UID))
 			{
                 UpdateReference(onepixViewSet.UID, retVal);
@@ -241,44 +240,44 @@ namespace DalviLio
 			return retVal;
 		}
 
-		public IOnepixViewSetItem CreateOnepixViewSetItem()
+		public ICalmelinViewSetItem CreateCalmelinViewSetItem()
 		{
 			return new OnepixViewSetItem((GartaNo.OnepixViewSetItem)new GartaNo.OnepixViewSetItem());
 		}
 
-		public IOnepixViewSetItem WrapOnepixViewSetItem(GartaNo.IOnepixViewSetItem onepixViewSetItem, bool replaceCachedObject = false)
+		public ICalmelinViewSetItem WrapCalmelinViewSetItem(GartaNo.ICalmelinViewSetItem onepixViewSetItem, bool replaceCachedObject = false)
 		{
             return new OnepixViewSetItem(onepixViewSetItem);
         }
 
-		public IOnepixViewSetItem WrapCDRViewSetItem(CDRDATALib.ICDRViewSetItem onepixViewSetItem, bool replaceCachedObject = false)
+		public ICalmelinViewSetItem WrapCDRViewSetItem(CDRDATALib.ICDRViewSetItem onepixViewSetItem, bool replaceCachedObject = false)
         {
             return new CDRViewSetItem(onepixViewSetItem);
         }
 
-        public IOnepixChangeList CreateOnepixChangeList(Object cdrChangeList)
+        public ICalmelinChangeList CreateOnepixChangeList(Object cdrChangeList)
 		{
-			// The dynamic cast picks the OnepixChangeList constructor from the runtime type of the
+			// The dynamic cast picks the CalmelinChangeList constructor from the runtime type of the
 			// argument. If no constructor fits, the call fails at run time, not at compile time.
-			return new OnepixChangeList((dynamic)cdrChangeList);
+			return new CalmelinChangeList((dynamic)cdrChangeList);
 		}
 
-		public IOnepixChangeItem CreateOnepixChangeItem()
+		public ICalmelinChangeItem CreateCalmelinChangeItem()
         {
-            return new OnepixChangeItem((CDRDATALib.CDRChangeItem)new CDRDATALib.CDRChangeItem());
+            return new CalmelinChangeItem((CDRDATALib.CDRChangeItem)new CDRDATALib.CDRChangeItem());
         }
 		
-		public IOnepixChangeItem CreateOnepixChangeItem(CDRDATALib.ICDRChangeItem cdrChangeItem)
+		public ICalmelinChangeItem CreateCalmelinChangeItem(CDRDATALib.ICDRChangeItem cdrChangeItem)
 		{
-			return new OnepixChangeItem(cdrChangeItem);
+			return new CalmelinChangeItem(cdrChangeItem);
 		}
 
-        public IOnepixNoteList CreateOnepixNoteList(CDRDATALib.ICDRNoteList cdrNoteList)
+        public ICalmelinNoteList CreateOnepixNoteList(CDRDATALib.ICDRNoteList cdrNoteList)
         {
             return new OnepixNoteList(cdrNoteList);
         }
 
-        public IOnepixNoteItem CreateOnepixNoteItem(CDRDATALib.ICDRNoteItem cdrNoteItem)
+        public ICalmelinNoteItem CreateOnepixNoteItem(CDRDATALib.ICDRNoteItem cdrNoteItem)
         {
             return new OnepixNoteItem(cdrNoteItem);
         }

@@ -5,6 +5,6 @@ namespace DalviLio {
   /// Exposes the wrapped component-store object for code that still needs the legacy API.
   /// </summary>
   public interface ICDRLegacy {
-    Object GetLegacyObject();
+    dynamic GetLegacyObject();
   }
 }

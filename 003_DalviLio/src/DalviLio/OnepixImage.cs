@@ -1,5 +1,4 @@
 using Dicom;
-using Dicom.Imaging;
 using DalviLio.Exceptions;
 using System;
 using System.Runtime.InteropServices;
@@ -14,7 +13,7 @@ namespace DalviLio
 	/// Wraps a legacy COM image object; every property reads and writes it directly, so nothing is
 	/// cached here except the series wrapper.
 	/// </summary>
-	internal class OnepixImage : IOnepixImage
+	internal class OnepixImage : ICalmelinImage
 	{
 		private CDRDATALib.ICDRImage _cdrImage = null;
 
@@ -40,8 +39,8 @@ namespace DalviLio
 
 		public int Width { get => _cdrImage.Width; set { } }
 
-		private IOnepixSeries _series = null;
-		public IOnepixSeries Series
+		private ICalmelinSeries _series = null;
+		public ICalmelinSeries Series
 		{
 			get 
 			{
@@ -103,9 +102,9 @@ namespace DalviLio
 			} 
 		}
 
-		public IOnepixChangeList ChangeList => DalviLioFactory.Instance.CreateOnepixChangeList(_cdrImage.GetChangeList());
+		public ICalmelinChangeList ChangeList => DalviLioFactory.Instance.CreateOnepixChangeList(_cdrImage.GetChangeList());
 
-		public IOnepixNoteList NoteList => DalviLioFactory.Instance.CreateOnepixNoteList(_cdrImage.GetNoteList());
+		public ICalmelinNoteList NoteList => DalviLioFactory.Instance.CreateOnepixNoteList(_cdrImage.GetNoteList());
 
 		public Dicom.DicomDataset Dataset 
 		{
@@ -119,7 +118,7 @@ namespace DalviLio
 				}
 				catch (Exception e)
 				{
-					throw new OnepixImageLoadException("Could not load dataset.", e);
+					throw new CalmelinImageLoadException("Could not load dataset.", e);
 				}
 			}
 			set
@@ -137,7 +136,7 @@ namespace DalviLio
 				}
 				catch (Exception e)
 				{
-					throw new OnepixImageUpdateException("Could not save dataset.", e);
+					throw new CalmelinImageUpdateException("Could not save dataset.", e);
 				}
 			}
 		}
@@ -233,7 +232,7 @@ namespace DalviLio
 		/// </summary>
 		public async Task ExportAsync(string path, ImageExportType type)
 		{
-			OnepixImageExportException ope = null;
+			CalmelinImageExportException ope = null;
 			await Task.Run(() =>
 			{
 				var module = NativeMethods.LoadLibrary(@"lib\imageio.dll");
@@ -251,7 +250,7 @@ namespace DalviLio
 								// failure still aborts a DICOM export.
 								if (_cdrImage.ExportDicomImage(path) == false)
 								{
-									ope = new OnepixImageExportException($"Unable to export DICOM file '{path}'");
+									ope = new CalmelinImageExportException($"Unable to export DICOM file '{path}'");
 								}
 								break;
 							case ImageExportType.Jpeg:
@@ -260,45 +259,45 @@ namespace DalviLio
 								// reported as the error code.
 								if(err != 0)
 								{
-									ope = new OnepixImageExportException($"Unable to export Jpeg file '{path}' (error:{err})");
+									ope = new CalmelinImageExportException($"Unable to export Jpeg file '{path}' (error:{err})");
 								}
 								break;
 							case ImageExportType.TiffFlat:
 								err = do_export_file(path, _cdrImage, LEAD_COMPRESSION_TYPE.LT_TIFF_FLAT);
 								if (err != 0)
 								{
-									ope = new OnepixImageExportException($"Unable to export Tiff Flat file '{path}' (error:{err})");
+									ope = new CalmelinImageExportException($"Unable to export Tiff Flat file '{path}' (error:{err})");
 								}
 								break;
 							case ImageExportType.TiffRLE:
 								err = do_export_file(path, _cdrImage, LEAD_COMPRESSION_TYPE.LT_TIFF_RLE);
 								if (err != 0)
 								{
-									ope = new OnepixImageExportException($"Unable to export Tiff RLE file '{path}' (error:{err})");
+									ope = new CalmelinImageExportException($"Unable to export Tiff RLE file '{path}' (error:{err})");
 								}
 								break;
 							case ImageExportType.TiffLZW:
 								err = do_export_file(path, _cdrImage, LEAD_COMPRESSION_TYPE.LT_TIFF_LZW);
 								if (err != 0)
 								{
-									ope = new OnepixImageExportException($"Unable to export Tiff file '{path}' (error:{err})");
+									ope = new CalmelinImageExportException($"Unable to export Tiff file '{path}' (error:{err})");
 								}
 								break;
 							case ImageExportType.Bmp:
 								err = do_export_file(path, _cdrImage, LEAD_COMPRESSION_TYPE.LT_BMP);
 								if (err != 0)
 								{
-									ope = new OnepixImageExportException($"Unable to export Bmp file '{path}' (error:{err})");
+									ope = new CalmelinImageExportException($"Unable to export Bmp file '{path}' (error:{err})");
 								}
 								break;
 							default:
-								ope = new OnepixImageExportException($"Unknown export type: '{type}'");
+								ope = new CalmelinImageExportException($"Unknown export type: '{type}'");
 								break;
 						}
 					}
 					else
                     {
-						ope = new OnepixImageExportException($"Cannot find function 'do_export_file' in 'imageio.dll'");
+						ope = new CalmelinImageExportException($"Cannot find function 'do_export_file' in 'imageio.dll'");
                     }
 					// Freed only after the delegate has finished being used; freeing earlier would
 					// leave it pointing into unloaded code.
@@ -306,7 +305,7 @@ namespace DalviLio
 				}
 				else
 				{
-					ope = new OnepixImageExportException($"Unable to load 'imageio.dll' ({Marshal.GetLastWin32Error()})");
+					ope = new CalmelinImageExportException($"Unable to load 'imageio.dll' ({Marshal.GetLastWin32Error()})");
 				}
 			});
 			if (ope != null)
@@ -322,14 +321,14 @@ namespace DalviLio
 				{
 					if (this._cdrImage.LoadImageData() == false)
 					{
-						throw new OnepixImageLoadException($"LoadImageData() failed for image with UID: '{_cdrImage.UID}'");
+						throw new CalmelinImageLoadException($"LoadImageData() failed for image with UID: '{_cdrImage.UID}'");
 					}
 				}
 				catch (Exception e)
 				{
 					// This catch also wraps the exception thrown just above, so a false return is
 					// reported with its message appended.
-					throw new OnepixImageLoadException($"LoadImageData() failed for image with UID: '{_cdrImage.UID}', {e.Message}");
+					throw new CalmelinImageLoadException($"LoadImageData() failed for image with UID: '{_cdrImage.UID}', {e.Message}");
 				}
 			});
 		}
@@ -430,7 +429,7 @@ namespace DalviLio
 					}
 					else
 					{
-						callback(null, null, false, new OnepixImageLoadException($"Thumbnail loading failed"));
+						callback(null, null, false, new CalmelinImageLoadException($"Thumbnail loading failed"));
 						return;
 					}
 					// Frozen so the bitmaps can be handed to another thread, such as the UI
@@ -449,18 +448,18 @@ namespace DalviLio
 				{
 					if (!image3.LoadImageData())
 					{
-						throw new OnepixImageLoadException("LoadImageData() failed");
+						throw new CalmelinImageLoadException("LoadImageData() failed");
 					}
 				}
 				catch (Exception e)
 				{
-					throw new OnepixImageLoadException($"LoadImageData() failed for image with UID: '{image3.UID}', {e.Message}");
+					throw new CalmelinImageLoadException($"LoadImageData() failed for image with UID: '{image3.UID}', {e.Message}");
 				}
 			}
 
 			if (image3.ImageSize <= 0)
 			{
-				throw new OnepixImageLoadException($"Imagesize == 0 for '{image3.ImageFileName}'");
+				throw new CalmelinImageLoadException($"Imagesize == 0 for '{image3.ImageFileName}'");
 			}
 
 			var changelist = _cdrImage.GetChangeList();
@@ -471,13 +470,13 @@ namespace DalviLio
 			{
 				_imageProcessor.ProcessImage(copy, true);
 			}
-			else if (type == ImageDisplayType.Raw)
+			else if (type == ImageDisplayType.Original)
 			{
 				_imageProcessor.ProcessImage(copy, false);
 			}
 			else
 			{
-				throw new OnepixImageLoadException($"Unknown ImageDisplayType: {type}");
+				throw new CalmelinImageLoadException($"Unknown ImageDisplayType: {type}");
 			}
 			int numPixels = 0;
 			short dataSize = 0;
@@ -499,7 +498,7 @@ namespace DalviLio
 					break;
 				default:
 					format = PixelFormats.Default;
-					callback(null, null, false, new OnepixImageLoadException($"Unknown image depth: {copy.Depth}"));
+					callback(null, null, false, new CalmelinImageLoadException($"Unknown image depth: {copy.Depth}"));
 					return;
 			}
 			byte[] imagedata = copy.GetPixelsSingleDim(out numPixels, out dataSize);
@@ -516,6 +515,11 @@ namespace DalviLio
 
 				orig = BitmapSource.Create(width, height, horizontalResolution, verticalResolution, format, null, imagedata, stride);
 				img = RescaleBitmapSource(orig, scaleToMaxWidth, scaleToMaxHeight, scalingMode);
+			}
+			else
+			{
+				callback(null, null, false, new CalmelinImageLoadException($"No pixel data for '{image3.ImageFileName}'"));
+				return;
 			}
 			orig.Freeze();
 			img.Freeze();

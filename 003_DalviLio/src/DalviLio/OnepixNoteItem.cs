@@ -7,7 +7,7 @@ namespace DalviLio
 	/// Thin wrapper whose properties read and write the COM note directly, so changes take effect
 	/// on the shared legacy object.
 	/// </summary>
-	public class OnepixNoteItem : IOnepixNoteItem
+	public class OnepixNoteItem : ICalmelinNoteItem
 	{
 		private ICDRNoteItem _cdrNoteItem = null;
 

@@ -5,7 +5,7 @@ using CDRDATALib;
 
 namespace DalviLio
 {
-	public class OnepixNoteList : IOnepixNoteList
+	public class OnepixNoteList : ICalmelinNoteList
 	{
 		private ICDRNoteList _cdrNoteList = null;
 
@@ -13,7 +13,7 @@ namespace DalviLio
 		/// Only items whose legacy object is the concrete COM note item can be stored; other
 		/// implementations are rejected.
 		/// </summary>
-		private CDRNoteItem GetCDRNoteItem(IOnepixNoteItem onepixNoteItem)
+		private CDRNoteItem GetCDRNoteItem(ICalmelinNoteItem onepixNoteItem)
 		{
 			CDRNoteItem cdrNoteItem = onepixNoteItem.GetLegacyObject() as CDRNoteItem;
 			if (cdrNoteItem == null)
@@ -26,7 +26,7 @@ namespace DalviLio
 			}
 		}
 
-		public IOnepixNoteItem this[int index] 
+		public ICalmelinNoteItem this[int index] 
 		{ 
 			get
 			{
@@ -54,7 +54,7 @@ namespace DalviLio
 			} 
 		}
 
-		public void Add(IOnepixNoteItem item)
+		public void Add(ICalmelinNoteItem item)
 		{
 			_cdrNoteList.Add(GetCDRNoteItem(item));
 		}
@@ -64,7 +64,7 @@ namespace DalviLio
 			_cdrNoteList.Clear();
 		}
 
-		public bool Contains(IOnepixNoteItem item)
+		public bool Contains(ICalmelinNoteItem item)
 		{
 			foreach( var cdrNoteItem in _cdrNoteList)
 			{
@@ -78,7 +78,7 @@ namespace DalviLio
 			return false;
 		}
 
-		public void CopyTo(IOnepixNoteItem[] array, int arrayIndex)
+		public void CopyTo(ICalmelinNoteItem[] array, int arrayIndex)
 		{
 			throw new NotSupportedException();
 		}
@@ -86,9 +86,9 @@ namespace DalviLio
 		/// <summary>
 		/// Takes a snapshot: notes added or removed during enumeration are not reflected.
 		/// </summary>
-		public IEnumerator<IOnepixNoteItem> GetEnumerator()
+		public IEnumerator<ICalmelinNoteItem> GetEnumerator()
 		{
-			List<IOnepixNoteItem> list = new List<IOnepixNoteItem>();
+			List<ICalmelinNoteItem> list = new List<ICalmelinNoteItem>();
 			foreach (CDRNoteItem cdrNoteItem in _cdrNoteList)
 			{
 				list.Add(DalviLioFactory.Instance.CreateOnepixNoteItem(cdrNoteItem));
@@ -96,7 +96,7 @@ namespace DalviLio
 			return list.GetEnumerator();
 		}
 
-		public int IndexOf(IOnepixNoteItem item)
+		public int IndexOf(ICalmelinNoteItem item)
 		{
 			for (int i = 0; i < _cdrNoteList.Count; i++)
 			{
@@ -108,12 +108,12 @@ namespace DalviLio
 			return -1;
 		}
 
-		public void Insert(int index, IOnepixNoteItem item)
+		public void Insert(int index, ICalmelinNoteItem item)
 		{
 			throw new NotSupportedException();
 		}
 
-		public bool Remove(IOnepixNoteItem item)
+		public bool Remove(ICalmelinNoteItem item)
 		{
 			int index = IndexOf(item);
 			if(index >= 0)

@@ -3,10 +3,10 @@ using System.Threading.Tasks;
 
 namespace DalviLio
 {
-	internal class OnepixPatient : IOnepixPatient
+	internal class OnepixPatient : ICalmelinPatient
 	{
 		internal CDRDATALib.ICDRPatient _cdrPatient = null;
-		private IOnepixStudy _studyItem = null;
+		private ICalmelinStudy _studyItem = null;
 		private string _name = null;
 		private string _uniqueID = string.Empty;
 
@@ -95,10 +95,10 @@ namespace DalviLio
 			}
 		}
 
-		public IOnepixStudy CreateStudy()
+		public ICalmelinStudy CreateStudy()
 		{
 			// Only the last created study is kept; creating another replaces the reference.
-			_studyItem = ((IDalviLioFactoryInternal)DalviLioFactory.Instance).CreateOnepixStudy(this);
+			_studyItem = ((IDalviLioFactoryInternal)DalviLioFactory.Instance).CreateCalmelinStudy(this);
 			return _studyItem;
 		}
 
@@ -125,9 +125,7 @@ namespace DalviLio
 
 		public async Task DeleteAsync(bool recurse, bool purge)
 		{
-			// Note the argument order here: purge is passed before recurse, unlike this method's
-			// own parameter order.
-			await DalviLioFactory.Instance.UpdateStrategy.DeleteAsync(this, purge, recurse);
+			await DalviLioFactory.Instance.UpdateStrategy.DeleteAsync(this, recurse, purge);
 		}
 	}
 }

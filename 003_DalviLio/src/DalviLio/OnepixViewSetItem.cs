@@ -7,17 +7,17 @@ namespace DalviLio
     /// <summary>
     /// A class for handling onepix's viewsetitems
     /// </summary>
-    class OnepixViewSetItem : IOnepixViewSetItem
+    class OnepixViewSetItem : ICalmelinViewSetItem
     {
         /// <summary>
         /// The viewset this item is linked to
         /// </summary>
-        private IOnepixViewSet _viewSet = null;
+        private ICalmelinViewSet _viewSet = null;
 
         /// <summary>
         /// The onepix viewset item this wrapper wraps
         /// </summary>
-        internal GartaNo.IOnepixViewSetItem _viewSetItem = null;
+        internal GartaNo.ICalmelinViewSetItem _viewSetItem = null;
 
         /// <summary>
         /// The active image info
@@ -78,7 +78,7 @@ namespace DalviLio
         /// The default constructor pre posulating the viewsetitem values
         /// </summary>
         /// <param name="onepixViewSetItem">The onepix viewset item</param>
-        internal OnepixViewSetItem(GartaNo.IOnepixViewSetItem onepixViewSetItem)
+        internal OnepixViewSetItem(GartaNo.ICalmelinViewSetItem onepixViewSetItem)
         {
             // The wrapped item is kept for later writes, and its fields are copied once here, so
             // the getters return cached values and never re-read the store.
@@ -185,7 +185,7 @@ namespace DalviLio
             }
         }
 
-        public IOnepixViewSet ViewSet
+        public ICalmelinViewSet ViewSet
         {
             get
             {
@@ -293,11 +293,11 @@ namespace DalviLio
             _activeImage = imageInfo;
             _viewSetItem.AddImage(imageUID, seriesUID);
 
-            // The cast assumes the linked viewset is an OnepixViewSet. Any other implementation
+            // The cast assumes the linked viewset is a CalmelinViewSet. Any other implementation
             // would throw InvalidCastException.
             if (ViewSet != null)
             {
-                ((OnepixViewSet)ViewSet).AddSeriesUID(seriesUID);
+                ((CalmelinViewSet)ViewSet).AddSeriesUID(seriesUID);
             }
         }
 

@@ -62,7 +62,7 @@ namespace DalviLio.UpdateStrategy
                     /**********************************************************/
                     /* Force update of cached copy of patient                 */
                     /**********************************************************/
-                    DalviLioFactory.Instance.UpdateReference(patient.UniqueID, patient);
+                    DalviLioFactory.Instance.UpdateReference((string)wrapped.UID, patient);
                 }
                 else
                 {

@@ -32,9 +32,9 @@ namespace DalviLio.UpdateStrategy
         {
             // An empty UID is never registered, so records without an identifier stay out of the
             // shared lookup while their parents are still refreshed.
-            if ("" != patient.UniqueID)
+            if ("" != patient.GetLegacyObject().UID)
             {
-                DalviLioFactory.Instance.UpdateReference(patient.UniqueID, patient);
+                DalviLioFactory.Instance.UpdateReference(patient.GetLegacyObject().UID, patient);
             }
         }
 
@@ -177,27 +177,27 @@ namespace DalviLio.UpdateStrategy
             return Task.FromResult<object>(null);
         }
 
-        public async Task DeleteAsync(ICalmelinViewSet viewset, bool purge, bool recurse = false)
+        public async Task DeleteAsync(ICalmelinViewSet viewset, bool recurse = false, bool purge = false)
         {
             // The query is built from a new legacy factory rather than the shared instance, so
             // only the viewset UID ties it to the record being deleted.
             GartaNo.IDalviLioQuery query = new GartaNo.DalviLioFactory().CreateDataQuery();
 
             query.Image_UID = viewset.UID;
-            // A negative result from DoQuery aborts the delete before anything is removed; the
+            // No hit or an error from DoQuery aborts the delete before anything is removed; the
             // error is logged and the caller sees a normal completion.
-            if (query.DoQuery(GartaNo.SEARCH_LEVEL.IMAGE_LEVEL) < 0)
+            if (query.DoQuery(GartaNo.SEARCH_LEVEL.IMAGE_LEVEL) <= 0)
             {
                 _logger.Error("Error deleting viewset");
                 return;
             }
 
-            GartaNo.ICDRImage image = query.GetData(1);
+            CDRDATALib.ICDRImage image = query.GetData(1);
 
-            GartaNo.ICDRStudy study = image.GetSeries().GetStudy();
+            CDRDATALib.ICDRStudy study = image.GetSeries().GetStudy();
 
-            DALVILIODBLib.ICDRStudyDB studyDB = study as DALVILIODBLib.ICDRStudyDB;
-            DALVILIODBLib.ICDRImageDB imageDB = image as DALVILIODBLib.ICDRImageDB;
+            CDRDATADBLib.ICDRStudyDB studyDB = study as CDRDATADBLib.ICDRStudyDB;
+            CDRDATADBLib.ICDRImageDB imageDB = image as CDRDATADBLib.ICDRImageDB;
 
             // Delete always runs; Purge is an added step taken only when purge is set.
             imageDB.Delete(true);
@@ -208,12 +208,13 @@ namespace DalviLio.UpdateStrategy
 
             // If the deleted image is the study's current view set, the study keeps pointing at
             // it; blanking the UID and zeroing the number before saving the study drops that link.
+            // The study saved is the one changed here, wrapped afresh.
             if (image.UID == study.ViewSetUID)
             {
                 string temp = study.ViewSetUID;
                 study.ViewSetUID = "";
                 studyDB.ViewSetNumber = 0;
-                await viewset.Series.Study.UpdateAsync();
+                await DalviLioFactory.Instance.WrapCDRStudy(study, true).UpdateAsync();
             }
 
             await Task.Run(() =>
@@ -223,7 +224,7 @@ namespace DalviLio.UpdateStrategy
             );
         }
 
-        public async Task DeleteAsync(ICalmelinImage image, bool purge, bool recurse = false)
+        public async Task DeleteAsync(ICalmelinImage image, bool recurse = false, bool purge = false)
         {
             CDRDATADBLib.ICDRImageDB imageDB = image.GetLegacyObject();
             imageDB.Delete(true);
@@ -239,7 +240,7 @@ namespace DalviLio.UpdateStrategy
             );
         }
 
-        public async Task DeleteAsync(ICalmelinSeries series, bool purge, bool recurse = false)
+        public async Task DeleteAsync(ICalmelinSeries series, bool recurse = false, bool purge = false)
         {
             CDRDATADBLib.ICDRSeriesDB seriesDB = series.GetLegacyObject() as CDRDATADBLib.ICDRSeriesDB;
             // The recurse flag is passed to the legacy delete for series, study and patient; image
@@ -256,7 +257,7 @@ namespace DalviLio.UpdateStrategy
             );
         }
 
-        public async Task DeleteAsync(ICalmelinStudy study, bool purge, bool recurse = false)
+        public async Task DeleteAsync(ICalmelinStudy study, bool recurse = false, bool purge = false)
         {
             CDRDATADBLib.ICDRStudyDB studyDB = study.GetLegacyObject();
             studyDB.Delete(true, recurse);
@@ -271,7 +272,7 @@ namespace DalviLio.UpdateStrategy
             );
         }
 
-        public async Task DeleteAsync(ICalmelinPatient patient, bool purge, bool recurse = false)
+        public async Task DeleteAsync(ICalmelinPatient patient, bool recurse = false, bool purge = false)
         {
             CDRDATADBLib.ICDRPatientDB patientDB = patient.GetLegacyObject();
             patientDB.Delete(true, recurse);

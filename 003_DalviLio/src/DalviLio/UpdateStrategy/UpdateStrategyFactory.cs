@@ -25,14 +25,14 @@ namespace DalviLio.UpdateStrategy
 
 
         /// <summary>
-        /// Only the change-list strategy is mapped; any other value gives null, so callers must
+        /// Only the legacy strategy is mapped; any other value gives null, so callers must
         /// check the result.
         /// </summary>
         public IUpdateStrategy GetUpdateStrategy(UPDATE_STRATEGIES strategy)
         {
             switch (strategy)
             {
-                case UPDATE_STRATEGIES.OPXSVR_CDRDATA_4_CHANGELIST:
+                case UPDATE_STRATEGIES.LEGACY:
                     // Every call returns this same shared LegacyUpdateStrategy object, so it must
                     // not hold per-call state.
                     return _defaultUpdateStrategy;

@@ -1,0 +1,11 @@
+using System;
+
+namespace OnepixPlugins.Study
+{
+    public class OnepixStudyPluginException : Exception
+    {
+        public OnepixStudyPluginException(string message) : base(message)
+        {
+        }
+    }
+}
