@@ -1,6 +1,6 @@
 // Stand-in for Melretra.CDRSettings.CDRSettingsXML, the settings store used by RssClientWPF: reads and
 // writes settings in CDRSettings.xml, the file the acquisition modules' dialogs read and write. The
-// document element holds category elements (attribute name, a registry-style key), each holding setting
+// document element holds category elements (attribute name, a registry-style key), each holding settings
 // elements with the attributes name, type and value in that order. Like registry keys, category and
 // setting names are matched without regard to case. The file is read on every call.
 using System;
@@ -71,10 +71,10 @@ namespace Melretra.CDRSettings
                     doc.DocumentElement.AppendChild(categoryElement);
                 }
 
-                XmlElement setting = FindElement(categoryElement, "setting", name);
+                XmlElement setting = FindElement(categoryElement, "settings", name);
                 if (setting == null)
                 {
-                    setting = doc.CreateElement("setting");
+                    setting = doc.CreateElement("settings");
                     setting.SetAttribute("name", name);
                     categoryElement.AppendChild(setting);
                 }
@@ -106,7 +106,7 @@ namespace Melretra.CDRSettings
         private static XmlElement FindSetting(XmlDocument doc, string category, string name)
         {
             XmlElement categoryElement = doc == null ? null : FindElement(doc.DocumentElement, "category", category);
-            return categoryElement == null ? null : FindElement(categoryElement, "setting", name);
+            return categoryElement == null ? null : FindElement(categoryElement, "settings", name);
         }
 
         private static XmlElement FindElement(XmlElement parent, string elementName, string name)
