@@ -376,9 +376,7 @@ namespace Belvoto.Plugins.ImportPlugin
                     swapped = false;
                     bitmapSource = new FormatConvertedBitmap(bitmapSource, PixelFormats.Rgb24, null, 0);
                 }
-                else if (bitmapSource.Format == PixelFormats.Indexed8 || bitmapSource.Format == PixelFormats.BlackWhite
-                    || bitmapSource.Format == PixelFormats.Indexed1 || bitmapSource.Format == PixelFormats.Indexed2 || bitmapSource.Format == PixelFormats.Indexed4
-                    || bitmapSource.Format == PixelFormats.Bgr555 || bitmapSource.Format == PixelFormats.Bgr565)
+                else if (bitmapSource.Format == PixelFormats.Indexed8 || bitmapSource.Format == PixelFormats.BlackWhite)
                 {
                     swapped = false;
                     bitmapSource = new FormatConvertedBitmap(bitmapSource, PixelFormats.Rgb24, null, 0);
@@ -392,11 +390,6 @@ namespace Belvoto.Plugins.ImportPlugin
                 {
                     swapped = false;
                     bitmapSource = new FormatConvertedBitmap(bitmapSource, PixelFormats.Rgb24, null, 0);
-                }
-                else if (bitmapSource.Format.BitsPerPixel == 32 && bitmapSource.Format != PixelFormats.Bgra32)
-                {
-                    // The 32-bit path below reads blue, green, red and a straight alpha.
-                    bitmapSource = new FormatConvertedBitmap(bitmapSource, PixelFormats.Bgra32, null, 0);
                 }
 
                 // Any grey source, converted or native, takes the windowing path below.
