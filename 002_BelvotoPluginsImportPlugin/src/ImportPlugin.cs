@@ -300,7 +300,7 @@ namespace Belvoto.Plugins.ImportPlugin
             string filename = imageInfo.Path;
 
             ICalmelinImage onepixImage = series.CreateImage();
-            ICDRImage2 img = (ICDRImage2)((ICDRLegacy)onepixImage).GetLegacyObject();
+            ICDRImage2 img = ((ICDRLegacy)onepixImage).GetLegacyObject();
             string fileExtension = Path.GetExtension(imageInfo.Path)?.ToLower();
 
             using (var imageStreamSource = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))

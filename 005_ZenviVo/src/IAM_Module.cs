@@ -76,7 +76,9 @@ namespace ZenviVo
                     Directory.CreateDirectory(path);
                 FileStream fs = new FileStream(path + @"KavoIOModule.txt", FileMode.Append);
                 StreamWriter streamWriter = new StreamWriter(fs);
-                streamWriter.WriteLine(DateTime.Now.ToString("HH.mm.ss.ffffff") + " : " + line);
+                // "hh" is the 12-hour clock, so morning and afternoon entries share the same hour
+                // values.
+                streamWriter.WriteLine(DateTime.Now.ToString("hh.mm.ss.ffffff") + " : " + line);
                 streamWriter.Close();
                 fs.Dispose();
             }

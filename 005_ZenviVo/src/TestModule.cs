@@ -183,7 +183,7 @@ namespace ZenviVo
                 }
                 FileStream fs = new FileStream(folderPath + "KavoIOModule.txt", FileMode.Append);
                 StreamWriter writer = new StreamWriter(fs);
-                writer.WriteLine(DateTime.Now.ToString("HH.mm.ss.ffffff") + " : " + line);
+                writer.WriteLine(DateTime.Now.ToString("hh.mm.ss.ffffff") + " : " + line);
                 writer.Close();
                 fs.Dispose();
             }
@@ -411,8 +411,6 @@ namespace ZenviVo
                         next = false;
                         WriteLog("CloseBadWindow done");
                     }
-                    else
-                        Thread.Sleep(100);
 
                 }
             }
@@ -486,7 +484,6 @@ namespace ZenviVo
                 Thread th = new Thread(() => {
                     CloseBadWindow();
                 });
-                th.IsBackground = true;
                 th.Start();
                 throw new Exception("Manual take not available for this module");
             }
@@ -512,8 +509,7 @@ namespace ZenviVo
             string tiffPath = xmlPath;
 
 
-            FileStream tiffStream = new FileStream(tiffPath, FileMode.Open, FileAccess.Read, FileShare.Read);
-            System.Windows.Media.Imaging.BitmapDecoder decoder = new System.Windows.Media.Imaging.TiffBitmapDecoder(tiffStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+            System.Windows.Media.Imaging.BitmapDecoder decoder = new System.Windows.Media.Imaging.TiffBitmapDecoder(new FileStream(tiffPath, FileMode.Open, FileAccess.Read, FileShare.Read), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
             int oneFrameWidth = decoder.Frames[0].PixelWidth;
             int oneFrameHeight = decoder.Frames[0].PixelHeight;
             // Row stride is rounded up to whole bytes. A 1000-pixel row at 16 bpp takes 2000
@@ -690,7 +686,6 @@ namespace ZenviVo
                 catch { }
             }
             myprogressBur.Close();
-            tiffStream.Dispose();
         }
 
         //// rotate method
@@ -1018,7 +1013,6 @@ namespace ZenviVo
                             min = pixval;
                     }
                 }
-                bmp.Dispose();
                 double contrast = (max - min) / (double)255;
                 // When the spread is under 80% of full scale, the first pixel bytes are set to a
                 // black value and a white value. This puts both extremes into the data that the
@@ -1296,7 +1290,6 @@ namespace ZenviVo
                         myimage.Dispose();
                     }
                 }
-                myimage.Dispose();
 
             }
             catch

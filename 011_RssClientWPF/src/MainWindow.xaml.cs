@@ -8,10 +8,5 @@ namespace RssClientWPF
         {
             InitializeComponent();
         }
-
-        public void ShowEndPoint(string endPoint)
-        {
-            StatusText.Text = "Listening on " + endPoint;
-        }
     }
 }

@@ -704,7 +704,6 @@ namespace RssClientWPF
                 tmpSb.Append("------------------------------------------------\r\n");
                 tmpSb.Append("SetClientRegistry() - Invalid root key:  " + cols[0] + "\r\n");
                 tmpSb.Append("------------------------------------------------\r\n");
-                _logger.Error(tmpSb.ToString());
                 return false;
             }
 
@@ -766,7 +765,7 @@ namespace RssClientWPF
                     }
                     else
                     {
-                        tmpKey?.Close();
+                        tmpKey.Close();
                         StringBuilder tmpSb = new StringBuilder();
                         tmpSb.Append("------------------------------------------------\r\n");
                         tmpSb.Append("SetClientRegistry() - Unknown key type:  " + tmpStrType + "\r\n");
@@ -1835,7 +1834,7 @@ namespace RssClientWPF
                                                 {
                                                     StringBuilder tmpSb = new StringBuilder();
                                                     tmpSb.Append("------------------------------------------------\r\n");
-                                                    tmpSb.Append("OnPluginReceived() - splitLine.Length != 12 (" + e.Connection.ConnectionId + ")\r\n");
+                                                    tmpSb.Append("OnPluginReceived() - splitLine.Length != 10 (" + e.Connection.ConnectionId + ")\r\n");
                                                     tmpSb.Append("------------------------------------------------\r\n");
                                                     _logger.Error(tmpSb.ToString());
                                                 }

@@ -15,8 +15,7 @@ namespace ALAZ.SystemEx.NetEx.SocketsEx
 {
     public enum HostType
     {
-        Server,
-        Client
+        Server
     }
 
     public class ConnectionEventArgs : EventArgs
@@ -90,13 +89,10 @@ namespace ALAZ.SystemEx.NetEx.SocketsEx
         internal SocketListener(string name, IPEndPoint localEndPoint)
         {
             Name = name;
-            LocalEndPoint = localEndPoint;
             Listener = new TcpListener(localEndPoint);
         }
 
         public string Name { get; }
-
-        public IPEndPoint LocalEndPoint { get; }
 
         internal TcpListener Listener { get; }
     }
@@ -108,24 +104,18 @@ namespace ALAZ.SystemEx.NetEx.SocketsEx
         private long _lastConnectionId;
         private volatile bool _running;
 
-        public SocketServer(BaseSocketService socketService, int messageBufferSize = 65536)
+        public SocketServer(BaseSocketService socketService)
         {
             SocketService = socketService;
-            MessageBufferSize = messageBufferSize;
         }
 
         public HostType HostType => HostType.Server;
 
-        public BaseSocketService SocketService { get; }
+        internal BaseSocketService SocketService { get; }
 
-        // The most bytes one OnReceived delivers.
-        public int MessageBufferSize { get; }
-
-        public SocketListener AddListener(string name, IPEndPoint localEndPoint)
+        public void AddListener(string name, IPEndPoint localEndPoint)
         {
-            var listener = new SocketListener(name, localEndPoint);
-            _listeners.Add(listener);
-            return listener;
+            _listeners.Add(new SocketListener(name, localEndPoint));
         }
 
         public void Start()
@@ -185,6 +175,9 @@ namespace ALAZ.SystemEx.NetEx.SocketsEx
 
     internal sealed class SocketConnection : ISocketConnection
     {
+        // The most bytes one OnReceived delivers.
+        private const int MessageBufferSize = 65536;
+
         private readonly Socket _socket;
         private readonly byte[] _receiveBuffer;
         private readonly Queue<byte[]> _sendQueue = new Queue<byte[]>();
@@ -198,7 +191,7 @@ namespace ALAZ.SystemEx.NetEx.SocketsEx
             Creator = creator;
             _socket = socket;
             ConnectionId = connectionId;
-            _receiveBuffer = new byte[host.MessageBufferSize];
+            _receiveBuffer = new byte[MessageBufferSize];
         }
 
         public long ConnectionId { get; }

@@ -1,6 +1,7 @@
 // Stand-in for the DicomDataset type of the DICOM library (namespace Dicom) used by DalviLio and the
 // imaging store stand-in: the elements of a data set in tag order, each a value representation and
-// the raw little endian value bytes, with the few typed Add/Get members those callers need.
+// the raw little endian value bytes, with the few typed Add/Get members those callers need: text
+// values and the ushort values of US elements.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,16 +10,14 @@ using System.Text;
 
 namespace Dicom
 {
-    // One element: its tag, VR and value bytes as stored in the file. A sequence (or an item list of
-    // undefined length) is kept raw, in the encoding it was read in, without its delimitation item.
+    // One element: its tag, VR and value bytes as stored in the file.
     internal sealed class DicomElement
     {
-        public DicomElement(DicomTag tag, string vr, byte[] buffer, bool undefinedLength)
+        public DicomElement(DicomTag tag, string vr, byte[] buffer)
         {
             Tag = tag;
             VR = vr;
             Buffer = buffer;
-            UndefinedLength = undefinedLength;
         }
 
         public DicomTag Tag { get; }
@@ -26,8 +25,6 @@ namespace Dicom
         public string VR { get; }
 
         public byte[] Buffer { get; }
-
-        public bool UndefinedLength { get; }
     }
 
     public class DicomDataset
@@ -48,60 +45,32 @@ namespace Dicom
         /// <summary>Adds the element; throws if the data set already holds the tag.</summary>
         public DicomDataset Add(DicomTag tag, string value) => Set(tag, value, false);
 
-        public DicomDataset Add(DicomTag tag, ushort value) => Set(tag, value, false);
-
-        public DicomDataset Add(DicomTag tag, int value) => Set(tag, value, false);
-
-        public DicomDataset Add(DicomTag tag, byte[] value) => Set(tag, value, false);
-
         /// <summary>Adds the element or replaces the value the data set holds for the tag.</summary>
         public DicomDataset AddOrUpdate(DicomTag tag, string value) => Set(tag, value, true);
 
         public DicomDataset AddOrUpdate(DicomTag tag, ushort value) => Set(tag, value, true);
 
-        public DicomDataset AddOrUpdate(DicomTag tag, int value) => Set(tag, value, true);
-
         public DicomDataset AddOrUpdate(DicomTag tag, byte[] value) => Set(tag, value, true);
 
         public bool Contains(DicomTag tag) => _elements.ContainsKey(tag.Key);
 
-        /// <summary>
-        /// The value as text, trailing padding removed; several values are joined by '\'. Numbers
-        /// stored in binary are written out in the invariant culture.
-        /// </summary>
+        /// <summary>The value as text, trailing padding removed.</summary>
         public string GetString(DicomTag tag)
         {
-            DicomElement element = Get(tag);
-            int size = BinarySize(element.VR);
-            if (size == 0)
-            {
-                return Latin1.GetString(element.Buffer).TrimEnd('\0', ' ');
-            }
-
-            var parts = new List<string>();
-            for (int i = 0; i < element.Buffer.Length / size; i++)
-            {
-                parts.Add(Convert.ToString(Number(element, i), CultureInfo.InvariantCulture));
-            }
-            return string.Join("\\", parts);
+            return Latin1.GetString(Get(tag).Buffer).TrimEnd('\0', ' ');
         }
 
         /// <summary>
-        /// The value at the index converted to T: a number (from a binary VR or from IS/DS text), a
-        /// string, or for T = byte[] the raw value bytes.
+        /// The value converted to T: the number of a US element, or for T = byte[] the raw value bytes.
         /// </summary>
-        public T GetValue<T>(DicomTag tag, int index = 0)
+        public T GetValue<T>(DicomTag tag)
         {
             DicomElement element = Get(tag);
             if (typeof(T) == typeof(byte[]))
             {
                 return (T)(object)element.Buffer.ToArray();
             }
-
-            object value = BinarySize(element.VR) != 0
-                ? Number(element, index)
-                : GetString(tag).Split('\\')[index].Trim();
-            return (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
+            return (T)Convert.ChangeType(BitConverter.ToUInt16(element.Buffer, 0), typeof(T), CultureInfo.InvariantCulture);
         }
 
         /// <summary>Copies every element of this data set into the destination, replacing its values.</summary>
@@ -141,19 +110,8 @@ namespace Dicom
             }
             else
             {
-                long number = Convert.ToInt64(value);
-                if (vr == "UN")
-                {
-                    vr = value is ushort ? "US" : "SL";
-                }
-                switch (vr)
-                {
-                    case "US": buffer = BitConverter.GetBytes((ushort)number); break;
-                    case "SS": buffer = BitConverter.GetBytes((short)number); break;
-                    case "UL": buffer = BitConverter.GetBytes((uint)number); break;
-                    case "SL": buffer = BitConverter.GetBytes((int)number); break;
-                    default: buffer = Latin1.GetBytes(number.ToString(CultureInfo.InvariantCulture)); break;
-                }
+                vr = "US";
+                buffer = BitConverter.GetBytes((ushort)value);
             }
 
             // Values have even length: text is padded with a space, UIDs and binary data with zero.
@@ -163,40 +121,8 @@ namespace Dicom
                 buffer = buffer.Concat(new[] { pad }).ToArray();
             }
 
-            Put(new DicomElement(tag, vr, buffer, false));
+            Put(new DicomElement(tag, vr, buffer));
             return this;
-        }
-
-        private static int BinarySize(string vr)
-        {
-            switch (vr)
-            {
-                case "US":
-                case "SS":
-                    return 2;
-                case "UL":
-                case "SL":
-                case "FL":
-                    return 4;
-                case "FD":
-                    return 8;
-                default:
-                    return 0;
-            }
-        }
-
-        private static object Number(DicomElement element, int index)
-        {
-            int offset = index * BinarySize(element.VR);
-            switch (element.VR)
-            {
-                case "US": return BitConverter.ToUInt16(element.Buffer, offset);
-                case "SS": return BitConverter.ToInt16(element.Buffer, offset);
-                case "UL": return BitConverter.ToUInt32(element.Buffer, offset);
-                case "SL": return BitConverter.ToInt32(element.Buffer, offset);
-                case "FL": return BitConverter.ToSingle(element.Buffer, offset);
-                default: return BitConverter.ToDouble(element.Buffer, offset);
-            }
         }
     }
 }

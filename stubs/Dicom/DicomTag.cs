@@ -1,15 +1,14 @@
 // Stand-in for the DicomTag type of the DICOM library (namespace Dicom) used by DalviLio and the
-// imaging store stand-in: a group/element pair, the well-known tags those callers name, and the
-// value representation each of them has in the DICOM data dictionary.
-using System;
+// imaging store stand-in: a group/element pair, the well-known tags those callers name or write, and
+// the value representation each of them has in the DICOM data dictionary.
 using System.Collections.Generic;
 
 namespace Dicom
 {
-    public sealed class DicomTag : IEquatable<DicomTag>
+    public sealed class DicomTag
     {
-        // Value representations of the tags below, used when a value is added and when a file in
-        // implicit VR is read. Declared first so that the static fields below can fill it.
+        // Value representations of the tags below, used when a value is added. Declared first so
+        // that the static fields below can fill it.
         private static readonly Dictionary<uint, string> _knownVRs = new Dictionary<uint, string>();
 
         // File meta information (group 0002).
@@ -20,20 +19,19 @@ namespace Dicom
         internal static readonly DicomTag TransferSyntaxUID = new DicomTag(0x0002, 0x0010, "UI");
         internal static readonly DicomTag ImplementationClassUID = new DicomTag(0x0002, 0x0012, "UI");
 
-        public static readonly DicomTag QueryRetrieveLevel = new DicomTag(0x0008, 0x0052, "CS");
-        public static readonly DicomTag SOPClassUID = new DicomTag(0x0008, 0x0016, "UI");
+        internal static readonly DicomTag SOPClassUID = new DicomTag(0x0008, 0x0016, "UI");
         public static readonly DicomTag SOPInstanceUID = new DicomTag(0x0008, 0x0018, "UI");
-        public static readonly DicomTag StudyDate = new DicomTag(0x0008, 0x0020, "DA");
+        internal static readonly DicomTag StudyDate = new DicomTag(0x0008, 0x0020, "DA");
         public static readonly DicomTag Modality = new DicomTag(0x0008, 0x0060, "CS");
-        public static readonly DicomTag StudyDescription = new DicomTag(0x0008, 0x1030, "LO");
-        public static readonly DicomTag PatientName = new DicomTag(0x0010, 0x0010, "PN");
-        public static readonly DicomTag PatientID = new DicomTag(0x0010, 0x0020, "LO");
+        internal static readonly DicomTag StudyDescription = new DicomTag(0x0008, 0x1030, "LO");
+        internal static readonly DicomTag PatientName = new DicomTag(0x0010, 0x0010, "PN");
+        internal static readonly DicomTag PatientID = new DicomTag(0x0010, 0x0020, "LO");
         public static readonly DicomTag StudyInstanceUID = new DicomTag(0x0020, 0x000D, "UI");
         public static readonly DicomTag SeriesInstanceUID = new DicomTag(0x0020, 0x000E, "UI");
-        public static readonly DicomTag SeriesNumber = new DicomTag(0x0020, 0x0011, "IS");
-        public static readonly DicomTag InstanceNumber = new DicomTag(0x0020, 0x0013, "IS");
+        internal static readonly DicomTag SeriesNumber = new DicomTag(0x0020, 0x0011, "IS");
+        internal static readonly DicomTag InstanceNumber = new DicomTag(0x0020, 0x0013, "IS");
         public static readonly DicomTag SamplesPerPixel = new DicomTag(0x0028, 0x0002, "US");
-        public static readonly DicomTag PhotometricInterpretation = new DicomTag(0x0028, 0x0004, "CS");
+        internal static readonly DicomTag PhotometricInterpretation = new DicomTag(0x0028, 0x0004, "CS");
         public static readonly DicomTag Rows = new DicomTag(0x0028, 0x0010, "US");
         public static readonly DicomTag Columns = new DicomTag(0x0028, 0x0011, "US");
         public static readonly DicomTag BitsAllocated = new DicomTag(0x0028, 0x0100, "US");
@@ -63,12 +61,6 @@ namespace Dicom
 
         // The dictionary VR of this tag; "UN" when the tag is not one of the tags above.
         internal string DictionaryVR => _knownVRs.TryGetValue(Key, out var vr) ? vr : "UN";
-
-        public bool Equals(DicomTag other) => other != null && other.Key == Key;
-
-        public override bool Equals(object obj) => Equals(obj as DicomTag);
-
-        public override int GetHashCode() => (int)Key;
 
         public override string ToString() => $"({Group:X4},{Element:X4})";
     }

@@ -10,13 +10,7 @@ namespace RGiesecke.DllExport
     {
         public DllExportAttribute(string exportName, CallingConvention callingConvention)
         {
-            ExportName = exportName;
-            CallingConvention = callingConvention;
         }
-
-        public string ExportName { get; set; }
-
-        public CallingConvention CallingConvention { get; set; }
     }
 }
 
@@ -25,11 +19,5 @@ public sealed class DllExportAttribute : Attribute
 {
     public DllExportAttribute(string exportName, CallingConvention callingConvention)
     {
-        ExportName = exportName;
-        CallingConvention = callingConvention;
     }
-
-    public string ExportName { get; set; }
-
-    public CallingConvention CallingConvention { get; set; }
 }

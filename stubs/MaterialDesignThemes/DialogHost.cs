@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://materialdesigninxaml.net/winfx/xaml/themes", "MaterialDesignThemes.Wpf")]
-[assembly: XmlnsPrefix("http://materialdesigninxaml.net/winfx/xaml/themes", "materialDesign")]
 
 namespace MaterialDesignThemes.Wpf
 {

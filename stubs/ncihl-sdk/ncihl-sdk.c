@@ -2,9 +2,10 @@
  * Stand-in for the IAM device SDK "ncihl-sdk" (the NCI_* entry points declared in
  * 006_CDRDATALib/src/MiteVio/IAM_API.cs). It replaces the vendor library and its device with a
  * plain simulated device: Open reports the device connected, Show(default) takes an exposure,
- * writes it as a TIFF into image_path (a folder: the file is named <image id>.tif) and reports it
- * as an image event, then reports the GUI hidden; Discard releases an image id, Close ends the
- * session, and every failure keeps its text for NCI_GetLastErrorS.
+ * writes it as a TIFF into image_path (a folder ending in a separator, as the callers give it: the
+ * file is named <image id>.tif) and reports it as an image event, then reports the GUI hidden;
+ * Discard releases an image id, Close ends the session, and every failure keeps its text for
+ * NCI_GetLastErrorS.
  *
  * Exposures per Show: one, or the number in the environment variable NCIHL_TEMPLATE_IMAGES
  * (a template of several exposures, reported as one series with image_index 1..count).
@@ -15,7 +16,6 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
-#include <sys/stat.h>
 #include <unistd.h>
 
 enum { ok = 0, bad_parameter = -1, bad_call = -2, bad_internal = -3, bad_access = -4, timeout = -5 };
@@ -149,21 +149,13 @@ static int acquire(void)
 {
     const char *env = getenv("NCIHL_TEMPLATE_IMAGES");
     int count = env != NULL && atoi(env) > 0 ? atoi(env) : 1;
-    struct stat st;
-    size_t n = strlen(config.image_path);
-    int is_dir = n > 0 && (config.image_path[n - 1] == '/' || config.image_path[n - 1] == '\\'
-        || (stat(config.image_path, &st) == 0 && S_ISDIR(st.st_mode)));
     for (int i = 1; i <= count; i++)
     {
         nci_event_data ev;
         memset(&ev, 0, sizeof ev);
         image_counter++;
         snprintf(ev.image_id, sizeof ev.image_id, "img%04d", image_counter);
-        if (is_dir)
-            snprintf(ev.image_filename, sizeof ev.image_filename, "%s%s%s.tif", config.image_path,
-                strchr("/\\", config.image_path[n - 1]) ? "" : "/", ev.image_id);
-        else
-            snprintf(ev.image_filename, sizeof ev.image_filename, "%s", config.image_path);
+        snprintf(ev.image_filename, sizeof ev.image_filename, "%s%s.tif", config.image_path, ev.image_id);
         if (write_tiff(ev.image_filename, image_counter) < 0)
             return bad_access;
         ev.trigger_event = ev_image;

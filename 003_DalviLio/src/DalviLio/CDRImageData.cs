@@ -497,7 +497,7 @@ namespace DalviLio
             // Subtracts the caption strip. For example, a view rect height of 300 with a caption
             // of 20 gives 280.
             get { return _viewSetItem.ViewRectHeight - _viewSetItem.CaptionHeight; }
-            set { throw new NotImplementedException("set_Height not implemented for ICDRViewSet"); }
+            set { throw new NotImplementedException("set_Width not implemented for ICDRViewSet"); }
         }
 
         public double XPos
@@ -539,8 +539,8 @@ namespace DalviLio
 
         public List<ToothInfo> Teeth
         {
-            get { throw new NotImplementedException("get_Teeth not implemented for ICDRViewSet"); }
-            set { throw new NotImplementedException("set_Teeth not implemented for ICDRViewSet"); }
+            get { throw new NotImplementedException("set_Teeth not implemented for ICDRViewSet"); }
+            set { throw new NotImplementedException("get_Teeth not implemented for ICDRViewSet"); }
         }
 
         public void AddImage(string imageUID, string seriesUID)

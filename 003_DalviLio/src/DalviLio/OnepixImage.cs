@@ -516,11 +516,6 @@ namespace DalviLio
 				orig = BitmapSource.Create(width, height, horizontalResolution, verticalResolution, format, null, imagedata, stride);
 				img = RescaleBitmapSource(orig, scaleToMaxWidth, scaleToMaxHeight, scalingMode);
 			}
-			else
-			{
-				callback(null, null, false, new CalmelinImageLoadException($"No pixel data for '{image3.ImageFileName}'"));
-				return;
-			}
 			orig.Freeze();
 			img.Freeze();
 			callback(img, orig, false, null);

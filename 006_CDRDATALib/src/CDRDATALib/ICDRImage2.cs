@@ -22,7 +22,7 @@ namespace CDRDATALib
         [DispId(2), MethodImpl(MethodImplOptions.InternalCall)]
         void PutPixelsSingleDim([In] int Width, [In] short bitDepth, [In, MarshalAs(UnmanagedType.Struct)] ref object pVar);
         /// <summary>
-        /// Seven unused vtable slots; keep the count so Number lands on its real slot.
+        /// Five unused vtable slots; keep the count so UID and Number land on their real slots.
         /// </summary>
         [SpecialName]
         void _VtblGap2_5();

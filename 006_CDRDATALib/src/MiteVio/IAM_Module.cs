@@ -38,7 +38,7 @@ namespace MiteVio
 
         public static void WriteLog(string line)
         {
-            _logger.Debug(DateTime.Now.ToString("HH.mm.ss.ffffff") + " : " + line);
+            _logger.Debug(DateTime.Now.ToString("hh.mm.ss.ffffff") + " : " + line);
         }
 
         public Queue<AcquiringImageInfo> imagesQueue = new Queue<AcquiringImageInfo>();

@@ -25,14 +25,14 @@ namespace DalviLio.Query
             await Task.Run(() =>
             {
                 GartaNo.IDalviLioQuery query = new GartaNo.DalviLioFactory().CreateDataQuery();
-                // A null dataset or a missing tag leaves that filter unset, so it matches all.
-                if (_ds != null && _ds.Contains(DicomTag.StudyInstanceUID))
+                // A missing tag leaves that filter unset, so it matches all.
+                if (_ds.Contains(DicomTag.StudyInstanceUID))
                     query.Study_UID = _ds.GetString(DicomTag.StudyInstanceUID);
-                if (_ds != null && _ds.Contains(DicomTag.SeriesInstanceUID))
+                if (_ds.Contains(DicomTag.SeriesInstanceUID))
                     query.Series_UID = _ds.GetString(DicomTag.SeriesInstanceUID);
-                if (_ds != null && _ds.Contains(DicomTag.Modality))
+                if (_ds.Contains(DicomTag.Modality))
                     query.Series_Modality = _ds.GetString(DicomTag.Modality);
-                if (_ds != null && _ds.Contains(DicomTag.SOPInstanceUID))
+                if (_ds.Contains(DicomTag.SOPInstanceUID))
                     query.Image_UID = _ds.GetString(DicomTag.SOPInstanceUID);
 
                 GartaNo.SEARCH_LEVEL searchLevel;
