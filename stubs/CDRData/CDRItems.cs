@@ -25,11 +25,12 @@ namespace CDRDATALib
         }
     }
 
-    public class CDRChangeList : ICDRChangeList
+    // The members that the change list and the note list share.
+    public class CDRItemList<TItem>
     {
-        private List<ICDRChangeItem> _items = new List<ICDRChangeItem>();
+        protected List<TItem> _items = new List<TItem>();
 
-        public ICDRChangeItem this[int Index]
+        public TItem this[int Index]
         {
             get { return _items[Index]; }
             set { _items[Index] = value; }
@@ -37,7 +38,7 @@ namespace CDRDATALib
 
         public int Count => _items.Count;
 
-        public void Add(ICDRChangeItem pItem)
+        public void Add(TItem pItem)
         {
             _items.Add(pItem);
         }
@@ -56,7 +57,10 @@ namespace CDRDATALib
         {
             return _items.GetEnumerator();
         }
+    }
 
+    public class CDRChangeList : CDRItemList<ICDRChangeItem>, ICDRChangeList
+    {
         internal CDRChangeList Copy()
         {
             return new CDRChangeList { _items = _items.Select(i => (ICDRChangeItem)((CDRChangeItem)i).Copy()).ToList() };
@@ -81,38 +85,8 @@ namespace CDRDATALib
         }
     }
 
-    public class CDRNoteList : ICDRNoteList
+    public class CDRNoteList : CDRItemList<ICDRNoteItem>, ICDRNoteList
     {
-        private List<ICDRNoteItem> _items = new List<ICDRNoteItem>();
-
-        public ICDRNoteItem this[int Index]
-        {
-            get { return _items[Index]; }
-            set { _items[Index] = value; }
-        }
-
-        public int Count => _items.Count;
-
-        public void Add(ICDRNoteItem pItem)
-        {
-            _items.Add(pItem);
-        }
-
-        public void Remove(int Index)
-        {
-            _items.RemoveAt(Index);
-        }
-
-        public void Clear()
-        {
-            _items.Clear();
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return _items.GetEnumerator();
-        }
-
         internal CDRNoteList Copy()
         {
             return new CDRNoteList { _items = _items.Select(i => (ICDRNoteItem)((CDRNoteItem)i).Copy()).ToList() };
