@@ -229,9 +229,8 @@ namespace Belvoto.Plugins.ImportPlugin
 
                     if (vsi != null)
                     {
-                        // Each image is converted in turn up to its save, which runs on while the
-                        // next is converted; each success is attached to its slot and the progress
-                        // dialog is updated on its own thread.
+                        // Images are converted concurrently; each success is attached to its slot
+                        // and the progress dialog is updated on its own thread.
                         tasks.Add(addImageToSeries(series, imageInfo, (DICOM_COMPRESSION)compression, importDialogContext, vsi, imgNum++, (image, error) => {
                             if (error != null)
                             {
@@ -247,7 +246,7 @@ namespace Belvoto.Plugins.ImportPlugin
                                 progress.Title = progress.Header = string.Format("{0} {1}/{2}", Properties.Resources.ImportingImage, 1 + finishedCount, importDialogContext.ImportImages.Count);
                                 // finishedCount is increased here on the dialog thread, so the
                                 // counter is only changed from one thread. With 4 images the bar
-                                // shows 25 after the first success and reaches 100 on the fourth.
+                                // shows 50 after the first success and reaches 100 on the fourth.
                                 progress.Value = ((1 + Math.Min(finishedCount++, importDialogContext.ImportImages.Count)) / (float)importDialogContext.ImportImages.Count) * 100;
                             });
                         }));

@@ -35,10 +35,9 @@ namespace Belvoto.Plugins.ImportPlugin
             }
             catch (Exception ex)
             {
-                // A failed job does not close the window itself: it is closed here and the
-                // failure kept for the owner to throw again.
+                // Failures from the job are shown to the user here.
+                MessageBox.Show(ex.ToString(), "Import plugin Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 Exception = ex;
-                Close();
             }
         }
     }

@@ -1,6 +1,6 @@
 // Stand-in for the DicomDataset type of the DICOM library (namespace Dicom) used by DalviLio and the
 // imaging store stand-in: the elements of a data set in tag order, each a value representation and
-// the raw little endian value bytes, with the few typed Add/Get members those callers need: text
+// the raw little endian value bytes, with the few typed AddOrUpdate/Get members those callers need: text
 // values and the ushort values of US elements.
 using System;
 using System.Collections.Generic;
@@ -42,15 +42,12 @@ namespace Dicom
             _elements[element.Tag.Key] = element;
         }
 
-        /// <summary>Adds the element; throws if the data set already holds the tag.</summary>
-        public DicomDataset Add(DicomTag tag, string value) => Set(tag, value, false);
-
         /// <summary>Adds the element or replaces the value the data set holds for the tag.</summary>
-        public DicomDataset AddOrUpdate(DicomTag tag, string value) => Set(tag, value, true);
+        public DicomDataset AddOrUpdate(DicomTag tag, string value) => Set(tag, value);
 
-        public DicomDataset AddOrUpdate(DicomTag tag, ushort value) => Set(tag, value, true);
+        public DicomDataset AddOrUpdate(DicomTag tag, ushort value) => Set(tag, value);
 
-        public DicomDataset AddOrUpdate(DicomTag tag, byte[] value) => Set(tag, value, true);
+        public DicomDataset AddOrUpdate(DicomTag tag, byte[] value) => Set(tag, value);
 
         public bool Contains(DicomTag tag) => _elements.ContainsKey(tag.Key);
 
@@ -91,13 +88,8 @@ namespace Dicom
             return element;
         }
 
-        private DicomDataset Set(DicomTag tag, object value, bool replace)
+        private DicomDataset Set(DicomTag tag, object value)
         {
-            if (!replace && _elements.ContainsKey(tag.Key))
-            {
-                throw new ArgumentException("Dataset already contains tag " + tag);
-            }
-
             string vr = tag.DictionaryVR;
             byte[] buffer;
             if (value is byte[] bytes)

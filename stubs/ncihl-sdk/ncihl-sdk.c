@@ -195,16 +195,6 @@ int NCI_SetS(nci_configuration *cfg)
     return ok;
 }
 
-int NCI_GetS(nci_configuration *cfg)
-{
-    if (!opened)
-        return fail(bad_call, "sdk not opened");
-    if (cfg == NULL)
-        return fail(bad_parameter, "null configuration");
-    *cfg = config;
-    return ok;
-}
-
 int NCI_CloseS(int arg)
 {
     if (!opened)
@@ -225,21 +215,6 @@ int NCI_ShowS(int arg)
     if (arg == 0 && acquire() < 0)
         return bad_access;
     push_state(ev_gui, gui_hidden);
-    return ok;
-}
-
-int NCI_HideS(int arg)
-{
-    if (!opened)
-        return fail(bad_call, "sdk not opened");
-    push_state(ev_gui, gui_hidden);
-    return ok;
-}
-
-int NCI_ClientActivityS(int arg)
-{
-    if (!opened)
-        return fail(bad_call, "sdk not opened");
     return ok;
 }
 

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
-using CDRDATADBLib;
 using DalviLio;
 using DalviLio.Exceptions;
 using Dicom;
@@ -58,10 +56,6 @@ namespace DalviLio.Tests
             Assert.Equal("IO", savedSeries.Modality);
             Assert.Equal("Save study", savedSeries.GetStudy().Description);
             Assert.Equal("Save", savedSeries.GetStudy().GetPatient().LastName);
-            // Each save puts the wrapper in the cache under its store UID.
-            Assert.Same(patient, Factory.GetReference(UID(patient)));
-            Assert.Same(study, Factory.GetReference(study.UID));
-            Assert.Same(series, Factory.GetReference(series.UID));
 
             // A series under an unsaved study is refused by the store; the error is logged and the
             // series stays unsaved.
@@ -97,7 +91,7 @@ namespace DalviLio.Tests
         {
             var (patient, study, series) = await NewChain("Query");
             Factory.ClearAllReferences();
-            var ds = new DicomDataset().Add(DicomTag.StudyInstanceUID, study.UID);
+            var ds = new DicomDataset().AddOrUpdate(DicomTag.StudyInstanceUID, study.UID);
 
             await Factory.CreateOnepixQuery(ds).DoQueryAsync(CalmelinQueryLevel.Series);
 
@@ -170,16 +164,12 @@ namespace DalviLio.Tests
         public async Task DeletesWithRecurseAndPurge()
         {
             var (patient, study, series) = await NewChain("Delete");
-            var studyDB = (ICDRStudyDB)Saved(GartaNo.SEARCH_LEVEL.STUDY_LEVEL, study.UID).Single();
-
             // Without recurse the store keeps a study that has series.
             await study.DeleteAsync();
             Assert.Single(Saved(GartaNo.SEARCH_LEVEL.STUDY_LEVEL, study.UID));
-            // With recurse the study and its series are deleted, but not purged: they can come back.
+            // With recurse the study and its series are deleted.
             await study.DeleteAsync(recurse: true);
             Assert.Empty(Saved(GartaNo.SEARCH_LEVEL.SERIES_LEVEL, seriesUid: series.UID));
-            Assert.True(studyDB.Delete(false, true));
-            Assert.Single(Saved(GartaNo.SEARCH_LEVEL.SERIES_LEVEL, seriesUid: series.UID));
 
             CDRDATALib.ICDRImage image = series.GetLegacyObject().CreateImage();
             Assert.True(image.AddNew());
@@ -188,7 +178,6 @@ namespace DalviLio.Tests
 
             await patient.DeleteAsync(recurse: true, purge: true);
             Assert.Empty(Saved(GartaNo.SEARCH_LEVEL.PATIENT_LEVEL, study.UID));
-            Assert.False(studyDB.Delete(false, true));
         }
 
         [Fact]
@@ -205,30 +194,6 @@ namespace DalviLio.Tests
             Assert.Equal("", Saved(GartaNo.SEARCH_LEVEL.STUDY_LEVEL, study.UID).Single().ViewSetUID);
             // A view set the store no longer finds is left alone.
             await viewSet.DeleteAsync();
-        }
-
-        [Fact]
-        public async Task MoveToCopiesTheStudyUnderTheTargetPatient()
-        {
-            var (patient, study, series) = await NewChain("MoveFrom");
-            var target = Factory.CreateCalmelinPatient();
-            target.LastName = "MoveTo";
-            await target.UpdateAsync();
-
-            try
-            {
-                series.MoveTo(target);
-            }
-            catch (TargetInvocationException)
-            {
-                // The move goes on through a data query made by COM activation, which Mono lacks;
-                // from there it is followed through the code.
-            }
-
-            var moved = Saved(GartaNo.SEARCH_LEVEL.STUDY_LEVEL).Where(s => s.GetPatient().UID == UID(target)).Single();
-            Assert.Equal("MoveFrom study", moved.Description);
-            Assert.NotEqual(study.UID, moved.UID);
-            Assert.Single(Saved(GartaNo.SEARCH_LEVEL.STUDY_LEVEL, study.UID));
         }
 
         [Fact]

@@ -12,13 +12,12 @@ namespace ModuleDialogs.Tests
     public class Settings : IDisposable
     {
         public static readonly string FilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Schick Technologies", "CDR", "CDRSettings.xml");
-        public const string Other = "<category name='Software\\Schick Technologies, Inc.\\CDR\\Other'><settings name='SettingsIncidentThreshold' type='ushort' value='999' /></category>";
         private readonly string saved = File.Exists(FilePath) ? File.ReadAllText(FilePath) : null;
 
         public Settings(string categories)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
-            File.WriteAllText(FilePath, "<?xml version=\"1.0\" encoding=\"utf-8\"?><CDRSettings>" + Other + categories.Replace('\'', '"') + "</CDRSettings>");
+            File.WriteAllText(FilePath, "<?xml version=\"1.0\" encoding=\"utf-8\"?><CDRSettings>" + categories.Replace('\'', '"') + "</CDRSettings>");
         }
 
         public static string Value(string category, string name)

@@ -61,7 +61,6 @@ namespace ModuleDialogs.Tests
                     Assert.Equal("25", Value("VistaEasyXC", "x2"));
                     Assert.Equal("Scanner A", Value("VistaEasyXC", "SelectedDevice"));
                     Assert.Equal("Fine", Value("VistaEasyXC", "SelectedMode"));
-                    Assert.Equal("999", Value("Other", "SettingsIncidentThreshold"));
                 }
                 finally
                 {

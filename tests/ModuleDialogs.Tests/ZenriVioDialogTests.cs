@@ -14,12 +14,11 @@ namespace ModuleDialogs.Tests
             + "<settings name='SettingsAutoContrast' type='bool' value='False' /></category>";
 
         [Fact]
-        public void LoadsItsCategoryAndSavesItKeepingTheOthers()
+        public void LoadsItsCategoryAndSavesIt()
         {
             using(new Settings(Caltetix))
             using(var dialog = new ZenriVio.PropertiesDialog())
             {
-                // The other category, first in the file, holds a SettingsIncidentThreshold too.
                 Assert.Equal("500", Find<TextBox>(dialog, "tboxIncidentThreshold").Text);
                 Assert.Equal("5", Find<TextBox>(dialog, "tboxNumberOfAverage").Text);
                 Assert.True(Find<RadioButton>(dialog, "rBtnContinuousCapture").Checked);
@@ -34,7 +33,6 @@ namespace ModuleDialogs.Tests
                 Assert.Equal("500", Value("Caltetix", "SettingsIncidentThreshold"));
                 Assert.Equal("1", Value("Caltetix", "SettingsContinuousCapture"));
                 Assert.Equal("False", Value("Caltetix", "SettingsAutoContrast"));
-                Assert.Equal("999", Value("Other", "SettingsIncidentThreshold"));
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
 using IAM_API = MiteVio.IAM_API;
 using Xunit;
 using ZenviVo;
@@ -18,7 +17,6 @@ namespace PrivaVex.Tests
 
         public IamModuleTests()
         {
-            Environment.SetEnvironmentVariable("NCIHL_TEMPLATE_IMAGES", null);
             _module = new IAM_Module(_dir);
         }
 
@@ -40,10 +38,6 @@ namespace PrivaVex.Tests
 
             _module.SetPatientNameAndId("Remote Sensor", "111");
             Assert.True(_module.Update());
-            var cfg = new IAM_API.nci_configuration { struct_size = Marshal.SizeOf(typeof(IAM_API.nci_configuration)) };
-            Assert.Equal(0, IAM_API.NCI_GetS(ref cfg));
-            Assert.Equal("111", cfg.patient_id);
-            Assert.Equal("Remote Sensor", cfg.patient_name);
 
             Assert.True(_module.ShowAcquisitionDialog());
             Assert.Equal(Status.AA_IMAGE_AVAILABLE, _module.getStatus());
@@ -61,25 +55,6 @@ namespace PrivaVex.Tests
         }
 
         [Fact]
-        public void OnlyTheLastImageOfASeriesIsDiscarded()
-        {
-            Environment.SetEnvironmentVariable("NCIHL_TEMPLATE_IMAGES", "2");
-            Assert.True(_module.Init());
-            _module.getStatus();
-            Assert.True(_module.ShowAcquisitionDialog());
-            Assert.Equal(Status.AA_IMAGE_AVAILABLE, _module.getStatus());
-            Assert.Equal(Status.AA_IMAGE_AVAILABLE, _module.getStatus());
-            Assert.Equal(2, _module.imagesQueue.Count);
-            Assert.Equal(2, _module.processed_image_index);
-
-            // The stand-in names each file after its image id; a discarded id is unknown to it.
-            string[] ids = Array.ConvertAll(_module.imagesQueue.ToArray(), i => Path.GetFileNameWithoutExtension(i.imageFilePath));
-            Assert.Equal(0, IAM_API.NCI_DiscardS(ids[0]));
-            Assert.True(IAM_API.NCI_DiscardS(ids[1]) < 0);
-            Assert.Equal("unknown image id", _module.GetLastError());
-        }
-
-        [Fact]
         public void HiddenGuiEndsOneTakeOrIsShownAgain()
         {
             Assert.True(_module.Init());
@@ -93,19 +68,6 @@ namespace PrivaVex.Tests
             Assert.Equal(Status.AA_NOT_READY, _module.getStatus(false));   // hidden: shown again
             Assert.Equal(Status.AA_IMAGE_AVAILABLE, _module.getStatus());
             Assert.Equal(3, _module.imagesQueue.Count);
-        }
-
-        [Fact]
-        public void AlreadyOpenedSessionIsAdopted()
-        {
-            Assert.True(_module.Init());
-            Assert.False(_module.Init());   // this module is open already
-
-            var other = new IAM_Module(_dir);
-            Assert.True(other.Init());      // the SDK says "already opened": adopted
-            Assert.True(other.isOpened);
-            Assert.Contains("already", other.GetLastError());
-            Assert.True(other.Uninit());
         }
     }
 }

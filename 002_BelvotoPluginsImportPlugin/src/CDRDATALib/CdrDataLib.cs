@@ -30,26 +30,6 @@ namespace CDRDATALib
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(0x44D)]
         int DoQuery([In, Optional, MarshalAs(UnmanagedType.Struct)] object SearchLevel);
-
-        [DispId(1040)]
-        string Series_UID { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(1040)] [return: MarshalAs(UnmanagedType.BStr)] get; [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(1040)] [param: In, MarshalAs(UnmanagedType.BStr)] set; }
-
-        [DispId(1042)]
-        string Series_Modality { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(1042)] [return: MarshalAs(UnmanagedType.BStr)] get; [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(1042)] [param: In, MarshalAs(UnmanagedType.BStr)] set; }
-
-        [DispId(1060)]
-        string Image_UID { [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(1060)] [return: MarshalAs(UnmanagedType.BStr)] get; [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(1060)] [param: In, MarshalAs(UnmanagedType.BStr)] set; }
-
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(1100)]
-        void Clear();
-
-        /// <summary>
-        /// Returns the n-th hit (1-based) as IDispatch; callers bind it late or assign it to the
-        /// level's interface.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(1102)]
-        [return: MarshalAs(UnmanagedType.IDispatch)]
-        dynamic GetData([In] int nIndex);
     }
 
 }

@@ -9,8 +9,6 @@ namespace CDRDATALib;
 /// <summary>
 /// Interop type: only the members declared here exist on the managed side, and each DispId
 /// must match the COM type library or late-bound calls reach the wrong member.
-/// A managed implementation (stubs/CDRData) declares each _VtblGap name as a public virtual
-/// empty method: C# cannot implement it explicitly, and Mono loads no class that lacks it.
 /// </summary>
 [ComImport]
 [Guid("46E4ACBA-6946-4E7F-BC40-63CDE045F2A5")]

@@ -121,7 +121,7 @@ namespace GartaNo
 
         /// <summary>
         /// Fills the view set from the DICOM files at FileName; used by callers but declared in no
-        /// copy of the type library, so its DispId is unknown and it is reached by name only.
+        /// copy of the type library, so its DispId is unknown.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
         bool ImportDicom([In] [MarshalAs(UnmanagedType.BStr)] string FileName);

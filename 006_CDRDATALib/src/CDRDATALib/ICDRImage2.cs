@@ -7,8 +7,6 @@ namespace CDRDATALib
     /// <summary>
     /// COM interop type; the CLR matches it to the real interface by this
     /// GUID, so the GUID and member order must stay as declared.
-    /// A managed implementation (stubs/CDRData) declares each _VtblGap name as a public virtual
-    /// empty method: C# cannot implement it explicitly, and Mono loads no class that lacks it.
     /// </summary>
     [ComImport, Guid("95458b50-3a47-11d5-81ce-00b0d0403e92")]
     public interface ICDRImage2 : ICDRImage

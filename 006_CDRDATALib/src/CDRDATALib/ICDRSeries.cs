@@ -6,8 +6,6 @@ namespace CDRDATALib
 
     /// <summary>
     /// Interop type; gaps below stand in for members not declared in this copy.
-    /// A managed implementation (stubs/CDRData) declares each _VtblGap name as a public virtual
-    /// empty method: C# cannot implement it explicitly, and Mono loads no class that lacks it.
     /// </summary>
     [ComImport, Guid("e38632a5-bec0-499a-9cb5-37b3ec6c7404")]
     public interface ICDRSeries

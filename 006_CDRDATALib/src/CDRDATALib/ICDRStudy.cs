@@ -6,8 +6,6 @@ namespace CDRDATALib
 
     /// <summary>
     /// Interop type; UID, ViewSetUID and unused slots, sixteen in all, precede GetPatient.
-    /// A managed implementation (stubs/CDRData) declares each _VtblGap name as a public virtual
-    /// empty method: C# cannot implement it explicitly, and Mono loads no class that lacks it.
     /// </summary>
     [ComImport, Guid("10f972b4-4235-4609-8b20-9a1806c02fdd")]
     public interface ICDRStudy
@@ -59,8 +57,7 @@ namespace CDRDATALib
         ICDRSeries CreateSeries();
         /// <summary>
         /// The members below are used by callers but stand in no copy of the type library; their
-        /// DispIds and slots are unknown (presumably inside the gaps above), so a real server is
-        /// reached for them by name only.
+        /// DispIds and slots are unknown (presumably inside the gaps above).
         /// </summary>
         string Description { [return: MarshalAs(UnmanagedType.BStr)] get; [param: In, MarshalAs(UnmanagedType.BStr)] set; }
         string Comments { [return: MarshalAs(UnmanagedType.BStr)] get; [param: In, MarshalAs(UnmanagedType.BStr)] set; }

@@ -9,8 +9,6 @@ namespace CDRDATALib
     /// <summary>
     /// DefaultMember and IEnumerable let callers use foreach; enumeration is routed through the COM
     /// enumerator, not through members declared here.
-    /// A managed implementation (stubs/CDRData) declares each _VtblGap name as a public virtual
-    /// empty method: C# cannot implement it explicitly, and Mono loads no class that lacks it.
     /// </summary>
     [DefaultMember("Item"), Guid("ea6fb9d5-4316-43c6-ab39-423daac24cff"), ComImport]
     public interface ICDRViewSet : IEnumerable
@@ -60,8 +58,7 @@ namespace CDRDATALib
         /// <summary>
         /// The members below are used by callers but stand in no copy of the type library; their
         /// DispIds and slots are unknown (the view set of the GartaNo library has Count 1005,
-        /// GetSeries 1100, Save 1127, ExportDicom 1129), so a real server is reached for them by name
-        /// only. The enumerator yields the ICDRViewSetItem slots.
+        /// GetSeries 1100, Save 1127, ExportDicom 1129). The enumerator yields the ICDRViewSetItem slots.
         /// </summary>
         [DispId(-4)]
         [return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "System.Runtime.InteropServices.CustomMarshalers.EnumeratorToEnumVariantMarshaler, CustomMarshalers, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a")]
