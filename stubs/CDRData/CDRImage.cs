@@ -318,12 +318,12 @@ namespace CDRDATALib
         // UID, the series, the database number and the file of this one.
         private void CopyFields(CDRImage source)
         {
-            var keep = (_uid, _parent, _parentUid, _number, _deleted, _fileName, _fileUid);
+            var keep = (_uid, _parent, _parentUid, _number, _deleted, _fileName);
             foreach (var field in typeof(CDRImage).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
                 field.SetValue(this, field.GetValue(source));
             }
-            (_uid, _parent, _parentUid, _number, _deleted, _fileName, _fileUid) = keep;
+            (_uid, _parent, _parentUid, _number, _deleted, _fileName) = keep;
             _pixels = (byte[])source._pixels?.Clone();
             _notes = source._notes.Copy();
             _changes = source._changes.Copy();

@@ -1,11 +1,12 @@
 // Stand-in for the database behind the imaging store's COM servers (CDR Data, CDRDATALib and
 // CDRDATADBLib, and DALVILIO3, GartaNo): a process-wide in-memory store of patients, studies,
 // series and images, where a view set is an image of an "SR" series. Records are keyed by UID.
-// An object with the UID "" is unsaved; AddNew gives it a UID and saves a copy, Update saves a copy
-// again. Queries and parent look-ups hand out fresh copies of what was saved, so a change to an
-// object reaches the store only through AddNew, Update or Save. Image pixels are saved as DICOM
-// Part 10 files in a folder under the temp directory. The DB facets (ICDRPatientDB and the rest)
-// delete (mark, with or without the children) and purge (remove marked records and their files).
+// A new object has the UID ""; AddNew gives it a UID, or keeps the one it took when a file was
+// written for it, and saves a copy; Update saves a copy again. Queries and parent look-ups hand
+// out fresh copies of what was saved, so a change to an object reaches the store only through
+// AddNew, Update or Save. Image pixels are saved as DICOM Part 10 files in a folder under the temp
+// directory. The DB facets (ICDRPatientDB and the rest) delete (mark, with or without the
+// children) and purge (remove marked records and their files).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -187,8 +188,6 @@ namespace CDRDATALib
 
         internal bool _deleted;
 
-        internal string _fileUid;
-
         internal CDREntity(CDREntity parent)
         {
             _parent = parent;
@@ -202,9 +201,9 @@ namespace CDRDATALib
             set { _uid = value ?? ""; }
         }
 
-        // The UID written into a file. An unsaved object gets one of its own for its files only,
-        // the same in each file, so that the images of one unsaved series name one series.
-        internal string FileUID => _uid != "" ? _uid : _fileUid ?? (_fileUid = Store.NewUID());
+        // The UID written into a file. An unsaved object without one takes a new UID as its own,
+        // so that it, and the images of an unsaved series, are named as in the file.
+        internal string FileUID => _uid != "" ? _uid : (_uid = Store.NewUID());
 
         // The parent object; one that is saved and not yet fetched is read from the store.
         internal CDREntity Parent

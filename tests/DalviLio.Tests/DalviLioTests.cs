@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
 using DalviLio;
 using DalviLio.Exceptions;
@@ -10,10 +12,19 @@ using Xunit;
 namespace DalviLio.Tests
 {
     // DalviLio over the in-memory store of stubs/CDRData. The factory and its cache are process-wide,
-    // so the tests share one class and run one after another. Images are left out: ICalmelinImage
-    // names WPF types, which Mono cannot load.
+    // so the tests share one class and run one after another.
     public class DalviLioTests
     {
+        // ICalmelinImage names WPF types, which Mono cannot load: the image tests run on Windows.
+        public sealed class ImageFactAttribute : FactAttribute
+        {
+            public ImageFactAttribute()
+            {
+                if (Type.GetType("Mono.Runtime") != null)
+                    Skip = "WPF does not load under Mono";
+            }
+        }
+
         private static DalviLioFactory Factory => DalviLioFactory.Instance;
 
         // A saved patient, study and series, made and saved through the default strategy.
@@ -194,6 +205,36 @@ namespace DalviLio.Tests
             Assert.Equal("", Saved(GartaNo.SEARCH_LEVEL.STUDY_LEVEL, study.UID).Single().ViewSetUID);
             // A view set the store no longer finds is left alone.
             await viewSet.DeleteAsync();
+        }
+
+        [ImageFact]
+        public async Task ExportsAnImageAsDicomWithoutTheCodecLibrary()
+        {
+            var (patient, study, series) = await NewChain("Export");
+            ICalmelinImage image = series.CreateImage();
+            object pixels = new byte[] { 1, 2, 3, 4, 5, 6 };
+            image.GetLegacyObject().PutPixelsSingleDim(3, (short)8, ref pixels);
+            await image.UpdateAsync();
+            string path = Path.GetTempFileName();
+
+            await image.ExportAsync(path, ImageExportType.Dicom);
+
+            byte[] bytes = File.ReadAllBytes(path);
+            Assert.Equal(new byte[128], bytes.Take(128));
+            Assert.Equal("DICM", Encoding.ASCII.GetString(bytes, 128, 4));
+            DicomDataset file = DicomFile.Open(path).Dataset;
+            Assert.Equal(image.UID, file.GetString(DicomTag.SOPInstanceUID));
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6 }, file.GetValue<byte[]>(DicomTag.PixelData));
+
+            // An unsaved image of an unsaved series takes the UIDs of its file, which a view set
+            // slot then names.
+            ICalmelinImage unsaved = study.CreateSeries().CreateImage();
+            unsaved.GetLegacyObject().PutPixelsSingleDim(3, (short)8, ref pixels);
+            await unsaved.ExportAsync(path, ImageExportType.Dicom);
+            file = DicomFile.Open(path).Dataset;
+            Assert.Equal(unsaved.UID, file.GetString(DicomTag.SOPInstanceUID));
+            Assert.Equal(unsaved.Series.UID, file.GetString(DicomTag.SeriesInstanceUID));
+            File.Delete(path);
         }
 
         [Fact]

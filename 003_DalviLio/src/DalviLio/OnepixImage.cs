@@ -226,15 +226,24 @@ namespace DalviLio
 
 
 		/// <summary>
-		/// The library is loaded and freed on every call. The relative path is resolved against the
-		/// DLL search path, so it depends on the working directory. Errors are collected inside the
-		/// task and thrown after it completes.
+		/// The library is loaded and freed on every export but a DICOM one. The relative path is
+		/// resolved against the DLL search path, so it depends on the working directory. Errors are
+		/// collected inside the task and thrown after it completes.
 		/// </summary>
 		public async Task ExportAsync(string path, ImageExportType type)
 		{
 			CalmelinImageExportException ope = null;
 			await Task.Run(() =>
 			{
+				// DICOM export goes through the COM image itself and needs no native library.
+				if (type == ImageExportType.Dicom)
+				{
+					if (_cdrImage.ExportDicomImage(path) == false)
+					{
+						ope = new CalmelinImageExportException($"Unable to export DICOM file '{path}'");
+					}
+					return;
+				}
 				var module = NativeMethods.LoadLibrary(@"lib\imageio.dll");
 				if (IntPtr.Zero != module)
 				{
@@ -244,15 +253,6 @@ namespace DalviLio
 						do_export_file_fp do_export_file = (do_export_file_fp)Marshal.GetDelegateForFunctionPointer(fnptr, typeof(do_export_file_fp));
 						switch (type)
 						{
-							case ImageExportType.Dicom:
-								// DICOM export goes through the COM image itself; the native
-								// library is loaded only to satisfy the shared path, and a load
-								// failure still aborts a DICOM export.
-								if (_cdrImage.ExportDicomImage(path) == false)
-								{
-									ope = new CalmelinImageExportException($"Unable to export DICOM file '{path}'");
-								}
-								break;
 							case ImageExportType.Jpeg:
 								int err = do_export_file(path, _cdrImage, LEAD_COMPRESSION_TYPE.LT_JFIF);
 								// The native function returns 0 on success; any other value is
