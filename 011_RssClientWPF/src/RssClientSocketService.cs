@@ -765,7 +765,7 @@ namespace RssClientWPF
                     }
                     else
                     {
-                        tmpKey.Close();
+                        tmpKey?.Close();
                         StringBuilder tmpSb = new StringBuilder();
                         tmpSb.Append("------------------------------------------------\r\n");
                         tmpSb.Append("SetClientRegistry() - Unknown key type:  " + tmpStrType + "\r\n");
