@@ -19,6 +19,17 @@ namespace ModuleDialogs.Tests
             + "<settings name='x1' type='ushort' value='10' /><settings name='x2' type='ushort' value='20' />"
             + "<settings name='y1' type='ushort' value='30' /><settings name='y2' type='ushort' value='40' /></category>";
 
+        // Shows the dialog and waits until it has listed the scanner's devices.
+        static ComboBox ShowDevices(Form dialog)
+        {
+            dialog.Show();
+            ComboBox devices = Find<ComboBox>(dialog, "devicesComboBox");
+            Stopwatch wait = Stopwatch.StartNew();
+            while(!devices.Enabled && wait.Elapsed.TotalSeconds < 30)
+                Application.DoEvents();
+            return devices;
+        }
+
         [Fact]
         public void LoadsSettingsListsTheScannerDevicesAndModesAndSaves()
         {
@@ -41,11 +52,7 @@ namespace ModuleDialogs.Tests
                     Assert.Equal("10", Find<TextBox>(dialog, "x1_tb").Text);
                     Assert.Equal("40", Find<TextBox>(dialog, "y2_tb").Text);
 
-                    dialog.Show();
-                    ComboBox devices = Find<ComboBox>(dialog, "devicesComboBox"), modes = Find<ComboBox>(dialog, "modesComboBox");
-                    Stopwatch wait = Stopwatch.StartNew();
-                    while(!devices.Enabled && wait.Elapsed.TotalSeconds < 30)
-                        Application.DoEvents();
+                    ComboBox devices = ShowDevices(dialog), modes = Find<ComboBox>(dialog, "modesComboBox");
                     Assert.Equal(new[] { "Scanner A", "Scanner B" }, devices.Items.Cast<string>());
 
                     devices.SelectedIndex = 0;
@@ -64,7 +71,22 @@ namespace ModuleDialogs.Tests
                 }
                 finally
                 {
-                    // Closing ends the scanner program that the dialog started.
+                    // Closing ends the scanner program that the dialog started; its running.dat stays.
+                    dialog.Close();
+                }
+            }
+
+            // Opened again, the dialog starts the program again and lists the devices it has now.
+            File.WriteAllText(Path.Combine(folder, "devices.txt"), "Scanner C|Slow\n");
+            using(new Settings(VistaEasyXC))
+            using(var dialog = new VistaEasy.PropertiesDialog())
+            {
+                try
+                {
+                    Assert.Equal(new[] { "Scanner C" }, ShowDevices(dialog).Items.Cast<string>());
+                }
+                finally
+                {
                     dialog.Close();
                     File.Delete(running);
                 }

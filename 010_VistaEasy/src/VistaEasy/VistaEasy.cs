@@ -17,7 +17,8 @@ namespace VistaEasy
 
         /// <summary>
         /// True while running.dat names a process that is still alive; a marker left by a program
-        /// that was killed does not count.
+        /// that was killed does not count and is removed, so that the marker of the next program
+        /// is waited for.
         /// </summary>
         public static bool IsVistaEasyRunning()
         {
@@ -28,7 +29,12 @@ namespace VistaEasy
                     return false;
                 }
                 int id = int.Parse(File.ReadAllText(JobsPath + "running.dat").Trim());
-                return !Process.GetProcessById(id).HasExited;
+                if(Process.GetProcesses().Any(process => process.Id == id && !process.HasExited))
+                {
+                    return true;
+                }
+                File.Delete(JobsPath + "running.dat");
+                return false;
             }
             catch(Exception ex)
             {
