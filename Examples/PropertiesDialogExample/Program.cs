@@ -6,8 +6,8 @@ using Microsoft.Win32;
 namespace PropertiesDialogExample
 {
     /// <summary>
-    /// Opens the ZenriVio or the VistaEasy WinForms properties dialog the way the acquisition
-    /// host's ShowPropertiesDialog would: PropertiesDialogExample.exe zenrivio|vistaeasy
+    /// Opens a module's properties dialog the way the acquisition host's ShowPropertiesDialog would:
+    /// PropertiesDialogExample.exe zenrivio|vistaeasy|zenrivio-wpf|vistaeasy-wpf|zenvivo-settings
     /// </summary>
     static class Program
     {
@@ -15,9 +15,10 @@ namespace PropertiesDialogExample
         static int Main(string[] args)
         {
             string module = args.Length > 0 ? args[0].ToLowerInvariant() : "";
-            if(module != "zenrivio" && module != "vistaeasy")
+            string[] modules = { "zenrivio", "vistaeasy", "zenrivio-wpf", "vistaeasy-wpf", "zenvivo-settings" };
+            if(Array.IndexOf(modules, module) < 0)
             {
-                Console.WriteLine("usage: PropertiesDialogExample.exe zenrivio|vistaeasy");
+                Console.WriteLine("usage: PropertiesDialogExample.exe " + string.Join("|", modules));
                 return 1;
             }
 
@@ -29,13 +30,7 @@ namespace PropertiesDialogExample
                 File.WriteAllText(Path.Combine(settingsFolder, "CDRSettings.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<CDRSettings />");
             }
 
-            Application.EnableVisualStyles();
-            Form dialog;
-            if(module == "zenrivio")
-            {
-                dialog = new ZenriVio.PropertiesDialog();
-            }
-            else
+            if(module.StartsWith("vistaeasy"))
             {
                 // The scanner program's installer registers it; the stand-in beside this program
                 // is registered when no installed program is.
@@ -47,11 +42,49 @@ namespace PropertiesDialogExample
                     vistascan.SetValue("VistaScanEasyApp", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VistaScan.exe") + " /Vistascaneasy");
                 }
                 vistascan.Close();
+            }
+
+            if(module != "zenrivio" && module != "vistaeasy")
+            {
+                return ShowWindow(module);
+            }
+
+            Application.EnableVisualStyles();
+            Form dialog;
+            if(module == "zenrivio")
+            {
+                dialog = new ZenriVio.PropertiesDialog();
+            }
+            else
+            {
                 dialog = new VistaEasy.PropertiesDialog();
             }
 
             DialogResult result = dialog.ShowDialog();
             Console.WriteLine(module + " properties dialog: " + result);
+            return 0;
+        }
+
+        // The WPF windows, kept out of Main: WPF runs on Windows only, and under Mono the WinForms
+        // dialogs above must still open.
+        static int ShowWindow(string module)
+        {
+            System.Windows.Window window;
+            if(module == "zenrivio-wpf")
+            {
+                window = new ZenriVio.WPFPropertiesDialog();
+            }
+            else if(module == "vistaeasy-wpf")
+            {
+                window = new VistaEasy.WPFPropertiesDialog();
+            }
+            else
+            {
+                window = new ZenviVo.WPFSettingWindow();
+            }
+
+            bool? result = window.ShowDialog();
+            Console.WriteLine(module + " window: " + result);
             return 0;
         }
     }
