@@ -1640,7 +1640,7 @@ namespace RssClientWPF
                                         _tmpImageHeaders = new List<TMPIMAGEHEADER>();
                                         try
                                         {
-                                            FileStream tmpFs = File.OpenRead(tmpListFile);
+                                            using FileStream tmpFs = File.OpenRead(tmpListFile);
                                             StreamReader tmpSr = new StreamReader(tmpFs, Encoding.Default);
 
                                             string tmpLine;
@@ -1764,7 +1764,7 @@ namespace RssClientWPF
                                         _tmpTwainImageHeaders = new List<TMPTWAINIMAGEHEADER>();
                                         try
                                         {
-                                            FileStream tmpFs = File.OpenRead(tmpListFile);
+                                            using FileStream tmpFs = File.OpenRead(tmpListFile);
                                             StreamReader tmpSr = new StreamReader(tmpFs, Encoding.Default);
 
                                             string tmpLine;
