@@ -2012,15 +2012,20 @@ namespace RssClientWPF
 
                                 try
                                 {
-                                    FileStream tmpFs = File.OpenRead(this._tmpImageHeaders[tmpImageNr].filePath);
+                                    using FileStream tmpFs = File.OpenRead(this._tmpImageHeaders[tmpImageNr].filePath);
                                     BinaryReader tmpBr = new BinaryReader(tmpFs);
 
                                     tmpBr.Read(tmpData, tmpIHSize, (int)this._tmpImageHeaders[tmpImageNr].fileLength);
                                     tmpBr.Close();
                                     tmpFs.Close();
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
+                                    _logger.Error(ex, "OnPluginReceived() - Unable to read image " + this._tmpImageHeaders[tmpImageNr].filePath);
+                                    // the header alone, with a file length of 0: no image data follows
+                                    tmpTotSize = tmpIHSize;
+                                    Array.Resize(ref tmpData, tmpTotSize);
+                                    Array.Clear(tmpData, 0, sizeof(uint));
                                 }
                                 if (this._tmpImageHeaders[tmpImageNr].deleteFile)
                                 {
@@ -2110,15 +2115,20 @@ namespace RssClientWPF
 
                                 try
                                 {
-                                    FileStream tmpFs = File.OpenRead(this._tmpTwainImageHeaders[tmpImageNr].filePath);
+                                    using FileStream tmpFs = File.OpenRead(this._tmpTwainImageHeaders[tmpImageNr].filePath);
                                     BinaryReader tmpBr = new BinaryReader(tmpFs);
 
                                     tmpBr.Read(tmpData, tmpIHSize, (int)this._tmpTwainImageHeaders[tmpImageNr].fileLength);
                                     tmpBr.Close();
                                     tmpFs.Close();
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
+                                    _logger.Error(ex, "OnPluginReceived() - Unable to read image " + this._tmpTwainImageHeaders[tmpImageNr].filePath);
+                                    // the header alone, with a file length of 0: no image data follows
+                                    tmpTotSize = tmpIHSize;
+                                    Array.Resize(ref tmpData, tmpTotSize);
+                                    Array.Clear(tmpData, MAX_SOURCE_NAME_LENGTH, sizeof(uint));
                                 }
                                 if (this._tmpTwainImageHeaders[tmpImageNr].deleteFile)
                                 {
