@@ -2290,7 +2290,8 @@ namespace RssClientWPF
             if (this._receiveMap.ContainsKey(connection.ConnectionId))
             {
                 _logger.Debug("disconnect: receiveMap contains " + (connection).ConnectionId);
-                this._receiveMap.TryRemove(connection.ConnectionId, out _);
+                this._receiveMap.TryRemove(connection.ConnectionId, out var tmpInfo);
+                tmpInfo?.BWriter.Close();
             }
         }
 
