@@ -861,7 +861,8 @@ namespace RssClientWPF
                 RegistryKey tmpKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Melretra Technologies, Inc.\CDR\CDR");
                 if (tmpKey != null)
                 {
-                    sysPath = tmpKey.GetValue("SYSTEM_PATH").ToString();
+                    sysPath = tmpKey.GetValue("SYSTEM_PATH")?.ToString();
+                    tmpKey.Close();
                     if (sysPath != null)
                     {
                         if (!Directory.Exists(sysPath))
