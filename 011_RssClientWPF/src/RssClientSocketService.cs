@@ -287,7 +287,7 @@ namespace RssClientWPF
         private ConcurrentDictionary<long, SendInfo> _sendMap = new ConcurrentDictionary<long, SendInfo>();
         private ConcurrentDictionary<long, ReceiveInfo> _receiveMap = new ConcurrentDictionary<long, ReceiveInfo>();
 
-        private List<long> _noReceiveList = new List<long>();
+        private ConcurrentDictionary<long, bool> _noReceiveList = new ConcurrentDictionary<long, bool>();
 
         private List<ISocketConnection> _connectionList = new List<ISocketConnection>();
 
@@ -1261,7 +1261,7 @@ namespace RssClientWPF
                                         if (File.Exists(finalPath))
                                             File.Delete(finalPath);
 
-                                        _noReceiveList.Add(e.Connection.ConnectionId);
+                                        _noReceiveList.TryAdd(e.Connection.ConnectionId, true);
 
                                         ReceiveInfo tmpReceiveInfo = new ReceiveInfo(finalPath, tmpSize, e.Connection, "2", currentModule);
 
@@ -2238,7 +2238,7 @@ namespace RssClientWPF
                     }
                 }
             }
-            else if (this._noReceiveList.Contains(e.Connection.ConnectionId))
+            else if (this._noReceiveList.ContainsKey(e.Connection.ConnectionId))
             {
                 return;
             }
@@ -2400,9 +2400,9 @@ namespace RssClientWPF
                     {
                         if (tmpInfo.CustomAckMessage != null)
                         {
-                            if (this._noReceiveList.Contains(tmpInfo.AckConnection.ConnectionId))
+                            if (this._noReceiveList.ContainsKey(tmpInfo.AckConnection.ConnectionId))
                             {
-                                this._noReceiveList.Remove(tmpInfo.AckConnection.ConnectionId);
+                                this._noReceiveList.TryRemove(tmpInfo.AckConnection.ConnectionId, out _);
                             }
                             e.Connection.BeginReceive();
 
@@ -2410,9 +2410,9 @@ namespace RssClientWPF
                         }
                         else
                         {
-                            if (this._noReceiveList.Contains(tmpInfo.AckConnection.ConnectionId))
+                            if (this._noReceiveList.ContainsKey(tmpInfo.AckConnection.ConnectionId))
                             {
-                                this._noReceiveList.Remove(tmpInfo.AckConnection.ConnectionId);
+                                this._noReceiveList.TryRemove(tmpInfo.AckConnection.ConnectionId, out _);
                             }
                             e.Connection.BeginReceive();
                             tmpInfo.AckConnection.BeginSend(ackMessage);
