@@ -293,12 +293,16 @@ namespace ZenviVo
             return true;
         }
 
+        int topMostPolling;
+
         /// <summary>
         /// Polls every 300 ms until SetWindowPos succeeds on the nci_hl main window. If that
-        /// process never appears, the loop never ends and the thread stays alive.
+        /// process never appears, the loop never ends and the thread stays alive; a call made while
+        /// this module's poller runs returns at once.
         /// </summary>
         public void MakeWindTopMost()
         {
+            if (Interlocked.Exchange(ref topMostPolling, 1) == 1) return;
             bool result = false;
             while (!result)
             {
@@ -322,6 +326,7 @@ namespace ZenviVo
                 }
             }
             WriteLog("[MakeWindTopMost] thread exit");
+            topMostPolling = 0;
         }
  
 
@@ -360,8 +365,8 @@ namespace ZenviVo
                     WriteLog("[IAM_sdk] Opening done");
                 }
             }
-            // Starts a topmost poller on every call, even when opening failed, so repeated calls
-            // leave several pollers running.
+            // Starts a topmost poller on every call, even when opening failed; it ends at once
+            // while an earlier one still polls.
             Task t = new Task(() =>
             {
                 MakeWindTopMost();
@@ -392,7 +397,8 @@ namespace ZenviVo
                 retVal = false;
             }
 
-            // Each update starts another topmost poller thread.
+            // Each update starts a topmost poller thread, which ends at once while an earlier one
+            // still polls.
             Thread t = new Thread(() =>
             {
                 MakeWindTopMost();

@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using IAM_API = MiteVio.IAM_API;
 using Xunit;
 using ZenviVo;
@@ -68,6 +70,24 @@ namespace PrivaVex.Tests
             Assert.Equal(Status.AA_NOT_READY, _module.getStatus(false));   // hidden: shown again
             Assert.Equal(Status.AA_IMAGE_AVAILABLE, _module.getStatus());
             Assert.Equal(3, _module.imagesQueue.Count);
+        }
+
+        [Fact]
+        public void RepeatedInitAndUpdateKeepOneTopmostPoller()
+        {
+            // No nci_hl process runs here, so each poller would wait for it for good. The MiteVio
+            // copy adopts the session that this module opened.
+            var px = new MiteVio.IAM_Module(_dir, NLog.LogManager.CreateNullLogger());
+            int threads = Process.GetCurrentProcess().Threads.Count;
+            for (int i = 0; i < 5; i++)
+            {
+                _module.Init();
+                _module.Update();
+                px.Init();
+                px.Update();
+            }
+            Thread.Sleep(500);
+            Assert.True(Process.GetCurrentProcess().Threads.Count - threads <= 6);
         }
     }
 }

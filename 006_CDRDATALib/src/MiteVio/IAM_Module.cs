@@ -238,12 +238,17 @@ namespace MiteVio
             return true;
         }
 
+        private int topMostPolling;
+
         /// <summary>
         /// Polls every 300 ms until a process named nci_hl exists and SetWindowPos succeeds on its
-        /// main window, so the thread runs until that happens.
+        /// main window, so the thread runs until that happens; a call made while this module's
+        /// poller runs returns at once.
         /// </summary>
         public void MakeWindTopMost()
         {
+            if (Interlocked.Exchange(ref topMostPolling, 1) == 1)
+                return;
             bool flag = false;
             while (!flag)
             {
@@ -265,6 +270,7 @@ namespace MiteVio
                 }
             }
             WriteLog("[MakeWindTopMost] thread exit");
+            topMostPolling = 0;
         }
 
         public bool Init()
@@ -301,7 +307,8 @@ namespace MiteVio
                     WriteLog("[IAM_sdk] Opening done");
                 }
             }
-            // A topmost thread starts on every call, even when opening failed.
+            // A topmost thread starts on every call, even when opening failed; it ends at once
+            // while an earlier one still polls.
             System.Threading.Thread thrd = new Thread(() => { MakeWindTopMost(); });
             thrd.IsBackground = true;
             thrd.Start();
