@@ -58,9 +58,9 @@ namespace ZenviVo
                     XmlElement element = (XmlElement)list.Item(0);
                     // Attribute 2 is read by position, so stored elements must keep the name,
                     // type, value order. A stored value of 2 selects index 1, which is item "2".
-                    int num = ushort.Parse(element.SelectNodes("//settings[@name='BinMode']").Item(0).Attributes.Item(2).Value);
+                    int num = ushort.Parse(element.SelectNodes("settings[@name='BinMode']").Item(0).Attributes.Item(2).Value);
                     this.comboBox1.SelectedIndex = num - 1;
-                    XmlNode node = element.SelectNodes("//settings[@name='Use16BitRawImage']").Item(0);
+                    XmlNode node = element.SelectNodes("settings[@name='Use16BitRawImage']").Item(0);
                     bool @checked = true;
                     // TryParse writes false on failure, so an unparsable value leaves the box
                     // unchecked despite the true initializer.
