@@ -509,7 +509,8 @@ namespace ZenviVo
             string tiffPath = xmlPath;
 
 
-            System.Windows.Media.Imaging.BitmapDecoder decoder = new System.Windows.Media.Imaging.TiffBitmapDecoder(new FileStream(tiffPath, FileMode.Open, FileAccess.Read, FileShare.Read), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+            using FileStream tiffStream = new FileStream(tiffPath, FileMode.Open, FileAccess.Read, FileShare.Read);
+            System.Windows.Media.Imaging.BitmapDecoder decoder = new System.Windows.Media.Imaging.TiffBitmapDecoder(tiffStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
             int oneFrameWidth = decoder.Frames[0].PixelWidth;
             int oneFrameHeight = decoder.Frames[0].PixelHeight;
             // Row stride is rounded up to whole bytes. A 1000-pixel row at 16 bpp takes 2000
@@ -1001,7 +1002,7 @@ namespace ZenviVo
                 // The contrast check reads the red channel of the original file as it sits on
                 // disk, not the rotated frame. The range 0–255 assumes 8-bit channel values.
                 int min = 255, max = 0;
-                System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(imagePath);
+                using System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(imagePath);
                 for (int i = 0; i < bmp.Width; i++)
                 {
                     for (int j = 0; j < bmp.Height; j++)
@@ -1162,7 +1163,7 @@ namespace ZenviVo
             short metadataValue = 19;
             try
             {
-                System.Drawing.Image myimage = new System.Drawing.Bitmap(imagePath);
+                using System.Drawing.Image myimage = new System.Drawing.Bitmap(imagePath);
                 System.Drawing.Imaging.PropertyItem[] myPropertyItems = myimage.PropertyItems;
                 string xmlString = "";
                 foreach (System.Drawing.Imaging.PropertyItem _propertyItem in myPropertyItems)
