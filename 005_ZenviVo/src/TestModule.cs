@@ -1187,10 +1187,10 @@ namespace ZenviVo
                 catch
                 {
                 }
-                // If the XML failed to load, FirstChild is null. Enumerating it then throws into
-                // the outer catch, and all metadata-derived values keep their defaults, including
-                // metadataValue 19.
-                XmlNode firstChild = doc.FirstChild;
+                // If the XML failed to load, DocumentElement is null. Enumerating it then throws
+                // into the outer catch, and all metadata-derived values keep their defaults,
+                // including metadataValue 19.
+                XmlNode firstChild = doc.DocumentElement;
                 string hmtl = "";
                 foreach (XmlNode node in firstChild)
                 {
@@ -1314,7 +1314,7 @@ namespace ZenviVo
             CDRimage.Rotation = (short)angle;
             CDRimage.HorizontalFlip = true;
 
-            CDRimage.SensorType = "";
+            CDRimage.SensorType = CDRimage.SensorType ?? "";
             object type_to_put = oneFramePixelDataNew;
             // Cone-beam frames keep the uninverted pixels and MONOCHROME2. All other frames send
             // the inverted buffer as MONOCHROME1.
