@@ -454,10 +454,9 @@ namespace ZenviVo
             bool retVal = true;
             if (isOpened)
             {
-                // Stored in the struct only; this is not passed to NCI_ShowS, so the SDK sees it
-                // only at the next Open or Set.
+                // Sent to the SDK with the configuration before settings are shown.
                 module_nci.parent_hwnd = (ulong)hwnd.ToInt64();
-                if ((int)IAM_API.NCI_ShowS(IAM_API.eNciShowArg.nci_show_settings) < 0)
+                if ((int)IAM_API.NCI_SetS(ref module_nci) < 0 || (int)IAM_API.NCI_ShowS(IAM_API.eNciShowArg.nci_show_settings) < 0)
                 {
                     WriteLog("[IAM_sdk] Show: " + GetLastError());
                     retVal = false;

@@ -386,10 +386,10 @@ namespace MiteVio
             bool retVal = true;
             if (isOpened)
             {
-                // Stores the parent handle in the configuration only; nothing here passes the
-                // configuration to the SDK again before showing settings.
+                // The parent handle goes to the SDK with the configuration before settings are
+                // shown.
                 module_nci.parent_hwnd = (ulong) hwnd;
-                if (IAM_API.NCI_ShowS(IAM_API.eNciShowArg.nci_show_settings) < 0)
+                if (IAM_API.NCI_SetS(ref module_nci) < 0 || IAM_API.NCI_ShowS(IAM_API.eNciShowArg.nci_show_settings) < 0)
                 {
                     WriteLog("[IAM_sdk] Show: " + GetLastError());
                     retVal = false;
