@@ -245,7 +245,7 @@ namespace ZenviVo
                     if (ex != null)
                     {
                         WriteLog(ex.ToString());
-                        throw ex;
+                        System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex).Throw();
                     }
 
                     // This brand is set only for a moment; the switch below sets it again from

@@ -202,8 +202,9 @@ namespace MiteVio
                     {
                         WriteLog(exception.ToString());
                         // An exception from the dispatcher thread is carried out through a
-                        // captured variable and rethrown on the caller's thread.
-                        throw exception;
+                        // captured variable and rethrown on the caller's thread with its own
+                        // stack trace.
+                        System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(exception).Throw();
                     }
                 }
             }
