@@ -411,6 +411,8 @@ namespace ZenviVo
                         next = false;
                         WriteLog("CloseBadWindow done");
                     }
+                    else
+                        Thread.Sleep(100);
 
                 }
             }
@@ -484,6 +486,7 @@ namespace ZenviVo
                 Thread th = new Thread(() => {
                     CloseBadWindow();
                 });
+                th.IsBackground = true;
                 th.Start();
                 throw new Exception("Manual take not available for this module");
             }
