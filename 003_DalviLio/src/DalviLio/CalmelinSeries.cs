@@ -120,8 +120,7 @@ namespace DalviLio
     /// <summary>
     /// Copies the study into a new study under the target patient, then moves the view set's images
     /// one by one into new records under it, deleting each source image after it is copied. Errors
-    /// inside the move are logged and swallowed, so the caller cannot tell a partial move from a
-    /// full one.
+    /// inside the move are logged and thrown on to the caller.
     /// </summary>
     public void MoveTo(ICalmelinPatient moveToPatient)
     {
@@ -378,6 +377,7 @@ namespace DalviLio
         catch (Exception ex)
         {
           logger.Error(string.Format("CalmelinSeries.MoveTo(ViewSet): failed: '{0}'", ex.ToString()));
+          throw;
         }
       }
     }
