@@ -198,6 +198,10 @@ namespace DalviLio.Tests
             var viewSet = study.CreateViewSet();
             await viewSet.UpdateAsync();
             Assert.Equal(viewSet.UID, Saved(GartaNo.SEARCH_LEVEL.STUDY_LEVEL, study.UID).Single().ViewSetUID);
+            // A view set never saved has no UID and deletes nothing of the store.
+            int images = Saved(GartaNo.SEARCH_LEVEL.IMAGE_LEVEL).Count;
+            await study.CreateViewSet().DeleteAsync();
+            Assert.Equal(images, Saved(GartaNo.SEARCH_LEVEL.IMAGE_LEVEL).Count);
 
             await viewSet.DeleteAsync();
 

@@ -185,8 +185,9 @@ namespace DalviLio.UpdateStrategy
 
             query.Image_UID = viewset.UID;
             // No hit or an error from DoQuery aborts the delete before anything is removed; the
-            // error is logged and the caller sees a normal completion.
-            if (query.DoQuery(GartaNo.SEARCH_LEVEL.IMAGE_LEVEL) <= 0)
+            // error is logged and the caller sees a normal completion. A view set never saved has
+            // no UID, which the query would take as no filter at all, so it has nothing to delete.
+            if (string.IsNullOrEmpty(viewset.UID) || query.DoQuery(GartaNo.SEARCH_LEVEL.IMAGE_LEVEL) <= 0)
             {
                 _logger.Error("Error deleting viewset");
                 return;
