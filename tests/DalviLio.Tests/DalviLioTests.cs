@@ -68,10 +68,10 @@ namespace DalviLio.Tests
             Assert.Equal("Save study", savedSeries.GetStudy().Description);
             Assert.Equal("Save", savedSeries.GetStudy().GetPatient().LastName);
 
-            // A series under an unsaved study is refused by the store; the error is logged and the
-            // series stays unsaved.
+            // A series under an unsaved study is refused by the store; the error reaches the caller
+            // and the series stays unsaved.
             var orphan = patient.CreateStudy().CreateSeries();
-            await orphan.UpdateAsync();
+            await Assert.ThrowsAsync<CalmelinImageUpdateException>(() => orphan.UpdateAsync());
             Assert.Equal("", orphan.UID);
         }
 
@@ -124,7 +124,7 @@ namespace DalviLio.Tests
                 Assert.True(study.Locked);
                 // A locked study is not saved, and neither is a series or a view set in it.
                 study.Description = "changed";
-                await study.UpdateAsync();
+                await Assert.ThrowsAsync<CalmelinImageUpdateLockedException>(() => study.UpdateAsync());
                 Assert.Equal("Lock study", Saved(GartaNo.SEARCH_LEVEL.STUDY_LEVEL, study.UID).Single().Description);
                 await Assert.ThrowsAsync<CalmelinImageUpdateLockedException>(() => study.CreateViewSet().UpdateAsync());
 

@@ -20,11 +20,12 @@ namespace DalviLio.UpdateStrategy
                 catch (Exception exception)
                 {
                     _logger.Error(exception.ToString());
+                    throw;
                 }
             }
 
-            // References are refreshed even when the save step threw and was only logged, so the
-            // in-memory lookup can hold a record whose save failed.
+            // A save step that threw is logged and thrown on, so the references are refreshed
+            // only for a saved record.
             UpdateReferences(patient);
         }
 
@@ -49,6 +50,7 @@ namespace DalviLio.UpdateStrategy
                 catch (Exception exception)
                 {
                     _logger.Error(exception.ToString());
+                    throw;
                 }
             }
 
@@ -80,6 +82,7 @@ namespace DalviLio.UpdateStrategy
                 catch (Exception exception)
                 {
                     _logger.Error(exception.ToString());
+                    throw;
                 }
             }
 
@@ -98,7 +101,8 @@ namespace DalviLio.UpdateStrategy
 
         /// <summary>
         /// Unlike patient, study and series, image and viewset saves are not wrapped in a
-        /// try/catch, so a failing UpdateExAsync propagates and the references are not refreshed.
+        /// try/catch, so a failing UpdateExAsync propagates unlogged and the references are not
+        /// refreshed.
         /// </summary>
         public async Task UpdateAsync(ICalmelinImage image, bool onlyReferences)
         {
