@@ -1,5 +1,6 @@
 using NLog;
 using GartaNo;
+using DalviLio.Exceptions;
 using System;
 using System.Threading.Tasks;
 
@@ -188,12 +189,15 @@ namespace DalviLio.UpdateStrategy
             GartaNo.IDalviLioQuery query = new GartaNo.DalviLioFactory().CreateDataQuery();
 
             query.Image_UID = viewset.UID;
-            // No hit or an error from DoQuery aborts the delete before anything is removed; the
-            // error is logged and the caller sees a normal completion. A view set never saved has
-            // no UID, which the query would take as no filter at all, so it has nothing to delete.
-            if (string.IsNullOrEmpty(viewset.UID) || query.DoQuery(GartaNo.SEARCH_LEVEL.IMAGE_LEVEL) <= 0)
+            // No hit or an error from DoQuery aborts the delete before anything is removed; it is
+            // logged, and an error is thrown on to the caller. A view set never saved has no UID,
+            // which the query would take as no filter at all, so it has nothing to delete.
+            int cFound = string.IsNullOrEmpty(viewset.UID) ? 0 : query.DoQuery(GartaNo.SEARCH_LEVEL.IMAGE_LEVEL);
+            if (cFound <= 0)
             {
                 _logger.Error("Error deleting viewset");
+                if (cFound < 0)
+                    throw new CalmelinImageUpdateException("Error deleting viewset");
                 return;
             }
 
