@@ -516,6 +516,11 @@ namespace DalviLio
 				orig = BitmapSource.Create(width, height, horizontalResolution, verticalResolution, format, null, imagedata, stride);
 				img = RescaleBitmapSource(orig, scaleToMaxWidth, scaleToMaxHeight, scalingMode);
 			}
+			else
+			{
+				callback(null, null, false, new CalmelinImageLoadException($"GetPixelsSingleDim() failed for image with UID: '{image3.UID}'"));
+				return;
+			}
 			orig.Freeze();
 			img.Freeze();
 			callback(img, orig, false, null);
