@@ -23,7 +23,7 @@ namespace DalviLio.Exceptions
         }
 
         protected CalmelinImageExportException(SerializationInfo info, StreamingContext context) :
-            base()
+            base(info, context)
         {
         }
     }

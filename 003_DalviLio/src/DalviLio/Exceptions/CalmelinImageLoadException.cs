@@ -23,7 +23,7 @@ namespace DalviLio.Exceptions
         }
 
         protected CalmelinImageLoadException(SerializationInfo info, StreamingContext context) :
-            base()
+            base(info, context)
         {
         }
     }

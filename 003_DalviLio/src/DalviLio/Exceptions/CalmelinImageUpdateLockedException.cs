@@ -23,7 +23,7 @@ namespace DalviLio.Exceptions
         }
 
         protected CalmelinImageUpdateLockedException(SerializationInfo info, StreamingContext context) :
-            base()
+            base(info, context)
         {
         }
     }

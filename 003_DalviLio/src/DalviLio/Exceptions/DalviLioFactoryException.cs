@@ -23,7 +23,7 @@ namespace DalviLio.Exceptions
         }
 
         protected DalviLioFactoryException(SerializationInfo info, StreamingContext context) :
-            base()
+            base(info, context)
         {
         }
     }
