@@ -375,7 +375,9 @@ namespace Belvoto.Plugins.ImportPlugin
                     swapped = false;
                     bitmapSource = new FormatConvertedBitmap(bitmapSource, PixelFormats.Rgb24, null, 0);
                 }
-                else if (bitmapSource.Format == PixelFormats.Indexed8 || bitmapSource.Format == PixelFormats.BlackWhite)
+                else if (bitmapSource.Format == PixelFormats.Indexed8 || bitmapSource.Format == PixelFormats.BlackWhite
+                    || bitmapSource.Format == PixelFormats.Indexed1 || bitmapSource.Format == PixelFormats.Indexed2 || bitmapSource.Format == PixelFormats.Indexed4
+                    || bitmapSource.Format == PixelFormats.Bgr555 || bitmapSource.Format == PixelFormats.Bgr565)
                 {
                     swapped = false;
                     bitmapSource = new FormatConvertedBitmap(bitmapSource, PixelFormats.Rgb24, null, 0);
