@@ -392,6 +392,11 @@ namespace Belvoto.Plugins.ImportPlugin
                     swapped = false;
                     bitmapSource = new FormatConvertedBitmap(bitmapSource, PixelFormats.Rgb24, null, 0);
                 }
+                else if (bitmapSource.Format.BitsPerPixel == 32 && bitmapSource.Format != PixelFormats.Bgra32)
+                {
+                    // The 32-bit path below reads blue, green, red and a straight alpha.
+                    bitmapSource = new FormatConvertedBitmap(bitmapSource, PixelFormats.Bgra32, null, 0);
+                }
 
                 // Any grey source, converted or native, takes the windowing path below.
                 if (bitmapSource.Format == PixelFormats.Gray16 || bitmapSource.Format == PixelFormats.Gray8)
