@@ -35,9 +35,11 @@ namespace Belvoto.Plugins.ImportPlugin
             }
             catch (Exception ex)
             {
-                // Failures from the job are shown to the user here.
+                // Failures from the job are shown to the user here. A failed job does not close
+                // the window itself: it is closed here and the failure kept for the owner.
                 MessageBox.Show(ex.ToString(), "Import plugin Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 Exception = ex;
+                Close();
             }
         }
     }
