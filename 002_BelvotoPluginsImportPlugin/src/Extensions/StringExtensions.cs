@@ -9,7 +9,7 @@ namespace Belvoto.Plugins.ImportPlugin.Extensions
     {
         public static Uri FilePathToUri(this string path)
         {
-            return new Uri($"file:///{Uri.EscapeUriString(path).Replace("%5C", "/")}");
+            return new Uri($"file:///{Uri.EscapeUriString(path).Replace("%5C", "/").Replace("#", "%23").Replace("?", "%3F")}");
         }
     }
 }
