@@ -97,8 +97,10 @@ namespace Belvoto.Plugins.ImportPlugin
                 try
                 {
                     var uk = rk.OpenSubKey("Belvoto AB", true) ?? rk.CreateSubKey("Belvoto AB", true);
+                    rk.Close();
                     rk = uk;
                     var pk = uk.OpenSubKey("Import Plugin 2", true) ?? uk.CreateSubKey("Import Plugin 2", true);
+                    rk.Close();
                     rk = pk;
 
                     var value = rk.GetValue("DefaultCompression");
@@ -125,6 +127,10 @@ namespace Belvoto.Plugins.ImportPlugin
                 catch (Exception ex)
                 {
                     System.Windows.Forms.MessageBox.Show(ex.Message);
+                }
+                finally
+                {
+                    rk?.Close();
                 }
 
                 ImportDialog dlg = new ImportDialog(defaultCompression, defaultSize, deleteImages, ViewSet, studyPluginContext);
