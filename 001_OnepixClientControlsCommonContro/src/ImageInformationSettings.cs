@@ -114,14 +114,17 @@ namespace OnepixClient.Controls.CommonControls
                     {
                         if (instance == null)
                         {
-                            instance = new ImageInformationSettings();
+                            // Set up in full before it is published, so no other thread sees it
+                            // half loaded and the settings are read only once.
+                            ImageInformationSettings settings = new ImageInformationSettings();
                             // The cast fails if the registry value exists but is not a string; the
                             // key missing entirely yields null rather than the default.
-                            instance.LOCALIZATION = (String)Registry.GetValue(
+                            settings.LOCALIZATION = (String)Registry.GetValue(
                                             @"HKEY_LOCAL_MACHINE\SOFTWARE\Schick Technologies, Inc.\CDR\Language", "Culture", "en-US");
+                            // Load the settings file
+                            settings.LoadSettings();
+                            instance = settings;
                         }
-                        // Load the settings file
-                        instance.LoadSettings();
                     }
                 }
                 return instance;
