@@ -44,7 +44,9 @@ namespace ZenriVio
             CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix] AcquireNewImage");
 
             //Rotate파일만 덮어씌우기
-            using (Image downImg = Image.FromFile(imagePath))
+            // Read through a copy in memory, so that the file is not held open while it is saved
+            // over.
+            using (Image downImg = Image.FromStream(new MemoryStream(File.ReadAllBytes(imagePath))))
             {
                 downImg.RotateFlip(RotateFlipType.Rotate90FlipNone);
                 downImg.Save(imagePath, ImageFormat.Tiff);
