@@ -113,7 +113,6 @@ namespace ZenriVio
         }
         private void buttonOk_Click(object sender, RoutedEventArgs e)
         {
-            // Only flg[0] to flg[3] feed ret in the loop below.
             bool[] flg = new bool[5];
             bool ret = true;
             for (int i = 0; i < 5; i++)
@@ -134,7 +133,7 @@ namespace ZenriVio
 
             flg[4] = UInt16.TryParse(tboxNumberOfAverage.Text, out numberOfAverage);
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < 5; i++)
             {
                 if (flg[i] == false)
                     ret = false;
