@@ -72,14 +72,14 @@ namespace ZenriVio
                     XmlElement parentNode = (XmlElement)subkeyNodeList.Item(0);
                     // The value is read by position: index 2 is the third attribute. This depends
                     // on buttonOK_Click writing name, type and value in that order.
-                    incidentThreshold = UInt16.Parse(parentNode.SelectNodes("//settings[@name='SettingsIncidentThreshold']").Item(0).Attributes.Item(2).Value);
-                    integEndThreshold = UInt16.Parse(parentNode.SelectNodes("//settings[@name='SettingsIntegEndThreshold']").Item(0).Attributes.Item(2).Value);
-                    integTime = double.Parse(parentNode.SelectNodes("//settings[@name='SettingsIntegTime']").Item(0).Attributes.Item(2).Value);
-                    acquisitionTime = double.Parse(parentNode.SelectNodes("//settings[@name='SettingsAcquisitionTime']").Item(0).Attributes.Item(2).Value);
-                    numberOfAverage = UInt16.Parse(parentNode.SelectNodes("//settings[@name='SettingsNumberOfAverage']").Item(0).Attributes.Item(2).Value);
+                    incidentThreshold = UInt16.Parse(parentNode.SelectNodes("settings[@name='SettingsIncidentThreshold']").Item(0).Attributes.Item(2).Value);
+                    integEndThreshold = UInt16.Parse(parentNode.SelectNodes("settings[@name='SettingsIntegEndThreshold']").Item(0).Attributes.Item(2).Value);
+                    integTime = double.Parse(parentNode.SelectNodes("settings[@name='SettingsIntegTime']").Item(0).Attributes.Item(2).Value);
+                    acquisitionTime = double.Parse(parentNode.SelectNodes("settings[@name='SettingsAcquisitionTime']").Item(0).Attributes.Item(2).Value);
+                    numberOfAverage = UInt16.Parse(parentNode.SelectNodes("settings[@name='SettingsNumberOfAverage']").Item(0).Attributes.Item(2).Value);
 
-                    continuousCapture = int.Parse(parentNode.SelectNodes("//settings[@name='SettingsContinuousCapture']").Item(0).Attributes.Item(2).Value);
-                    autoContrast = bool.Parse(parentNode.SelectNodes("//settings[@name='SettingsAutoContrast']").Item(0).Attributes.Item(2).Value);
+                    continuousCapture = int.Parse(parentNode.SelectNodes("settings[@name='SettingsContinuousCapture']").Item(0).Attributes.Item(2).Value);
+                    autoContrast = bool.Parse(parentNode.SelectNodes("settings[@name='SettingsAutoContrast']").Item(0).Attributes.Item(2).Value);
 
                     tboxIncidentThreshold.Text = incidentThreshold.ToString();
                     tboxIntegEndThreshold.Text = integEndThreshold.ToString();

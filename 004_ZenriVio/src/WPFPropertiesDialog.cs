@@ -52,17 +52,17 @@ namespace ZenriVio
                     // Attributes.Item(2) is the third attribute, which depends on the name, type,
                     // value order that buttonOk_Click writes. Reordering those SetAttribute calls
                     // breaks loading.
-                    CONFIG_MIN_INCIDENT_THRESHOLD_LINE = UInt16.Parse(cat.SelectNodes("//settings[@name='SettingsIncidentThreshold']").Item(0).Attributes.Item(2).Value);
-                    CONFIG_MIN_INTEG_END_THRESHOLD_LINE = UInt16.Parse(cat.SelectNodes("//settings[@name='SettingsIntegEndThreshold']").Item(0).Attributes.Item(2).Value);
-                    CONFIG_INTEG_TIME = Double.Parse(cat.SelectNodes("//settings[@name='SettingsIntegTime']").Item(0).Attributes.Item(2).Value);
-                    CONFIG_ACQUISITION_TIMEOUT = Double.Parse(cat.SelectNodes("//settings[@name='SettingsAcquisitionTime']").Item(0).Attributes.Item(2).Value);
-                    CONFIG_NUMBER_OF_AVERAGE = UInt16.Parse(cat.SelectNodes("//settings[@name='SettingsNumberOfAverage']").Item(0).Attributes.Item(2).Value);
+                    CONFIG_MIN_INCIDENT_THRESHOLD_LINE = UInt16.Parse(cat.SelectNodes("settings[@name='SettingsIncidentThreshold']").Item(0).Attributes.Item(2).Value);
+                    CONFIG_MIN_INTEG_END_THRESHOLD_LINE = UInt16.Parse(cat.SelectNodes("settings[@name='SettingsIntegEndThreshold']").Item(0).Attributes.Item(2).Value);
+                    CONFIG_INTEG_TIME = Double.Parse(cat.SelectNodes("settings[@name='SettingsIntegTime']").Item(0).Attributes.Item(2).Value);
+                    CONFIG_ACQUISITION_TIMEOUT = Double.Parse(cat.SelectNodes("settings[@name='SettingsAcquisitionTime']").Item(0).Attributes.Item(2).Value);
+                    CONFIG_NUMBER_OF_AVERAGE = UInt16.Parse(cat.SelectNodes("settings[@name='SettingsNumberOfAverage']").Item(0).Attributes.Item(2).Value);
 
-                    CONFIG_CONTINUOUS_CAPTURE = int.Parse(cat.SelectNodes("//settings[@name='SettingsContinuousCapture']").Item(0).Attributes.Item(2).Value);
+                    CONFIG_CONTINUOUS_CAPTURE = int.Parse(cat.SelectNodes("settings[@name='SettingsContinuousCapture']").Item(0).Attributes.Item(2).Value);
 
                     // Not shown here, only kept for buttonOk_Click to write back. A missing or
                     // non-boolean entry throws here, so the fields below are never set.
-                    autoContrast = bool.Parse(cat.SelectNodes("//settings[@name='SettingsAutoContrast']").Item(0).Attributes.Item(2).Value);
+                    autoContrast = bool.Parse(cat.SelectNodes("settings[@name='SettingsAutoContrast']").Item(0).Attributes.Item(2).Value);
                     tboxIncidentThreshold.Text = CONFIG_MIN_INCIDENT_THRESHOLD_LINE.ToString();
                     tboxIntegEndThreshold.Text = CONFIG_MIN_INTEG_END_THRESHOLD_LINE.ToString();
                     // Parse and ToString both use the current culture, so "100.5" round-trips only
