@@ -52,11 +52,12 @@ namespace ZenriVio
                 downImg.Save(imagePath, ImageFormat.Tiff);
             }
 
-            // The stream is never closed here, so the file stays open after return. The decoder
-            // reads frames lazily from it with BitmapCacheOption.Default.
+            // With BitmapCacheOption.OnLoad the decoder reads the frames when it is created, so the
+            // stream is closed right after and the file is not left open.
             FileStream stream = new FileStream(imagePath, FileMode.Open, FileAccess.Read, FileShare.Read);
             CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix] Read");
-            TiffBitmapDecoder decoder = new TiffBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+            TiffBitmapDecoder decoder = new TiffBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
+            stream.Close();
             CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix] Decode");
             BitmapSource myBitmapSource = decoder.Frames[0];
             CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix] oneframe");
