@@ -193,7 +193,9 @@ namespace ZenriVio
             conffile.XmlResolver = null;
             string conffilname = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\Schick Technologies\\CDR\\CDRSettings.xml";
 
-            string xmlstr = File.ReadAllText(conffilname);
+            // A first save, before the file exists, starts from an empty settings document.
+            Directory.CreateDirectory(Path.GetDirectoryName(conffilname));
+            string xmlstr = File.Exists(conffilname) ? File.ReadAllText(conffilname) : "<CDRSettings />";
             conffile.LoadXml(xmlstr);
 
             XmlNode docelm = conffile.DocumentElement;

@@ -162,7 +162,9 @@ namespace ZenriVio
             XmlDocument xdoc = new XmlDocument();
             xdoc.XmlResolver = null;
             string pathAppData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Schick Technologies\CDR\CDRSettings.xml";
-            string rawText = System.IO.File.ReadAllText(pathAppData);
+            // A first save, before the file exists, starts from an empty settings document.
+            Directory.CreateDirectory(Path.GetDirectoryName(pathAppData));
+            string rawText = File.Exists(pathAppData) ? System.IO.File.ReadAllText(pathAppData) : "<CDRSettings />";
             xdoc.LoadXml(rawText);
             XmlElement root = xdoc.DocumentElement;
 
