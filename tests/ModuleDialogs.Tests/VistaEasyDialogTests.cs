@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
@@ -18,6 +19,16 @@ namespace ModuleDialogs.Tests
             + "<settings name='MinimizeScanDialog' type='ushort' value='0' /><settings name='UseVistaEasyView' type='ushort' value='1' />"
             + "<settings name='x1' type='ushort' value='10' /><settings name='x2' type='ushort' value='20' />"
             + "<settings name='y1' type='ushort' value='30' /><settings name='y2' type='ushort' value='40' /></category>";
+
+        static readonly string Running = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Duerr", "jobs", "running.dat");
+
+        // Registers the scanner program that the dialog starts, as its installer would.
+        static void Register(string program)
+        {
+            string key = Environment.Is64BitOperatingSystem ? @"SOFTWARE\Wow6432Node\Duerr\vistascan" : @"SOFTWARE\Duerr\vistascan";
+            using(RegistryKey vistascan = Registry.LocalMachine.CreateSubKey(key))
+                vistascan.SetValue("VistaScanEasyApp", program + " /Vistascaneasy");
+        }
 
         // Shows the dialog and waits until it has listed the scanner's devices.
         static ComboBox ShowDevices(Form dialog)
@@ -36,11 +47,8 @@ namespace ModuleDialogs.Tests
             // The dialog starts the scanner program that the registry names; here, the stand-in.
             string folder = AppDomain.CurrentDomain.BaseDirectory;
             File.WriteAllText(Path.Combine(folder, "devices.txt"), "Scanner A|Standard|Fine\nScanner B|Fast\n");
-            string key = Environment.Is64BitOperatingSystem ? @"SOFTWARE\Wow6432Node\Duerr\vistascan" : @"SOFTWARE\Duerr\vistascan";
-            using(RegistryKey vistascan = Registry.LocalMachine.CreateSubKey(key))
-                vistascan.SetValue("VistaScanEasyApp", Path.Combine(folder, "VistaScan.exe") + " /Vistascaneasy");
-            string running = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Duerr", "jobs", "running.dat");
-            File.Delete(running);
+            Register(Path.Combine(folder, "VistaScan.exe"));
+            File.Delete(Running);
 
             using(new Settings(VistaEasyXC))
             using(var dialog = new VistaEasy.PropertiesDialog())
@@ -88,8 +96,42 @@ namespace ModuleDialogs.Tests
                 finally
                 {
                     dialog.Close();
-                    File.Delete(running);
+                    File.Delete(Running);
                 }
+            }
+        }
+
+        [Fact]
+        public void StopsWaitingForAScannerProgramThatExitsWithoutRunningDat()
+        {
+            // The dialog's thread gives up, and logs why, instead of waiting for running.dat forever.
+            string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "CalmelinModuleLog", "VistaEasyModule.txt");
+            long logged = File.Exists(log) ? new FileInfo(log).Length : 0;
+            Register("/bin/false");
+            File.Delete(Running);
+            try
+            {
+                using(new Settings(VistaEasyXC))
+                using(var dialog = new VistaEasy.PropertiesDialog())
+                {
+                    string since = "";
+                    Stopwatch wait = Stopwatch.StartNew();
+                    while(!since.Contains("exited before it created running.dat") && wait.Elapsed.TotalSeconds < 10)
+                    {
+                        Thread.Sleep(100);
+                        if(File.Exists(log))
+                            using(FileStream stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                            {
+                                stream.Position = logged;
+                                since = new StreamReader(stream).ReadToEnd();
+                            }
+                    }
+                    Assert.Contains("exited before it created running.dat", since);
+                }
+            }
+            finally
+            {
+                Register(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VistaScan.exe"));
             }
         }
     }

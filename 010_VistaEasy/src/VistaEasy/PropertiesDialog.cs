@@ -131,9 +131,14 @@ namespace VistaEasy
                     VEprocess.Start();
 
                     // Polls every 100 ms until the scanner program creates running.dat, so
-                    // GetDevices is called only after it has started.
+                    // GetDevices is called only after it has started. A program that has exited,
+                    // or was killed when the dialog closed, will not create it, so the wait ends.
                     while(!File.Exists(RunningDatPath))
                     {
+                        if(VEprocess.HasExited)
+                        {
+                            throw new Exception("VistaEasy exited before it created running.dat");
+                        }
                         Thread.Sleep(100);
                         VistaEasy.WriteLog("[PropertiesDialog] Sleeeeep");
                     }
