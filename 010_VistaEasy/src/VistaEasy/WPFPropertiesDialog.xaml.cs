@@ -131,10 +131,14 @@ namespace VistaEasy
                     VEprocess.StartInfo.FileName = value;
                     VEprocess.StartInfo.Arguments = "/Vistascaneasy";
                     VEprocess.Start();
-                    // This polls every 100 ms with no time limit and runs on the UI thread. The
-                    // dialog stays unresponsive until the file appears.
+                    // This polls every 100 ms on the UI thread, so the dialog stays unresponsive
+                    // until the file appears. A program that has exited will not create it, and
+                    // after 30 s the wait is given up.
+                    int waited = 0;
                     while (!File.Exists(RunningDatPath))
                     {
+                        if (VEprocess.HasExited || ++waited > 300)
+                            throw new Exception("VistaEasy did not create running.dat");
                         Thread.Sleep(100);
                         VistaEasy.WriteLog("[PropertiesDialog] Sleeeeep");
                     }
