@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -18,7 +17,8 @@ namespace ModuleDialogs.Tests
             + "<settings name='PrescanWindowUndecorated' type='ushort' value='0' /><settings name='AutoClosePrescanWindow' type='ushort' value='1' />"
             + "<settings name='MinimizeScanDialog' type='ushort' value='0' /><settings name='UseVistaEasyView' type='ushort' value='1' />"
             + "<settings name='x1' type='ushort' value='10' /><settings name='x2' type='ushort' value='20' />"
-            + "<settings name='y1' type='ushort' value='30' /><settings name='y2' type='ushort' value='40' /></category>";
+            + "<settings name='y1' type='ushort' value='30' /><settings name='y2' type='ushort' value='40' />"
+            + "<settings name='SelectedDevice' type='string' value='Scanner B' /><settings name='SelectedMode' type='string' value='Fast' /></category>";
 
         static readonly string Running = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Duerr", "jobs", "running.dat");
 
@@ -62,20 +62,19 @@ namespace ModuleDialogs.Tests
 
                     ComboBox devices = ShowDevices(dialog), modes = Find<ComboBox>(dialog, "modesComboBox");
                     Assert.Equal(new[] { "Scanner A", "Scanner B" }, devices.Items.Cast<string>());
+                    // The saved device is chosen again, with its modes and the saved mode.
+                    Assert.Equal("Scanner B", devices.SelectedItem);
+                    Assert.Equal(new[] { "Fast" }, modes.Items.Cast<string>());
+                    Assert.Equal("Fast", modes.SelectedItem);
 
-                    devices.SelectedIndex = 0;
-                    typeof(VistaEasy.PropertiesDialog).GetMethod("devicesComboBox_SelectionChangeCommitted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { devices, EventArgs.Empty });
-                    Assert.Equal(new[] { "Standard", "Fine" }, modes.Items.Cast<string>());
-
-                    modes.SelectedIndex = 1;
                     Find<CheckBox>(dialog, "MinimizeScanDialogCheckBox").Checked = true;
                     Find<TextBox>(dialog, "x2_tb").Text = "25";
                     Find<Button>(dialog, "SaveButton").PerformClick();
 
                     Assert.Equal("1", Value("VistaEasyXC", "MinimizeScanDialog"));
                     Assert.Equal("25", Value("VistaEasyXC", "x2"));
-                    Assert.Equal("Scanner A", Value("VistaEasyXC", "SelectedDevice"));
-                    Assert.Equal("Fine", Value("VistaEasyXC", "SelectedMode"));
+                    Assert.Equal("Scanner B", Value("VistaEasyXC", "SelectedDevice"));
+                    Assert.Equal("Fast", Value("VistaEasyXC", "SelectedMode"));
                 }
                 finally
                 {
@@ -92,6 +91,11 @@ namespace ModuleDialogs.Tests
                 try
                 {
                     Assert.Equal(new[] { "Scanner C" }, ShowDevices(dialog).Items.Cast<string>());
+
+                    // The saved device is not listed now; a save that chooses none keeps it.
+                    Find<Button>(dialog, "SaveButton").PerformClick();
+                    Assert.Equal("Scanner B", Value("VistaEasyXC", "SelectedDevice"));
+                    Assert.Equal("Fast", Value("VistaEasyXC", "SelectedMode"));
                 }
                 finally
                 {

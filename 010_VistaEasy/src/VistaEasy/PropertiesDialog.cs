@@ -26,6 +26,8 @@ namespace VistaEasy
         private string VistaScanPath = "";
         private string RunningDatPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Duerr\\jobs\\running.dat";
         private Process VEprocess;
+        private string SavedDevice;
+        private string SavedMode;
 
         #endregion
 
@@ -101,6 +103,14 @@ namespace VistaEasy
 
                 sc = root.SelectNodes("settings[@name='y2']").Item(0);
                 y2_tb.Text = sc.Attributes.Item(2).Value;
+
+                // The saved device and mode are chosen again once the devices are listed, and
+                // kept by a save that chooses no device.
+                sc = root.SelectNodes("settings[@name='SelectedDevice']").Item(0);
+                SavedDevice = sc == null ? null : sc.Attributes.Item(2).Value;
+
+                sc = root.SelectNodes("settings[@name='SelectedMode']").Item(0);
+                SavedMode = sc == null ? null : sc.Attributes.Item(2).Value;
             }
         }
 
@@ -147,6 +157,14 @@ namespace VistaEasy
                 Devices = VistaEasy.GetDevices();
 
                 devicesComboBox.Items.AddRange(Devices.Select(item => item.DeviceName).ToArray());
+
+                // The saved device, when it is still listed, is chosen again with its mode.
+                devicesComboBox.SelectedItem = SavedDevice;
+                if(devicesComboBox.SelectedItem != null)
+                {
+                    devicesComboBox_SelectionChangeCommitted(devicesComboBox, EventArgs.Empty);
+                    modesComboBox.SelectedItem = SavedMode;
+                }
 
                 // With no devices both lists stay disabled.
                 if(Devices.Count > 0)
@@ -252,13 +270,13 @@ namespace VistaEasy
             newElem = xmlDoc.CreateElement("settings");
             newElem.SetAttribute("name", "SelectedDevice");
             newElem.SetAttribute("type", "string");
-            newElem.SetAttribute("value", (string)devicesComboBox.SelectedItem);
+            newElem.SetAttribute("value", (string)devicesComboBox.SelectedItem ?? SavedDevice);
             el.AppendChild(newElem);
 
             newElem = xmlDoc.CreateElement("settings");
             newElem.SetAttribute("name", "SelectedMode");
             newElem.SetAttribute("type", "string");
-            newElem.SetAttribute("value", (string)modesComboBox.SelectedItem);
+            newElem.SetAttribute("value", devicesComboBox.SelectedItem == null ? SavedMode : (string)modesComboBox.SelectedItem);
             el.AppendChild(newElem);
 
             // Overwrites the shared file in place.

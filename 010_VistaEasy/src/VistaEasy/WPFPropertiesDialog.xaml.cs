@@ -40,6 +40,8 @@ namespace VistaEasy
         Process VEprocess;
         private string selectedDevice;
         private string selectedMode;
+        private string savedDevice;
+        private string savedMode;
         private bool isEnabledDevices;
         private bool isEnabledModes;
         private string VistaScanPath = "";
@@ -156,6 +158,12 @@ namespace VistaEasy
                 // The device box stays disabled when no device was found.
                 if (NameDevices.Count() > 0)
                     IsEnabledDevices = true;
+                // The saved device, when it is still listed, is chosen again with its mode.
+                if (NameDevices.Contains(savedDevice))
+                {
+                    SelectedDevice = savedDevice;
+                    SelectedMode = savedMode;
+                }
                 Thread.Sleep(1000);
             }
             catch (Exception ex)
@@ -243,6 +251,12 @@ namespace VistaEasy
                 x2_tb.Text = temp.Attributes.Item(2).Value;
                 temp = vistaSettings.SelectNodes("settings[@name='y2']").Item(0);
                 y2_tb.Text = temp.Attributes.Item(2).Value;
+                // The saved device and mode, which may be absent, are chosen again once the
+                // devices are listed, and kept by a save that chooses no device.
+                temp = vistaSettings.SelectNodes("settings[@name='SelectedDevice']").Item(0);
+                savedDevice = temp == null ? null : temp.Attributes.Item(2).Value;
+                temp = vistaSettings.SelectNodes("settings[@name='SelectedMode']").Item(0);
+                savedMode = temp == null ? null : temp.Attributes.Item(2).Value;
             }
         }
 		
@@ -327,12 +341,12 @@ namespace VistaEasy
             settings = xDoc.CreateElement("settings");
             settings.SetAttribute("name", "SelectedDevice");
             settings.SetAttribute("type", "string");
-            settings.SetAttribute("value", SelectedDevice);
+            settings.SetAttribute("value", SelectedDevice ?? savedDevice);
             vistaCategory.AppendChild(settings);
             settings = xDoc.CreateElement("settings");
             settings.SetAttribute("name", "SelectedMode");
             settings.SetAttribute("type", "string");
-            settings.SetAttribute("value", SelectedMode);
+            settings.SetAttribute("value", SelectedDevice == null ? savedMode : SelectedMode);
             vistaCategory.AppendChild(settings);
             // The whole shared document is written back. Other categories are kept exactly as they
             // were read at the start of this handler.
