@@ -44,6 +44,8 @@ namespace ModuleDialogs.Tests
         [Fact]
         public void LoadsSettingsListsTheScannerDevicesAndModesAndSaves()
         {
+            // The dialog's thread that lists the devices must leave the controls to the dialog's own.
+            Control.CheckForIllegalCrossThreadCalls = true;
             // The dialog starts the scanner program that the registry names; here, the stand-in.
             string folder = AppDomain.CurrentDomain.BaseDirectory;
             File.WriteAllText(Path.Combine(folder, "devices.txt"), "Scanner A|Standard|Fine\nScanner B|Fast\n");

@@ -60,7 +60,9 @@ namespace VistaEasy
             y2_tb.KeyPress += new KeyPressEventHandler(Validation);
 
             // Devices load on a separate thread so the constructor can go on reading the settings
-            // file without waiting for the scanner program.
+            // file without waiting for the scanner program. The handle is made first, so that the
+            // thread can hand the lists over to this one.
+            CreateHandle();
             var t = new Thread(LoadDevicesAndModes);
             t.Start();
 
@@ -156,21 +158,25 @@ namespace VistaEasy
 
                 Devices = VistaEasy.GetDevices();
 
-                devicesComboBox.Items.AddRange(Devices.Select(item => item.DeviceName).ToArray());
-
-                // The saved device, when it is still listed, is chosen again with its mode.
-                devicesComboBox.SelectedItem = SavedDevice;
-                if(devicesComboBox.SelectedItem != null)
+                // The lists belong to the dialog's thread, so they are filled there.
+                BeginInvoke((MethodInvoker)delegate
                 {
-                    devicesComboBox_SelectionChangeCommitted(devicesComboBox, EventArgs.Empty);
-                    modesComboBox.SelectedItem = SavedMode;
-                }
+                    devicesComboBox.Items.AddRange(Devices.Select(item => item.DeviceName).ToArray());
 
-                // With no devices both lists stay disabled.
-                if(Devices.Count > 0)
-                {
-                    devicesComboBox.Enabled = true;
-                }
+                    // The saved device, when it is still listed, is chosen again with its mode.
+                    devicesComboBox.SelectedItem = SavedDevice;
+                    if(devicesComboBox.SelectedItem != null)
+                    {
+                        devicesComboBox_SelectionChangeCommitted(devicesComboBox, EventArgs.Empty);
+                        modesComboBox.SelectedItem = SavedMode;
+                    }
+
+                    // With no devices both lists stay disabled.
+                    if(Devices.Count > 0)
+                    {
+                        devicesComboBox.Enabled = true;
+                    }
+                });
 
                 Thread.Sleep(1000);
             }
