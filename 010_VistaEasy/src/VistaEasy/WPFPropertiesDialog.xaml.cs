@@ -268,7 +268,7 @@ namespace VistaEasy
             {
                 this.Modes.Add(item);
             }
-            this.modesComboBox.IsEnabled = true;
+            this.IsEnabledModes = this.Modes.Count != 0;
         }
 
         void buttonSAVE_Click(object sender, RoutedEventArgs e)
