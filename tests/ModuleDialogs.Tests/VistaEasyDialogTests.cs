@@ -113,7 +113,8 @@ namespace ModuleDialogs.Tests
             // The dialog's thread gives up, and logs why, instead of waiting for running.dat forever.
             string log = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "CalmelinModuleLog", "VistaEasyModule.txt");
             long logged = File.Exists(log) ? new FileInfo(log).Length : 0;
-            Register("/bin/false");
+            // A program that ends at once, with an error for the unknown switch.
+            Register(Environment.OSVersion.Platform == PlatformID.Unix ? "/bin/false" : Path.Combine(Environment.SystemDirectory, "whoami.exe"));
             File.Delete(Running);
             try
             {
