@@ -62,8 +62,8 @@ namespace ZenviVo
 
         /// <summary>
         /// Rewrites the IAMSDK category to hold only the Brand setting, keeping the attribute order
-        /// name, type, value that IAM_Module.SelectBrand depends on. Throws if the settings file is
-        /// missing.
+        /// name, type, value that IAM_Module.SelectBrand depends on. A first save, before the
+        /// settings file exists, starts from an empty settings document.
         /// </summary>
         private void buttonOk_Click(object sender, RoutedEventArgs e)
         {
@@ -71,7 +71,8 @@ namespace ZenviVo
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             string xmlPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Schick Technologies\CDR\CDRSettings.xml";
-            doc.LoadXml(File.ReadAllText(xmlPath));
+            Directory.CreateDirectory(Path.GetDirectoryName(xmlPath));
+            doc.LoadXml(File.Exists(xmlPath) ? File.ReadAllText(xmlPath) : "<CDRSettings />");
             XmlElement root = doc.DocumentElement;
             XmlNodeList categories = root.SelectNodes("category[@name='Software\\Schick Technologies, Inc.\\CDR\\IAMSDK']");
             XmlElement categoryElement;

@@ -65,14 +65,16 @@ namespace MiteVio
 
 
         /// <summary>
-        /// Throws if the settings file is missing or invalid, since nothing here catches the error.
+        /// Throws if the settings file is invalid, since nothing here catches the error. A first
+        /// save, before the settings file exists, starts from an empty settings document.
         /// </summary>
         private void buttonOk_Click(object sender, RoutedEventArgs e)
         {
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             string file_machine = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Schick Technologies\\CDR\\CDRSettings.xml";
-            doc.LoadXml(File.ReadAllText(file_machine));
+            Directory.CreateDirectory(Path.GetDirectoryName(file_machine));
+            doc.LoadXml(File.Exists(file_machine) ? File.ReadAllText(file_machine) : "<CDRSettings />");
             XmlElement root1 = doc.DocumentElement;
 
 
