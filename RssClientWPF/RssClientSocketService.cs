@@ -336,22 +336,22 @@ namespace RssClientWPF
                     return -3;
                 }
 
-                CDRDATALib.ICDRImage2 _AcquireImage;
-                CDRDATALib.ICDRViewSetItem _AcquireItem;
+                CDRDATALib.ICDRImage2 image;
+                CDRDATALib.ICDRViewSetItem viewSetItem;
 
                 try
                 {
-                    _AcquireImage = (CDRDATALib.ICDRImage2)new CDRDATALib.CDRDataFactoryClass().CreateUnassignedImage();
-                    _AcquireItem = (CDRViewSetItem)new CDRViewSetItemClass();
-                    _AcquireItem.Orientation = imageOrientation;
-                    _AcquireItem.Type = imageType;
+                    image = (CDRDATALib.ICDRImage2)new CDRDATALib.CDRDataFactoryClass().CreateUnassignedImage();
+                    viewSetItem = (CDRViewSetItem)new CDRViewSetItemClass();
+                    viewSetItem.Orientation = imageOrientation;
+                    viewSetItem.Type = imageType;
                     string tmpFilePath = _tmpPath + "tmpdicom";
 
                     string tmpUID = "";
                     if (File.Exists(tmpFilePath))
                     {
-                        _AcquireImage.ImportDicomImage(tmpFilePath);
-                        tmpUID = _AcquireImage.UID;
+                        image.ImportDicomImage(tmpFilePath);
+                        tmpUID = image.UID;
                         if (File.Exists(tmpFilePath))
                             File.Delete(tmpFilePath);
                     }
@@ -361,7 +361,7 @@ namespace RssClientWPF
                     try
                     {
                         var v = acquisitionControl.mode;
-                        acquisitionControl.AcquireImage(_AcquireImage, _AcquireItem);
+                        acquisitionControl.AcquireImage(image, viewSetItem);
                         SetForegroundWindow(tmpFG);
                     }
                     catch (COMException e)
@@ -395,7 +395,7 @@ namespace RssClientWPF
                         return -3;
                     }
 
-                    if (_AcquireImage.Width == 0)
+                    if (image.Width == 0)
                     {
                         StringBuilder s = new StringBuilder();
                         s.Append("------------------------------------------------\r\n");
@@ -406,14 +406,14 @@ namespace RssClientWPF
                     }
                     else
                     {
-                        if (!tmpUID.Equals("") && _AcquireImage.UID.Equals(tmpUID))
+                        if (!tmpUID.Equals("") && image.UID.Equals(tmpUID))
                         {
                             return -1;
                         }
 
-                        _AcquireImage.Compression = (DICOM_COMPRESSION)imageCompression;
+                        image.Compression = (DICOM_COMPRESSION)imageCompression;
 
-                        if (!_AcquireImage.ExportDicomImage(tmpFilePath))
+                        if (!image.ExportDicomImage(tmpFilePath))
                         {
                             StringBuilder s = new StringBuilder();
                             s.Append("------------------------------------------------\r\n");
@@ -451,7 +451,7 @@ namespace RssClientWPF
             }
         }
 
-        private void t()
+        private void ShowProgressWindow()
         {
             _progressWindow.Owner = Application.Current.MainWindow;
             _progressWindow.ProgressBar.IsIndeterminate = true;
@@ -492,42 +492,42 @@ namespace RssClientWPF
         {
             _logger.Debug("Begin LoadPlugins().");
 
-            RegistryKey localMachine = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Registry32);
+            RegistryKey classesRoot = RegistryKey.OpenBaseKey(RegistryHive.ClassesRoot, RegistryView.Registry32);
 
             // Open the requested subkey.
-            RegistryKey registry = localMachine.OpenSubKey(@"CDRData.CDRDataQuery\CLSID", false);
+            RegistryKey registry = classesRoot.OpenSubKey(@"CDRData.CDRDataQuery\CLSID", false);
             if (registry == null)
             {
-                localMachine.Close();
+                classesRoot.Close();
                 _logger.Error("Shared files (CDRData.CDRDataQuery\\CLSID) path not found aborting.");
                 return;
             }
 
-            string progID = (string)registry.GetValue("");
+            string clsid = (string)registry.GetValue("");
             registry.Close();
 
-            if (progID == null)
+            if (clsid == null)
             {
-                localMachine.Close();
+                classesRoot.Close();
                 _logger.Error("Shared files (CDRData.CDRDataQuery\\CLSID) path not found aborting.");
                 return;
             }
 
-            string keyName = string.Format(@"CLSID\{0}\InprocServer32", progID);
-            registry = localMachine.OpenSubKey(keyName, false);
+            string keyName = string.Format(@"CLSID\{0}\InprocServer32", clsid);
+            registry = classesRoot.OpenSubKey(keyName, false);
             if (registry == null)
             {
-                localMachine.Close();
+                classesRoot.Close();
                 _logger.Error("FindOnepixPathCustomAction: cannot open key {0}, aborting", keyName);
                 return;
             }
 
-            var value = (string)registry.GetValue("");
+            var serverPath = (string)registry.GetValue("");
             registry.Close();
 
-            localMachine.Close();
+            classesRoot.Close();
 
-            var imageViewPath = Path.GetDirectoryName(value);
+            var imageViewPath = Path.GetDirectoryName(serverPath);
             var pluginDir = imageViewPath + "\\Plugins\\Study";
 
             _logger.Info("Loading Onepix Study plugins from '{0}'", pluginDir);
@@ -553,7 +553,7 @@ namespace RssClientWPF
                         try
                         {
                             Type[] exportedAssemblyTypes = Assembly.LoadFrom(pluginFile).GetTypes();
-                            Type foundPluginInterface = null;
+                            Type foundPluginType = null;
                             Type[] foundPluginInterfaces = null;
                             foreach (string pluginInterface in pluginInterfaces)
                             {
@@ -562,16 +562,16 @@ namespace RssClientWPF
                                     foundPluginInterfaces = exportedType.FindInterfaces(delegatePluginInterfaceFilter, pluginInterface);
                                     if (foundPluginInterfaces != null && foundPluginInterfaces.Length != 0)
                                     {
-                                        foundPluginInterface = exportedType;
+                                        foundPluginType = exportedType;
                                         break;
                                     }
                                 }
                             }
 
-                            if (null != foundPluginInterface)
+                            if (null != foundPluginType)
                             {
-                                var plugin = OnepixPluginFactory.Instance.CreateOnepixStudyPlugin(foundPluginInterface);
-                                var version = FileVersionInfo.GetVersionInfo(foundPluginInterface.Assembly.Location).FileVersion;
+                                var plugin = OnepixPluginFactory.Instance.CreateOnepixStudyPlugin(foundPluginType);
+                                var version = FileVersionInfo.GetVersionInfo(foundPluginType.Assembly.Location).FileVersion;
                                 var currentPluginFileName = pluginFile.ToUpper();
 
                                 var loadedPlugin = _studyPlugins.FirstOrDefault(p => p.UUID.ToUpper() == plugin.UUID.ToUpper());
@@ -1077,7 +1077,7 @@ namespace RssClientWPF
             if (null != _cleanupTimer)
             {
                 _cleanupTimer.Stop();
-                _cleanupTimer.Tick -= _cleanupTimer_Elapsed;
+                _cleanupTimer.Tick -= _cleanupTimer_Tick;
                 _cleanupTimer = null;
             }
 
@@ -1103,12 +1103,12 @@ namespace RssClientWPF
                     case "regmodule":
                         {
                             col.MoveNext();
-                            string tmpString = (string)col.Current;
+                            string tmpProgID = (string)col.Current;
 
                             foreach (KeyValuePair<int, AcquisitionInfo> keyValuePair in this._AcquisitionInfo)
                             {
                                 
-                                if (keyValuePair.Value.ProgramID.Equals(tmpString))
+                                if (keyValuePair.Value.ProgramID.Equals(tmpProgID))
                                 {
                                     currentModule = keyValuePair.Key;
                                     break;
@@ -1118,7 +1118,7 @@ namespace RssClientWPF
                             if (currentModule == 0)
                             {
                                 currentModule = this._moduleCounter++;
-                                this._AcquisitionInfo.TryAdd(currentModule, new AcquisitionInfo(null, tmpString));
+                                this._AcquisitionInfo.TryAdd(currentModule, new AcquisitionInfo(null, tmpProgID));
                             }
 
                             e.Connection.BeginSend(GetByteArray(currentModule.ToString()));
@@ -1306,8 +1306,8 @@ namespace RssClientWPF
                             col.MoveNext();
                             short imageCompression = Int16.Parse((string)col.Current);
 
-                            Thread tmp = new Thread(new Acquisition(e.Connection, this._AcquisitionInfo[currentModule].AcquisitionControl, imageType, imageOrientation, imageCompression).DoAcquisition);
-                            tmp.Start();
+                            Thread tmpThread = new Thread(new Acquisition(e.Connection, this._AcquisitionInfo[currentModule].AcquisitionControl, imageType, imageOrientation, imageCompression).DoAcquisition);
+                            tmpThread.Start();
                         }
                         return;
 
@@ -1468,8 +1468,8 @@ namespace RssClientWPF
 
                                         if (tmpSysPath != null)
                                         {
-                                            string tmpPath = "11 " + tmpSensorID;
-                                            e.Connection.BeginSend(GetByteArray(tmpPath));
+                                            string tmpReply = "11 " + tmpSensorID;
+                                            e.Connection.BeginSend(GetByteArray(tmpReply));
                                             return;
                                         }
                                         else
@@ -1582,8 +1582,8 @@ namespace RssClientWPF
                                 if (tmpStr.Equals("import") || tmpStr.Equals("twain"))
                                 {
                                     col.MoveNext();
-                                    string tmpString = (string)col.Current;
-                                    SetClientRegistry(tmpString);
+                                    string tmpRegEntries = (string)col.Current;
+                                    SetClientRegistry(tmpRegEntries);
                                 }
                                 else
                                 {
@@ -1602,14 +1602,14 @@ namespace RssClientWPF
                                 col.MoveNext();
                                 tmpStr = (string)col.Current;
 
-                                int tmpInt = Int32.Parse(tmpStr);
-                                _logger.Debug("putviewset " + tmpInt.ToString());
+                                int tmpSize = Int32.Parse(tmpStr);
+                                _logger.Debug("putviewset " + tmpSize.ToString());
                                 string path = _tmpPath + "tmpvs";
 
                                 if (File.Exists(path))
                                     File.Delete(path);
 
-                                ReceiveInfo tmpReceiveInfo = new ReceiveInfo(path, tmpInt, e.Connection);
+                                ReceiveInfo tmpReceiveInfo = new ReceiveInfo(path, tmpSize, e.Connection);
 
                                 this._receiveMap.TryAdd(e.Connection.ConnectionId, tmpReceiveInfo);
                             }
@@ -1651,7 +1651,7 @@ namespace RssClientWPF
 
                                                 if (tmpCols.Length == 6)
                                                 {
-                                                    string tmpStr1;
+                                                    string tmpKeepFlag;
                                                     string tmpLength;
                                                     string tmpSelection;
                                                     string tmpCompression;
@@ -1659,14 +1659,14 @@ namespace RssClientWPF
                                                     string tmpFilePath;
                                                     TMPIMAGEHEADER tmpIH = default(TMPIMAGEHEADER);
 
-                                                    tmpStr1 = tmpCols[0];
+                                                    tmpKeepFlag = tmpCols[0];
                                                     tmpSelection = tmpCols[1];
                                                     tmpLength = tmpCols[2];
                                                     tmpCompression = tmpCols[3];
                                                     tmpDate = tmpCols[4];
                                                     tmpFilePath = tmpCols[5];
 
-                                                    if (tmpStr1.Equals("k"))
+                                                    if (tmpKeepFlag.Equals("k"))
                                                     {
                                                         tmpIH.deleteFile = false;
                                                     }
@@ -1675,13 +1675,13 @@ namespace RssClientWPF
                                                         tmpIH.deleteFile = true;
                                                     }
 
-                                                    System.Globalization.CultureInfo tmpCnfo = new System.Globalization.CultureInfo("en-US");
+                                                    System.Globalization.CultureInfo tmpCulture = new System.Globalization.CultureInfo("en-US");
 
                                                     tmpIH.fileLength = UInt32.Parse(tmpLength);
 
                                                     tmpIH.vsiNbr = Int32.Parse(tmpSelection);
                                                     tmpIH.compression = UInt32.Parse(tmpCompression);
-                                                    tmpIH.date = System.Double.Parse(tmpDate, tmpCnfo.NumberFormat);
+                                                    tmpIH.date = System.Double.Parse(tmpDate, tmpCulture.NumberFormat);
                                                     tmpIH.filePath = tmpFilePath;
 
                                                     this._tmpImageHeaders.Add(tmpIH);
@@ -1776,7 +1776,7 @@ namespace RssClientWPF
                                                 const int SplitLineLen = 12;
                                                 if (tmpCols.Length == SplitLineLen)
                                                 {
-                                                    string tmpStr1;
+                                                    string tmpKeepFlag;
                                                     string tmpSelection;
                                                     string tmpLength;
                                                     string tmpWidth;
@@ -1790,7 +1790,7 @@ namespace RssClientWPF
                                                     string tmpFilePath;
                                                     TMPTWAINIMAGEHEADER tmpIH = default(TMPTWAINIMAGEHEADER);
 
-                                                    tmpStr1 = tmpCols[0];
+                                                    tmpKeepFlag = tmpCols[0];
                                                     tmpSelection = tmpCols[1];
                                                     tmpLength = tmpCols[2];
                                                     tmpWidth = tmpCols[3];
@@ -1803,7 +1803,7 @@ namespace RssClientWPF
                                                     tmpSource = tmpCols[10];
                                                     tmpFilePath = tmpCols[11];
 
-                                                    if (tmpStr1.Equals("k"))
+                                                    if (tmpKeepFlag.Equals("k"))
                                                     {
                                                         tmpIH.deleteFile = false;
                                                     }
@@ -1812,7 +1812,7 @@ namespace RssClientWPF
                                                         tmpIH.deleteFile = true;
                                                     }
 
-                                                    System.Globalization.CultureInfo tmpCnfo = new System.Globalization.CultureInfo("en-US");
+                                                    System.Globalization.CultureInfo tmpCulture = new System.Globalization.CultureInfo("en-US");
 
                                                     tmpIH.fileLength = UInt32.Parse(tmpLength);
 
@@ -1823,8 +1823,8 @@ namespace RssClientWPF
                                                     tmpIH.pixelFormat = UInt32.Parse(tmpPixFmt);
                                                     tmpIH.imageCompression = UInt32.Parse(tmpCompression);
 
-                                                    tmpIH.imageDate = Double.Parse(tmpDate, tmpCnfo.NumberFormat);
-                                                    tmpIH.scanDPI = Double.Parse(tmpDpi, tmpCnfo.NumberFormat);
+                                                    tmpIH.imageDate = Double.Parse(tmpDate, tmpCulture.NumberFormat);
+                                                    tmpIH.scanDPI = Double.Parse(tmpDpi, tmpCulture.NumberFormat);
                                                     tmpIH.sourceName = tmpSource;
                                                     tmpIH.filePath = tmpFilePath;
 
@@ -1887,7 +1887,7 @@ namespace RssClientWPF
                                 if (tmpVs.ImportDicom(exportPath))
                                 {
                                     DalviLio.DalviLioFactory.Instance.ClearAllReferences();
-                                    var combConViewset = DalviLio.DalviLioFactory.Instance.WrapCalmelinViewSet(tmpVs);
+                                    var calmelinViewSet = DalviLio.DalviLioFactory.Instance.WrapCalmelinViewSet(tmpVs);
                                     var progID = _PluginInfo[currentPlugin].ProgramID;
 
                                     var plugin = _studyPluginNameToPlugin[progID];
@@ -1896,7 +1896,7 @@ namespace RssClientWPF
                                     SetForegroundWindow(((IntPtr)_hwnd).ToInt32());
                                     var pluginContext = OnepixPluginFactory.Instance.CreateOnepixStudyPluginContext(
                                         _pluginCultureName,
-                                        combConViewset,
+                                        calmelinViewSet,
                                         null,
                                         null,
                                         _hwnd,
@@ -1938,16 +1938,16 @@ namespace RssClientWPF
                                             _tmpImageHeaders.Add(tmpIH);
                                             totalSize += (int)tmpIH.fileLength;
                                         }
-                                        foreach (var se in exportImageList)
+                                        foreach (var exportedImage in exportImageList)
                                         {
 
                                             TMPIMAGEHEADER tmpIH = new()
                                             {
                                                 deleteFile = true,
                                                 vsiNbr = 1,
-                                                fileLength = (uint)new FileInfo(se.Path).Length,
-                                                filePath = se.Path,
-                                                compression = (uint)se.CompressionType
+                                                fileLength = (uint)new FileInfo(exportedImage.Path).Length,
+                                                filePath = exportedImage.Path,
+                                                compression = (uint)exportedImage.CompressionType
                                             };
 
                                             this._tmpImageHeaders.Add(tmpIH);
@@ -2305,11 +2305,11 @@ namespace RssClientWPF
 
         public override async void OnReceived(MessageEventArgs e)
         {
-            var rec = this._connectionMap[e.Connection.ConnectionId];
+            var channel = this._connectionMap[e.Connection.ConnectionId];
 
-            _logger.Debug("rec: " + (e.Connection).ConnectionId + " " + rec);
+            _logger.Debug("rec: " + (e.Connection).ConnectionId + " " + channel);
 
-            if (rec == ChannelTypes.UNKNOWN)
+            if (channel == ChannelTypes.UNKNOWN)
             {
                 string tmpStr = Encoding.GetEncoding(1252).GetString(e.Buffer);
 
@@ -2484,7 +2484,7 @@ namespace RssClientWPF
                             {
                                 Interval = TimeSpan.FromMilliseconds(CLEANUP_TIMEOUT_MS)
                             };
-                            _cleanupTimer.Tick += _cleanupTimer_Elapsed;
+                            _cleanupTimer.Tick += _cleanupTimer_Tick;
                             _cleanupTimer.Start();
                         }
                     }
@@ -2499,11 +2499,11 @@ namespace RssClientWPF
             _logger.Error(tmpSb.ToString());
         }
 
-        private void _cleanupTimer_Elapsed(object sender, EventArgs eArgs)
+        private void _cleanupTimer_Tick(object sender, EventArgs eArgs)
         {
             if (_cleanupTimer != null)
             {
-                _cleanupTimer.Tick -= _cleanupTimer_Elapsed;
+                _cleanupTimer.Tick -= _cleanupTimer_Tick;
                 _cleanupTimer.Stop();
             }
 
