@@ -342,7 +342,7 @@ namespace RssClientWPF
                 try
                 {
                     image = (CDRDATALib.ICDRImage2)new CDRDATALib.CDRDataFactoryClass().CreateUnassignedImage();
-                    viewSetItem = (CDRViewSetItem)new CDRViewSetItemClass();
+                    viewSetItem = new CDRViewSetItemClass();
                     viewSetItem.Orientation = imageOrientation;
                     viewSetItem.Type = imageType;
                     string tmpFilePath = _tmpPath + "tmpdicom";
@@ -360,7 +360,7 @@ namespace RssClientWPF
 
                     try
                     {
-                        var v = acquisitionControl.mode;
+                        _ = acquisitionControl.mode;
                         acquisitionControl.AcquireImage(image, viewSetItem);
                         SetForegroundWindow(tmpFG);
                     }
@@ -424,8 +424,7 @@ namespace RssClientWPF
                         }
                     }
 
-                    System.IO.FileInfo tmpFi = new System.IO.FileInfo(tmpFilePath);
-                    return tmpFi.Length;
+                    return new FileInfo(tmpFilePath).Length;
                 }
                 catch (Exception e)
                 {
@@ -1434,7 +1433,7 @@ namespace RssClientWPF
                     case "getimagestatus":
                         {
                             int tmpStatus = this._AcquisitionInfo[currentModule].AcquisitionControl.GetImageStatus();
-                            _logger.Debug("getimagestatus " + (tmpStatus).ToString());
+                            _logger.Debug("getimagestatus " + tmpStatus.ToString());
                             if (_syncInProgress)
                             {
                                 if (tmpStatus == STATUS_NEED_TO_READ_COR)
@@ -1450,7 +1449,7 @@ namespace RssClientWPF
                             }
                             else if (tmpStatus == STATUS_NEED_TO_READ_COR)
                             {
-                                _logger.Debug("getimagestatus " + (tmpStatus).ToString());
+                                _logger.Debug("getimagestatus " + tmpStatus.ToString());
 
                                 //if it is an acq ctrl, get the sensor ID
                                 ICalibProps tmpCalibProps = this._AcquisitionInfo[currentModule].AcquisitionControl as ICalibProps;
@@ -1486,7 +1485,7 @@ namespace RssClientWPF
                         {
                             StringBuilder tmpSb = new StringBuilder();
                             tmpSb.Append("------------------------------------------------\r\n");
-                            tmpSb.Append("OnStatusReceived() - Received unknown token " + (e.Connection).ConnectionId + "\r\n");
+                            tmpSb.Append("OnStatusReceived() - Received unknown token " + e.Connection.ConnectionId + "\r\n");
                             tmpSb.Append(tmpStr + "\r\n");
                             tmpSb.Append("------------------------------------------------\r\n");
                             _logger.Error(tmpSb.ToString());
@@ -2261,7 +2260,7 @@ namespace RssClientWPF
 
             if (_closingConnectionMap.ContainsKey(connection.ConnectionId))
             {
-                _logger.Debug("OnDisconnected(): removed " + (connection).ConnectionId + " " + this._closingConnectionMap[(connection).ConnectionId] + " from closingConnectionMap");
+                _logger.Debug("OnDisconnected(): removed " + connection.ConnectionId + " " + this._closingConnectionMap[connection.ConnectionId] + " from closingConnectionMap");
                 this._closingConnectionMap.TryRemove(connection.ConnectionId, out _);
             }
 
@@ -2284,13 +2283,13 @@ namespace RssClientWPF
 
             if (this._sendMap.ContainsKey(connection.ConnectionId))
             {
-                _logger.Error("disconnect: sendMap contains " + (connection).ConnectionId);
+                _logger.Error("disconnect: sendMap contains " + connection.ConnectionId);
                 this._sendMap.TryRemove(connection.ConnectionId, out _);
             }
 
             if (this._receiveMap.ContainsKey(connection.ConnectionId))
             {
-                _logger.Debug("disconnect: receiveMap contains " + (connection).ConnectionId);
+                _logger.Debug("disconnect: receiveMap contains " + connection.ConnectionId);
                 this._receiveMap.TryRemove(connection.ConnectionId, out var tmpInfo);
                 tmpInfo?.BWriter.Close();
             }
@@ -2299,7 +2298,7 @@ namespace RssClientWPF
         public override void OnDisconnected(ConnectionEventArgs e)
         {
             this._connectionMap.TryGetValue(e.Connection.ConnectionId, out var tmpType);
-            _logger.Debug("OnDisconnected(): " + (e.Connection).ConnectionId + " " + tmpType);
+            _logger.Debug("OnDisconnected(): " + e.Connection.ConnectionId + " " + tmpType);
             OnDisconnectedEx(e.Connection);
         }
 
@@ -2307,7 +2306,7 @@ namespace RssClientWPF
         {
             var channel = this._connectionMap[e.Connection.ConnectionId];
 
-            _logger.Debug("rec: " + (e.Connection).ConnectionId + " " + channel);
+            _logger.Debug("rec: " + e.Connection.ConnectionId + " " + channel);
 
             if (channel == ChannelTypes.UNKNOWN)
             {
@@ -2371,7 +2370,7 @@ namespace RssClientWPF
                         {
                             StringBuilder tmpSb = new StringBuilder();
                             tmpSb.Append("------------------------------------------------\r\n");
-                            tmpSb.Append("OnReceived() - " + (e.Connection).ConnectionId + "\r\n");
+                            tmpSb.Append("OnReceived() - " + e.Connection.ConnectionId + "\r\n");
                             tmpSb.Append("Unknown channel name: " + Encoding.GetEncoding(1252).GetString(e.Buffer) + "\r\n");
                             tmpSb.Append("------------------------------------------------\r\n");
                             _logger.Error(tmpSb.ToString());
@@ -2446,7 +2445,7 @@ namespace RssClientWPF
                         {
                             StringBuilder tmpSb = new StringBuilder();
                             tmpSb.Append("------------------------------------------------\r\n");
-                            tmpSb.Append("OnReceived() - " + (e.Connection).ConnectionId + "\r\n");
+                            tmpSb.Append("OnReceived() - " + e.Connection.ConnectionId + "\r\n");
                             tmpSb.Append("Unknown current channel: " + tmpType.ToString() + "\r\n");
                             tmpSb.Append("------------------------------------------------\r\n");
                             _logger.Error(tmpSb.ToString());
@@ -2466,7 +2465,7 @@ namespace RssClientWPF
         {
             StringBuilder tmpSb = new StringBuilder();
             tmpSb.Append("------------------------------------------------\r\n");
-            tmpSb.Append("Connection - " + (e.Connection).Creator.Name + "\r\n");
+            tmpSb.Append("Connection - " + e.Connection.Creator.Name + "\r\n");
             tmpSb.Append("Exception - " + e.Exception.GetType().ToString() + " " + e.Exception.GetType()?.ToString() + "\r\n");
             tmpSb.Append("Exception Message - " + e.Exception.Message + "\r\n");
 
