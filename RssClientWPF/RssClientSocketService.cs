@@ -1467,7 +1467,7 @@ namespace RssClientWPF
 
                                         if (tmpSysPath != null)
                                         {
-                                            string tmpReply = "11 " + tmpSensorID;
+                                            string tmpReply = STATUS_NEED_TO_READ_COR + " " + tmpSensorID;
                                             e.Connection.BeginSend(GetByteArray(tmpReply));
                                             return;
                                         }
@@ -2473,7 +2473,7 @@ namespace RssClientWPF
             {
                 tmpSb.Append("SocketException Code - " + se.ErrorCode.ToString() + "\r\n");
 
-                if (10053 == se.ErrorCode || 10054 == se.ErrorCode)
+                if (se.SocketErrorCode == System.Net.Sockets.SocketError.ConnectionAborted || se.SocketErrorCode == System.Net.Sockets.SocketError.ConnectionReset)
                 {
                     lock (this._cleanupLock)
                     {
