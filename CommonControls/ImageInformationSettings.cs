@@ -215,12 +215,9 @@ namespace OnepixClient.Controls.CommonControls
                     // Only six-digit RRGGBB is accepted, e.g. "00FF80" gives r=0, g=255, b=128;
                     // other lengths keep red, and non-hex digits throw.
                     if ( hex.Length == 6 ) {
-                        byte r = 255;
-                        r = ( byte )Convert.ToInt32( hex.Substring( 0, 2 ), 16 );
-                        byte g = 0;
-                        g = ( byte )Convert.ToInt32( hex.Substring( 2, 2 ), 16 );
-                        byte b = 0;
-                        b = ( byte )Convert.ToInt32( hex.Substring( 4, 2 ), 16 );
+                        byte r = ( byte )Convert.ToInt32( hex.Substring( 0, 2 ), 16 );
+                        byte g = ( byte )Convert.ToInt32( hex.Substring( 2, 2 ), 16 );
+                        byte b = ( byte )Convert.ToInt32( hex.Substring( 4, 2 ), 16 );
                         defaultc = Color.FromRgb( r, g, b );
                     }
                 }
@@ -264,12 +261,9 @@ namespace OnepixClient.Controls.CommonControls
                     if ( colorboxNode != null ) {
                         String hex = colorboxNode.InnerText;
                         if ( hex.Length == 6 ) {
-                            byte r = 255;
-                            r = ( byte )Convert.ToInt32( hex.Substring( 0, 2 ), 16 );
-                            byte g = 0;
-                            g = ( byte )Convert.ToInt32( hex.Substring( 2, 2 ), 16 );
-                            byte b = 0;
-                            b = ( byte )Convert.ToInt32( hex.Substring( 4, 2 ), 16 );
+                            byte r = ( byte )Convert.ToInt32( hex.Substring( 0, 2 ), 16 );
+                            byte g = ( byte )Convert.ToInt32( hex.Substring( 2, 2 ), 16 );
+                            byte b = ( byte )Convert.ToInt32( hex.Substring( 4, 2 ), 16 );
                             textboxinfo.Color = Color.FromRgb( r, g, b );
                         }
                     }
