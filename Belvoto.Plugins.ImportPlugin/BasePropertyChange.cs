@@ -32,7 +32,7 @@ namespace Belvoto.Plugins.ImportPlugin
 
         internal void SetDefaultInvoker()
         {
-            InvokePropertyChange = (propetryName) => { (this.PropertyChanged)?.Invoke(this, new PropertyChangedEventArgs(propetryName)); };
+            InvokePropertyChange = (propertyName) => { (this.PropertyChanged)?.Invoke(this, new PropertyChangedEventArgs(propertyName)); };
         }
 
 

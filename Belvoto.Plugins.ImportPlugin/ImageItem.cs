@@ -30,31 +30,31 @@ namespace Belvoto.Plugins.ImportPlugin
             try
             {
                 var source = new BitmapImage(Path.FilePathToUri());
-                int MaxSize = 100, MaxHeight = 100;
+                int maxWidth = 100, maxHeight = 100;
                 double scale = 0;
                 // Scales by the longer side so it becomes 100. For example, 400x200 gives a scale
                 // of 0.25 and a 100x50 thumbnail.
                 if (source.Width > source.Height)
-                    scale = MaxSize / source.Width;
+                    scale = maxWidth / source.Width;
                 else
-                    scale = MaxHeight / source.Height;
+                    scale = maxHeight / source.Height;
 
-                double Width = source.Width * scale;
-                double Height = source.Height * scale;
+                double thumbWidth = source.Width * scale;
+                double thumbHeight = source.Height * scale;
 
                 var Margin = 0;
-                Rect Rect = new Rect(Margin, Margin, Width - Margin * 2, Height - Margin * 2);
-                DrawingGroup digroup = new DrawingGroup();
-                RenderOptions.SetBitmapScalingMode(digroup, BitmapScalingMode.HighQuality);
-                digroup.Children.Add(new ImageDrawing(source, Rect));
+                Rect Rect = new Rect(Margin, Margin, thumbWidth - Margin * 2, thumbHeight - Margin * 2);
+                DrawingGroup drawingGroup = new DrawingGroup();
+                RenderOptions.SetBitmapScalingMode(drawingGroup, BitmapScalingMode.HighQuality);
+                drawingGroup.Children.Add(new ImageDrawing(source, Rect));
 
                 DrawingVisual drawingVisual = new DrawingVisual();
                 using (DrawingContext drawingContext = drawingVisual.RenderOpen())
                 {
-                    drawingContext.DrawDrawing(digroup);
+                    drawingContext.DrawDrawing(drawingGroup);
                 }
 
-                RenderTargetBitmap resizedImage = new RenderTargetBitmap((int)Width, (int)Height, 96, 96, PixelFormats.Default);
+                RenderTargetBitmap resizedImage = new RenderTargetBitmap((int)thumbWidth, (int)thumbHeight, 96, 96, PixelFormats.Default);
                 resizedImage.Render(drawingVisual);
 
                 return resizedImage;

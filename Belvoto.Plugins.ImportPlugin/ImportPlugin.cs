@@ -96,12 +96,12 @@ namespace Belvoto.Plugins.ImportPlugin
 
                 try
                 {
-                    var uk = rk.OpenSubKey("Belvoto AB", true) ?? rk.CreateSubKey("Belvoto AB", true);
+                    var companyKey = rk.OpenSubKey("Belvoto AB", true) ?? rk.CreateSubKey("Belvoto AB", true);
                     rk.Close();
-                    rk = uk;
-                    var pk = uk.OpenSubKey("Import Plugin 2", true) ?? uk.CreateSubKey("Import Plugin 2", true);
+                    rk = companyKey;
+                    var pluginKey = companyKey.OpenSubKey("Import Plugin 2", true) ?? companyKey.CreateSubKey("Import Plugin 2", true);
                     rk.Close();
-                    rk = pk;
+                    rk = pluginKey;
 
                     var value = rk.GetValue("DefaultCompression");
                     if (value == null)
@@ -365,16 +365,16 @@ namespace Belvoto.Plugins.ImportPlugin
                     return;
                 }
 
-                // swapped tells the 24-bit path whether red and blue must be exchanged; isrgb,
-                // despite its name, marks single-channel grey data that gets a windowed LUT.
+                // swapped tells the 24-bit path whether red and blue must be exchanged; isGrey,
+                // marks single-channel grey data that gets a windowed LUT.
                 bool swapped = true;
-                bool isrgb = false;
+                bool isGrey = false;
                 // Float grey is reduced to 16-bit grey so the integer windowing below can read two
                 // bytes per sample.
                 if (bitmapSource.Format == PixelFormats.Gray32Float)
                 {
                     bitmapSource = new FormatConvertedBitmap(bitmapSource, PixelFormats.Gray16, null, 0);
-                    isrgb = true;
+                    isGrey = true;
                 }
                 else if (bitmapSource.Format == PixelFormats.Rgba64 || bitmapSource.Format == PixelFormats.Prgba64 || bitmapSource.Format == PixelFormats.Rgb48)
                 {
@@ -390,7 +390,7 @@ namespace Belvoto.Plugins.ImportPlugin
                 }
                 else if (bitmapSource.Format == PixelFormats.Gray4 || bitmapSource.Format == PixelFormats.Gray2)
                 {
-                    isrgb = true;
+                    isGrey = true;
                     bitmapSource = new FormatConvertedBitmap(bitmapSource, PixelFormats.Gray8, null, 0);
                 }
                 else if (bitmapSource.Format.BitsPerPixel > 32)
@@ -407,14 +407,14 @@ namespace Belvoto.Plugins.ImportPlugin
                 // Any grey source, converted or native, takes the windowing path below.
                 if (bitmapSource.Format == PixelFormats.Gray16 || bitmapSource.Format == PixelFormats.Gray8)
                 {
-                    isrgb = true;
+                    isGrey = true;
                 }
 
                 int sw = bitmapSource.PixelWidth;
                 int sh = bitmapSource.PixelHeight;
 
-                int maxSize = 1920;
-                int maxSize2 = 0;
+                int targetWidth = 1920;
+                int targetHeight = 0;
                 // Orientation 0 caps the width and derives the height from the aspect ratio, e.g.
                 // 4000x3000 with size 1 gives 1440x1080; a source already within the cap keeps its
                 // size.
@@ -428,54 +428,54 @@ namespace Belvoto.Plugins.ImportPlugin
                         case 0://m1
                             if (sw > 1280)
                             {
-                                maxSize = 1280;
-                                maxSize2 = (int)(maxSize / ratio);
+                                targetWidth = 1280;
+                                targetHeight = (int)(targetWidth / ratio);
                             }
                             else
                             {
-                                maxSize = sw;
-                                maxSize2 = sh;
+                                targetWidth = sw;
+                                targetHeight = sh;
                             }
                             break;
                         case 1://m3
                             if (sw > 1440)
                             {
-                                maxSize = 1440;
-                                maxSize2 = (int)(maxSize / ratio);
+                                targetWidth = 1440;
+                                targetHeight = (int)(targetWidth / ratio);
                             }
                             else
                             {
-                                maxSize = sw;
-                                maxSize2 = sh;
+                                targetWidth = sw;
+                                targetHeight = sh;
                             }
                             break;
                         case 2://iPad
                             if (sw > 1680)
                             {
-                                maxSize = 1680;
-                                maxSize2 = (int)(maxSize / ratio);
+                                targetWidth = 1680;
+                                targetHeight = (int)(targetWidth / ratio);
                             }
                             else
                             {
-                                maxSize = sw;
-                                maxSize2 = sh;
+                                targetWidth = sw;
+                                targetHeight = sh;
                             }
                             break;
                         case 3://HD
                             if (sw > 1920)
                             {
-                                maxSize = 1920;
-                                maxSize2 = (int)(maxSize / ratio);
+                                targetWidth = 1920;
+                                targetHeight = (int)(targetWidth / ratio);
                             }
                             else
                             {
-                                maxSize = sw;
-                                maxSize2 = sh;
+                                targetWidth = sw;
+                                targetHeight = sh;
                             }
                             break;
                         case 4://Normal 
-                            maxSize = sw;
-                            maxSize2 = sh;
+                            targetWidth = sw;
+                            targetHeight = sh;
                             break;
                         default:
                             throw new Exception("Unknown size");
@@ -483,7 +483,7 @@ namespace Belvoto.Plugins.ImportPlugin
                 }
 
                 // Orientation 1 caps the height instead, with its own limits, e.g. 3000x4000 with
-                // size 1 gives 1200x1600. Any other orientation keeps maxSize at 1920 and maxSize2
+                // size 1 gives 1200x1600. Any other orientation keeps targetWidth at 1920 and targetHeight
                 // at 0, so the resize below would run with a height of 0.
                 if (vsi.Orientation == 1)
                 {
@@ -493,63 +493,63 @@ namespace Belvoto.Plugins.ImportPlugin
                         case 0://m1
                             if (sh > 1280)
                             {
-                                maxSize2 = 1280;
-                                maxSize = (int)(maxSize2 / ratio);
+                                targetHeight = 1280;
+                                targetWidth = (int)(targetHeight / ratio);
                             }
                             else
                             {
-                                maxSize = sw;
-                                maxSize2 = sh;
+                                targetWidth = sw;
+                                targetHeight = sh;
                             }
                             break;
                         case 1://m3
                             if (sh > 1600)
                             {
-                                maxSize2 = 1600;
-                                maxSize = (int)(maxSize2 / ratio);
+                                targetHeight = 1600;
+                                targetWidth = (int)(targetHeight / ratio);
                             }
                             else
                             {
-                                maxSize = sw;
-                                maxSize2 = sh;
+                                targetWidth = sw;
+                                targetHeight = sh;
                             }
                             break;
                         case 2://iPad
                             if (sh > 2256)
                             {
-                                maxSize2 = 2256;
-                                maxSize = (int)(maxSize2 / ratio);
+                                targetHeight = 2256;
+                                targetWidth = (int)(targetHeight / ratio);
                             }
                             else
                             {
-                                maxSize = sw;
-                                maxSize2 = sh;
+                                targetWidth = sw;
+                                targetHeight = sh;
                             }
                             break;
                         case 3://HD
                             if (sh > 3008)
                             {
-                                maxSize2 = 3008;
-                                maxSize = (int)(maxSize2 / ratio);
+                                targetHeight = 3008;
+                                targetWidth = (int)(targetHeight / ratio);
                             }
                             else
                             {
-                                maxSize = sw;
-                                maxSize2 = sh;
+                                targetWidth = sw;
+                                targetHeight = sh;
                             }
                             break;
                         case 4://Normal 
-                            maxSize = sw;
-                            maxSize2 = sh;
+                            targetWidth = sw;
+                            targetHeight = sh;
                             break;
                         default:
                             throw new Exception("Unknown size");
                     }
                 }
 
-                if (sh != maxSize2 || sw != maxSize)
+                if (sh != targetHeight || sw != targetWidth)
                 {
-                    bitmapSource = ResizeImage(bitmapSource, maxSize, maxSize2);
+                    bitmapSource = ResizeImage(bitmapSource, targetWidth, targetHeight);
                 }
 
                 bool hflip = false;
@@ -620,14 +620,14 @@ namespace Belvoto.Plugins.ImportPlugin
                 // = 3003 bytes; no extra padding is added, which matches what PutPixelsSingleDim
                 // is given as width times bits.
                 int stride = ((bitmapSource.PixelWidth * bitmapSource.Format.BitsPerPixel) + 7) / 8;
-                int ss = bitmapSource.PixelHeight * stride;
-                byte[] imgbuf = new byte[ss];
-                byte[] imgbuf2 = new byte[ss];
+                int bufferSize = bitmapSource.PixelHeight * stride;
+                byte[] imgbuf = new byte[bufferSize];
+                byte[] greybuf = new byte[bufferSize];
                 bitmapSource.CopyPixels(imgbuf, stride, 0);
 
                 int bytesPerPixel = bitmapSource.Format.BitsPerPixel / 8;
                 short depth = 8;
-                if (isrgb)
+                if (isGrey)
                 {
                     // The range starts inverted so the first sample can replace both bounds.
                     UInt16 max = UInt16.MinValue;
@@ -687,8 +687,8 @@ namespace Belvoto.Plugins.ImportPlugin
                             for (int x = 0; x < sw; x++)
                             {
                                 ushort val = (ushort)((ushort)(imgbuf[offset + x * bytesPerPixel] | (imgbuf[offset + x * bytesPerPixel + 1] << 8)) >> rightshift);
-                                imgbuf2[offset + x * bytesPerPixel] = (byte)(val & 0xff);
-                                imgbuf2[offset + x * bytesPerPixel + 1] = (byte)((val >> 8) & 0xff);
+                                greybuf[offset + x * bytesPerPixel] = (byte)(val & 0xff);
+                                greybuf[offset + x * bytesPerPixel + 1] = (byte)((val >> 8) & 0xff);
                             }
                         }
                         depth = 12;
@@ -701,19 +701,19 @@ namespace Belvoto.Plugins.ImportPlugin
                             for (int x = 0; x < sw; x++)
                             {
                                 byte val = imgbuf[offset + x];
-                                imgbuf2[offset + x] = (byte)(val);
+                                greybuf[offset + x] = (byte)(val);
                             }
                         }
                         depth = 8;
                     }
 
-                    // Despite its name this holds the window width; the window centre is placed
+                    // The window width is max - min; the window centre is placed
                     // halfway between min and max, e.g. min 100 and max 4000 give width 3900 and
                     // centre 2050.
-                    int center = max - min;
+                    int windowWidth = max - min;
                     CDRImageLUT Lut = img.GetImageLUT();
-                    Lut.WindowWidth = center;
-                    Lut.WindowCenter = min + center / 2;
+                    Lut.WindowWidth = windowWidth;
+                    Lut.WindowCenter = min + windowWidth / 2;
                     Lut.UseLUT = false;
                 }
 
@@ -754,7 +754,7 @@ namespace Belvoto.Plugins.ImportPlugin
                 img.Comments = comments + importDialogContext.Comment;
                 img.Compression = comp;
 
-                Object pbuf = imgbuf2;
+                Object pbuf = greybuf;
 
                 if (bitmapSource.Format.BitsPerPixel == 24)
                 {
@@ -771,7 +771,7 @@ namespace Belvoto.Plugins.ImportPlugin
                         // true, so red and blue trade places for the RGB photometric set above;
                         // sources converted to Rgb24 earlier cleared swapped because they are
                         // already in red-green-blue order.
-                        for (int i = 0; i < ss; i += 3)
+                        for (int i = 0; i < bufferSize; i += 3)
                         {
                             byte r = imgbuf[i];
                             imgbuf[i] = imgbuf[i + 2];
@@ -794,7 +794,7 @@ namespace Belvoto.Plugins.ImportPlugin
                     // Each 4-byte pixel is blended onto black by its alpha and written as 3 bytes,
                     // so the buffer holds width times height times 3 bytes and is sent as 24 bits
                     // per pixel below.
-                    for (int i = 0; i < ss; i += 4)
+                    for (int i = 0; i < bufferSize; i += 4)
                     {
                         var B = imgbuf[i + 2];
                         var G = imgbuf[i + 1];
@@ -898,20 +898,20 @@ namespace Belvoto.Plugins.ImportPlugin
 
             // Separate scale factors are used per axis, so the target size is met even when
             // rounding changes the aspect ratio slightly.
-            var xferm = new System.Windows.Media.ScaleTransform(newWidth / (double)source.PixelWidth, newHeight / (double)source.PixelHeight);
-            img.Transform = xferm;
+            var transform = new System.Windows.Media.ScaleTransform(newWidth / (double)source.PixelWidth, newHeight / (double)source.PixelHeight);
+            img.Transform = transform;
             img.EndInit();
 
             // The transform can change the pixel format, so the result is converted back so later
             // format checks still hold.
             if (img.Format != source.Format)
             {
-                var img2 = new FormatConvertedBitmap();
-                img2.BeginInit();
-                img2.Source = img;
-                img2.DestinationFormat = source.Format;
-                img2.EndInit();
-                return img2;
+                var converted = new FormatConvertedBitmap();
+                converted.BeginInit();
+                converted.Source = img;
+                converted.DestinationFormat = source.Format;
+                converted.EndInit();
+                return converted;
             }
             else
             {
