@@ -40,7 +40,7 @@ namespace Belvoto.Plugins.ImportPlugin
         // Implement IOnepixStudyPlugin.Name property
         public string Name
         {
-            get { return _pluginName; ; }
+            get { return _pluginName; }
         }
 
         // Implement IOnepixStudyPlugin.Description property
@@ -54,7 +54,7 @@ namespace Belvoto.Plugins.ImportPlugin
         // If this plugin implements an older version of an interface, then we can thus "downgrade" it when a newer version is used by the server.
         public string Version
         {
-            get { return _version; ; }
+            get { return _version; }
         }
         // Implement IOnepixStudyPlugin.Icon property
         public ImageSource Icon
@@ -701,7 +701,7 @@ namespace Belvoto.Plugins.ImportPlugin
                             for (int x = 0; x < sw; x++)
                             {
                                 byte val = imgbuf[offset + x];
-                                greybuf[offset + x] = (byte)(val);
+                                greybuf[offset + x] = val;
                             }
                         }
                         depth = 8;
@@ -716,13 +716,6 @@ namespace Belvoto.Plugins.ImportPlugin
                     Lut.WindowCenter = min + windowWidth / 2;
                     Lut.UseLUT = false;
                 }
-
-                double w = bitmapSource.Width;
-                double h = bitmapSource.Height;
-
-                double ratio2 = (float)bitmapSource.Width / (float)bitmapSource.Height;
-                int p1 = bitmapSource.PixelWidth;
-                int p2 = bitmapSource.PixelHeight;
 
                 DateTime acdate;
                 if (importDialogContext.IsCustomDate)
@@ -746,7 +739,7 @@ namespace Belvoto.Plugins.ImportPlugin
                 img.ModifiedDate = now;
                 img.Depth = depth;
                 img.BitsAlloc = (short)bitmapSource.Format.BitsPerPixel;
-                img.BitsStored = (short)depth;
+                img.BitsStored = depth;
                 img.HighBit = (short)(depth - 1);
                 img.PixelRep = 0;
                 img.SamplesPerPixel = 1;
@@ -820,7 +813,7 @@ namespace Belvoto.Plugins.ImportPlugin
                 {
                     // A failed save is passed to the callback instead of thrown, so other images
                     // continue.
-                    await ((IUpdatable)onepixImage).UpdateAsync();
+                    await onepixImage.UpdateAsync();
                 }
                 catch (Exception exc)
                 {
@@ -931,7 +924,7 @@ namespace Belvoto.Plugins.ImportPlugin
             double a0 = foreground.A / 255.0;
             double a1 = 1 - a0;
             return System.Windows.Media.Color.FromArgb(
-                (byte)255,
+                255,
                 (byte)((foreground.R * a0) + (background.R * a1)),
                 (byte)((foreground.G * a0) + (background.G * a1)),
                 (byte)((foreground.B * a0) + (background.B * a1)));

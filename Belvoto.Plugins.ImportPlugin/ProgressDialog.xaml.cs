@@ -12,7 +12,7 @@ namespace Belvoto.Plugins.ImportPlugin
         public double Value { get => (double)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
         public Exception Exception { get; private set; }
         public static DependencyProperty HeaderProperty = DependencyProperty.Register(nameof(Header), typeof(string), typeof(ProgressDialog), new PropertyMetadata("Progress"));
-        public static DependencyProperty ValueProperty = DependencyProperty.Register(nameof(Value), typeof(double), typeof(ProgressDialog), new PropertyMetadata((double)0d));
+        public static DependencyProperty ValueProperty = DependencyProperty.Register(nameof(Value), typeof(double), typeof(ProgressDialog), new PropertyMetadata(0d));
 
         public ProgressDialog(Func<ProgressDialog, Task> run)
         {
