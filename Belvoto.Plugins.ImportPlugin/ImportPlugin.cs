@@ -365,7 +365,7 @@ namespace Belvoto.Plugins.ImportPlugin
                     return;
                 }
 
-                // swapped tells the 24-bit path whether red and blue must be exchanged; isGrey,
+                // swapped tells the 24-bit path whether red and blue must be exchanged; isGrey
                 // marks single-channel grey data that gets a windowed LUT.
                 bool swapped = true;
                 bool isGrey = false;
