@@ -64,11 +64,11 @@ namespace DalviLio
 
         public bool Contains(ICalmelinChangeItem item)
         {
-            foreach (CDRDATALib.CDRChangeItem chgitm in _cdrChangeList)
+            foreach (CDRDATALib.CDRChangeItem cdrChangeItem in _cdrChangeList)
             {
                 // Compares legacy references, not values. A foreign item throws instead of
                 // returning false.
-                if (chgitm == GetCDRChangeItem(item))
+                if (cdrChangeItem == GetCDRChangeItem(item))
                     return true;
             }
             return false;
@@ -84,9 +84,9 @@ namespace DalviLio
             // Takes a snapshot, so later changes to the list do not affect an enumeration in
             // progress.
             var list = new List<ICalmelinChangeItem>();
-            foreach (CDRDATALib.CDRChangeItem chgitm in _cdrChangeList)
+            foreach (CDRDATALib.CDRChangeItem cdrChangeItem in _cdrChangeList)
             {
-                list.Add(DalviLioFactory.Instance.CreateCalmelinChangeItem(chgitm));
+                list.Add(DalviLioFactory.Instance.CreateCalmelinChangeItem(cdrChangeItem));
             }
             return list.GetEnumerator();
         }

@@ -84,9 +84,9 @@ namespace DalviLio
     {
     }
 
-    internal CalmelinSeries(CDRDATALib.ICDRSeries CDRSeries)
+    internal CalmelinSeries(CDRDATALib.ICDRSeries cdrSeries)
     {
-      _cdrSeries = CDRSeries;
+      _cdrSeries = cdrSeries;
     }
 
     public ICalmelinImage CreateImage()
@@ -138,22 +138,22 @@ namespace DalviLio
         targetStudy.AddNew();
       }
 
-      var odfType = System.Type.GetTypeFromCLSID(new Guid("606FEEDD-3A21-4EAE-8BFF-6D2A42610EA4"));
-      var odf = (GartaNo.DalviLioFactory)Activator.CreateInstance(odfType);
-      GartaNo.IDalviLioQuery q = odf.CreateDataQuery();
-      GartaNo.IDalviLioQuery setQuery = odf.CreateDataQuery();
+      var dataFactoryType = System.Type.GetTypeFromCLSID(new Guid("606FEEDD-3A21-4EAE-8BFF-6D2A42610EA4"));
+      var dataFactory = (GartaNo.DalviLioFactory)Activator.CreateInstance(dataFactoryType);
+      GartaNo.IDalviLioQuery viewSetQuery = dataFactory.CreateDataQuery();
+      GartaNo.IDalviLioQuery setQuery = dataFactory.CreateDataQuery();
 
       // fromStudy is dereferenced here without a null check, although the copy above was guarded
       // against null.
-      q.Study_UID = fromStudy.UID;
-      q.Series_UID = fromSeries.UID;
+      viewSetQuery.Study_UID = fromStudy.UID;
+      viewSetQuery.Series_UID = fromSeries.UID;
       // Only the view set record, stored as modality "SR" in this series, is looked up; the first
       // match is taken as the view set.
-      q.Series_Modality = "SR";
+      viewSetQuery.Series_Modality = "SR";
 
-      if (q.DoQuery(SEARCH_LEVEL.IMAGE_LEVEL) > 0)
+      if (viewSetQuery.DoQuery(SEARCH_LEVEL.IMAGE_LEVEL) > 0)
       {
-        GartaNo.ICalmelinImage vsImage = q.GetData(1);
+        GartaNo.ICalmelinImage vsImage = viewSetQuery.GetData(1);
         var viewset = vsImage as GartaNo.ICalmelinViewSet;
         var sourceImages = new List<CDRDATALib.ICDRImage>();
 
@@ -173,13 +173,13 @@ namespace DalviLio
               // covers every series the view set refers to.
               for (short i=0; i < viewset.SeriesCount; i++)
               {
-                string sUID = viewset.GetSeriesUID(i);
+                string seriesUID = viewset.GetSeriesUID(i);
                 if (seriesUIDBuilder.Length == 0)
-                  seriesUIDBuilder.Append(sUID);
+                  seriesUIDBuilder.Append(seriesUID);
                 else
                 {
                   seriesUIDBuilder.Append("\\");
-                  seriesUIDBuilder.Append(sUID);
+                  seriesUIDBuilder.Append(seriesUID);
                 }
               }
               setQuery.Study_UID = viewset.GetSeries().GetStudy().UID;
@@ -264,12 +264,12 @@ namespace DalviLio
                   if (targetViewSet == null)
                   {
                     // copy the VS
-                    var ovs = targetStudy.CreateSeries() as GartaNo.ICalmelinSeries;
-                    ovs.CopyFrom(viewset.GetSeries());
-                    ovs.UID = "";
-                    ovs.AddNew();
+                    var viewSetSeries = targetStudy.CreateSeries() as GartaNo.ICalmelinSeries;
+                    viewSetSeries.CopyFrom(viewset.GetSeries());
+                    viewSetSeries.UID = "";
+                    viewSetSeries.AddNew();
 
-                    targetViewSet = ovs.CreateCalmelinViewSet();
+                    targetViewSet = viewSetSeries.CreateCalmelinViewSet();
                     targetViewSet.CopyFrom(viewset);
                     targetViewSet.UID = "";
                     // Removed from the end, so each removal leaves the indexes still to visit in place.
@@ -313,12 +313,12 @@ namespace DalviLio
             if (targetViewSet == null)
             {
               // copy the VS
-              var ovs = targetStudy.CreateSeries() as GartaNo.ICalmelinSeries;
-              ovs.CopyFrom(viewset.GetSeries());
-              ovs.UID = "";
-              ovs.AddNew();
+              var viewSetSeries = targetStudy.CreateSeries() as GartaNo.ICalmelinSeries;
+              viewSetSeries.CopyFrom(viewset.GetSeries());
+              viewSetSeries.UID = "";
+              viewSetSeries.AddNew();
 
-              targetViewSet = ovs.CreateCalmelinViewSet();
+              targetViewSet = viewSetSeries.CreateCalmelinViewSet();
               targetViewSet.CopyFrom(viewset);
               targetViewSet.UID = "";
               for (int j = targetViewSet.SeriesCount - 1; j >= 0; j--)
@@ -336,8 +336,8 @@ namespace DalviLio
             if (viewset.UID == fromStudy.ViewSetUID)
             {
               var targetStudyDB = targetStudy as ICDRStudyDB;
-              var tViewSetDB = targetViewSet as ICDRImageDB;
-              targetStudyDB.ViewSetNumber = tViewSetDB.ImageNumber;
+              var targetViewSetDB = targetViewSet as ICDRImageDB;
+              targetStudyDB.ViewSetNumber = targetViewSetDB.ImageNumber;
               targetStudy.ViewSetUID = targetViewSet.UID;
               targetStudy.Update();
             }

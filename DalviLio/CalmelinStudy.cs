@@ -69,10 +69,10 @@ namespace DalviLio
           // Example: with the lock after 30 days, a study dated the 1st locks on the 31st. It is
           // not locked if 30 days from the unlock date is still in the future and later than that
           // point.
-          DateTime ld = Date.Date.AddDays(DalviLioFactory.Instance.StudySettings.LockAfterNumberOfDays);
-          DateTime uld = opStudy.UnlockDate.Date.AddDays(DalviLioFactory.Instance.StudySettings.LockAfterNumberOfDays);
+          DateTime lockDate = Date.Date.AddDays(DalviLioFactory.Instance.StudySettings.LockAfterNumberOfDays);
+          DateTime relockDate = opStudy.UnlockDate.Date.AddDays(DalviLioFactory.Instance.StudySettings.LockAfterNumberOfDays);
 
-          if (DateTime.Today < ld || (uld > DateTime.Today && uld > ld))
+          if (DateTime.Today < lockDate || (relockDate > DateTime.Today && relockDate > lockDate))
           {
             // study date is less than 'lock after' days
             // or unlock date is greater than 'lock after' days and skips lock state, so not locked
@@ -141,17 +141,17 @@ namespace DalviLio
       var fromStudy = _cdrStudy as CDRDATADBLib.ICDRStudyDB;
       var toPatient = targetPatient.GetLegacyObject() as CDRDATADBLib.ICDRPatientDB;
 
-      var odfType = System.Type.GetTypeFromCLSID(new Guid("606FEEDD-3A21-4EAE-8BFF-6D2A42610EA4"));
-      var odf = (GartaNo.DalviLioFactory)Activator.CreateInstance(odfType);
-      GartaNo.IDalviLioQuery q = odf.CreateDataQuery();
+      var dataFactoryType = System.Type.GetTypeFromCLSID(new Guid("606FEEDD-3A21-4EAE-8BFF-6D2A42610EA4"));
+      var dataFactory = (GartaNo.DalviLioFactory)Activator.CreateInstance(dataFactoryType);
+      GartaNo.IDalviLioQuery query = dataFactory.CreateDataQuery();
 
 
-      q.Study_UID = _cdrStudy.UID;
-      int cFound = q.DoQuery(SEARCH_LEVEL.IMAGE_LEVEL);
+      query.Study_UID = _cdrStudy.UID;
+      int cFound = query.DoQuery(SEARCH_LEVEL.IMAGE_LEVEL);
 
       for (int i = 1; i <= cFound; i++)
       {
-        CDRDATALib.ICDRImage img = q.GetData(i);
+        CDRDATALib.ICDRImage img = query.GetData(i);
         if (img != null && img.LoadImageData())
         {
           CDRDATALib.ICDRPatient patient = img.GetSeries().GetStudy().GetPatient();

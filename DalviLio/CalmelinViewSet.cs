@@ -142,8 +142,8 @@ namespace DalviLio
       _modality = _calmelinVS.Modality;
       _templateUUID = _calmelinVS.TemplateUUID;
       _uid = _calmelinVS.UID;
-      int cnt = _calmelinVS.SeriesCount;
-      for (int i = 0; i < cnt; i++)
+      int seriesCount = _calmelinVS.SeriesCount;
+      for (int i = 0; i < seriesCount; i++)
       {
         var uid = _calmelinVS.GetSeriesUID((short)i);
         _seriesUIDs.Add(uid);
@@ -175,20 +175,20 @@ namespace DalviLio
       {
         var item = ((OnepixViewSetItem)calmelinViewSetItem)._viewSetItem;
 
-        var cnt = _calmelinVS.Count;
-        var nidx = -1;
+        var count = _calmelinVS.Count;
+        var matchIndex = -1;
         // Legacy items are indexed from 1, and they are matched by reference. If an item occurs
         // more than once, the last match is removed.
-        for (int i = 1; i <= cnt; i++)
+        for (int i = 1; i <= count; i++)
         {
           if (ReferenceEquals(item, _calmelinVS[i]))
           {
-            nidx = i;
+            matchIndex = i;
           }
         }
-        if (nidx > 0)
+        if (matchIndex > 0)
         {
-          _calmelinVS.Remove(nidx);
+          _calmelinVS.Remove(matchIndex);
         }
       }
       else

@@ -250,9 +250,9 @@ namespace DalviLio
             return new OnepixViewSetItem(onepixViewSetItem);
         }
 
-		public ICalmelinViewSetItem WrapCDRViewSetItem(CDRDATALib.ICDRViewSetItem onepixViewSetItem, bool replaceCachedObject = false)
+		public ICalmelinViewSetItem WrapCDRViewSetItem(CDRDATALib.ICDRViewSetItem cdrViewSetItem, bool replaceCachedObject = false)
         {
-            return new CDRViewSetItem(onepixViewSetItem);
+            return new CDRViewSetItem(cdrViewSetItem);
         }
 
         public ICalmelinChangeList CreateOnepixChangeList(Object cdrChangeList)

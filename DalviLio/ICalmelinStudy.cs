@@ -22,7 +22,7 @@ namespace DalviLio {
     /// <summary>
     /// Moves the study to another patient.
     /// </summary>
-    void MoveTo(ICalmelinPatient moveTopatient);
+    void MoveTo(ICalmelinPatient moveToPatient);
     string ReferringPhysician { get; }
   }
 }

@@ -232,7 +232,7 @@ namespace DalviLio
 		/// </summary>
 		public async Task ExportAsync(string path, ImageExportType type)
 		{
-			CalmelinImageExportException ope = null;
+			CalmelinImageExportException exportException = null;
 			await Task.Run(() =>
 			{
 				// DICOM export goes through the COM image itself and needs no native library.
@@ -240,7 +240,7 @@ namespace DalviLio
 				{
 					if (_cdrImage.ExportDicomImage(path) == false)
 					{
-						ope = new CalmelinImageExportException($"Unable to export DICOM file '{path}'");
+						exportException = new CalmelinImageExportException($"Unable to export DICOM file '{path}'");
 					}
 					return;
 				}
@@ -259,45 +259,45 @@ namespace DalviLio
 								// reported as the error code.
 								if(err != 0)
 								{
-									ope = new CalmelinImageExportException($"Unable to export Jpeg file '{path}' (error:{err})");
+									exportException = new CalmelinImageExportException($"Unable to export Jpeg file '{path}' (error:{err})");
 								}
 								break;
 							case ImageExportType.TiffFlat:
 								err = do_export_file(path, _cdrImage, LEAD_COMPRESSION_TYPE.LT_TIFF_FLAT);
 								if (err != 0)
 								{
-									ope = new CalmelinImageExportException($"Unable to export Tiff Flat file '{path}' (error:{err})");
+									exportException = new CalmelinImageExportException($"Unable to export Tiff Flat file '{path}' (error:{err})");
 								}
 								break;
 							case ImageExportType.TiffRLE:
 								err = do_export_file(path, _cdrImage, LEAD_COMPRESSION_TYPE.LT_TIFF_RLE);
 								if (err != 0)
 								{
-									ope = new CalmelinImageExportException($"Unable to export Tiff RLE file '{path}' (error:{err})");
+									exportException = new CalmelinImageExportException($"Unable to export Tiff RLE file '{path}' (error:{err})");
 								}
 								break;
 							case ImageExportType.TiffLZW:
 								err = do_export_file(path, _cdrImage, LEAD_COMPRESSION_TYPE.LT_TIFF_LZW);
 								if (err != 0)
 								{
-									ope = new CalmelinImageExportException($"Unable to export Tiff file '{path}' (error:{err})");
+									exportException = new CalmelinImageExportException($"Unable to export Tiff file '{path}' (error:{err})");
 								}
 								break;
 							case ImageExportType.Bmp:
 								err = do_export_file(path, _cdrImage, LEAD_COMPRESSION_TYPE.LT_BMP);
 								if (err != 0)
 								{
-									ope = new CalmelinImageExportException($"Unable to export Bmp file '{path}' (error:{err})");
+									exportException = new CalmelinImageExportException($"Unable to export Bmp file '{path}' (error:{err})");
 								}
 								break;
 							default:
-								ope = new CalmelinImageExportException($"Unknown export type: '{type}'");
+								exportException = new CalmelinImageExportException($"Unknown export type: '{type}'");
 								break;
 						}
 					}
 					else
                     {
-						ope = new CalmelinImageExportException($"Cannot find function 'do_export_file' in 'imageio.dll'");
+						exportException = new CalmelinImageExportException($"Cannot find function 'do_export_file' in 'imageio.dll'");
                     }
 					// Freed only after the delegate has finished being used; freeing earlier would
 					// leave it pointing into unloaded code.
@@ -305,11 +305,11 @@ namespace DalviLio
 				}
 				else
 				{
-					ope = new CalmelinImageExportException($"Unable to load 'imageio.dll' ({Marshal.GetLastWin32Error()})");
+					exportException = new CalmelinImageExportException($"Unable to load 'imageio.dll' ({Marshal.GetLastWin32Error()})");
 				}
 			});
-			if (ope != null)
-				throw ope;
+			if (exportException != null)
+				throw exportException;
 		}
 
 
@@ -339,8 +339,8 @@ namespace DalviLio
 		/// </summary>
 		public void SaveThumbnail(BitmapSource bitmapSource, int quality)
 		{
-			var _cdrImage3 = this._cdrImage as CDRDATALib.ICDRImage3;
-			var thumb = _cdrImage3.GetImageThumb();
+			var image3 = this._cdrImage as CDRDATALib.ICDRImage3;
+			var thumb = image3.GetImageThumb();
 			var newthumb = new CDRDATALib.CDRImageThumb();
 			newthumb.Width = (int)bitmapSource.Width;
 			newthumb.Height = (int)bitmapSource.Height;
@@ -358,7 +358,7 @@ namespace DalviLio
 			// The new data is copied into the image's existing thumb object, since saving writes
 			// that object rather than a new one.
 			thumb.CopyFrom(newthumb);
-			_cdrImage3.SaveImageThumb();
+			image3.SaveImageThumb();
 		}
 
 		/// <summary>
@@ -418,12 +418,12 @@ namespace DalviLio
 			{
 				// Only JPEG thumbnails are decoded; any other format is reported as a load failure
 				// instead of falling back to the full image.
-				using (MemoryStream outStream = new MemoryStream((byte[])thumb.ThumbnailData))
+				using (MemoryStream thumbStream = new MemoryStream((byte[])thumb.ThumbnailData))
 				{
 					string thumbFormat = thumb.Format;
 					if ("jpeg".Equals(thumbFormat))
 					{
-						JpegBitmapDecoder decoder = new JpegBitmapDecoder(outStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
+						JpegBitmapDecoder decoder = new JpegBitmapDecoder(thumbStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
 						orig = decoder.Frames[0];
 						img = RescaleBitmapSource(orig, scaleToMaxWidth, scaleToMaxHeight, scalingMode);
 					}
@@ -478,8 +478,8 @@ namespace DalviLio
 			{
 				throw new CalmelinImageLoadException($"Unknown ImageDisplayType: {type}");
 			}
-			int numPixels = 0;
-			short dataSize = 0;
+			int pixelsPerRow = 0;
+			short bitDepth = 0;
 			PixelFormat format;
 			// Depths of 12, 14 and 16 bits are all shown as Gray16, so their values are not
 			// rescaled to the 16-bit range.
@@ -501,17 +501,17 @@ namespace DalviLio
 					callback(null, null, false, new CalmelinImageLoadException($"Unknown image depth: {copy.Depth}"));
 					return;
 			}
-			byte[] imagedata = copy.GetPixelsSingleDim(out numPixels, out dataSize);
+			byte[] imagedata = copy.GetPixelsSingleDim(out pixelsPerRow, out bitDepth);
 			if (imagedata != null)
 			{
 				int height = copy.Height;
 				double horizontalResolution = 96.0;
 				double verticalResolution = 96.0;
 
-				int width = numPixels;
-				// numPixels is used as the row width. Bytes per pixel are rounded up: Gray16 gives
+				int width = pixelsPerRow;
+				// pixelsPerRow is used as the row width. Bytes per pixel are rounded up: Gray16 gives
 				// 2, so a 1000-pixel row has a stride of 2000.
-				int stride = ((format.BitsPerPixel + 7) / 8) * numPixels;
+				int stride = ((format.BitsPerPixel + 7) / 8) * pixelsPerRow;
 
 				orig = BitmapSource.Create(width, height, horizontalResolution, verticalResolution, format, null, imagedata, stride);
 				img = RescaleBitmapSource(orig, scaleToMaxWidth, scaleToMaxHeight, scalingMode);
@@ -544,10 +544,10 @@ namespace DalviLio
 		/// Only this constructor creates the image processor; the parameterless one leaves both
 		/// fields null.
 		/// </summary>
-		internal OnepixImage(CDRDATALib.ICDRImage tmpImage)
+		internal OnepixImage(CDRDATALib.ICDRImage cdrImage)
 		{
 			_imageProcessor = new CDRImageProcessLib.CDRImageProcessor();
-			_cdrImage = tmpImage;
+			_cdrImage = cdrImage;
 		}
 
 		public async Task DeleteAsync(bool recurse = false, bool purge = false)

@@ -116,9 +116,9 @@ namespace DalviLio
 		{
 		}
 
-		internal OnepixPatient(CDRDATALib.ICDRPatient cDRPatient)
+		internal OnepixPatient(CDRDATALib.ICDRPatient cdrPatient)
 		{
-			_cdrPatient = cDRPatient;
+			_cdrPatient = cdrPatient;
 			_name = _cdrPatient.LastName + ", " + _cdrPatient.FirstName;
 			RecalcUniqueID();
 		}
