@@ -301,7 +301,7 @@ namespace DalviLio
                   vsi.UnmountImage(sourceImage.UID);
                   sourceImage.FreePixelData();
                   var sourceImageDB = sourceImage as CDRDATADBLib.ICDRImageDB;
-                  (sourceImageDB as ICDRImageDB)?.Delete(true);
+                  sourceImageDB?.Delete(true);
                 }
                 else
                   break;
@@ -369,7 +369,7 @@ namespace DalviLio
 
                 img.FreePixelData();
                 var sourceImageDB = img as CDRDATADBLib.ICDRImageDB;
-                (sourceImageDB as ICDRImageDB)?.Delete(true);
+                sourceImageDB?.Delete(true);
               }
             }
           }

@@ -157,7 +157,7 @@ namespace DalviLio
           CDRDATALib.ICDRPatient patient = img.GetSeries().GetStudy().GetPatient();
 
           if (patient != null)
-            patient.CopyFrom((dynamic)targetPatient.GetLegacyObject());
+            patient.CopyFrom(targetPatient.GetLegacyObject());
 
           img.Update();
           img.FreePixelData();

@@ -100,7 +100,7 @@ namespace DalviLio
       {
         if (_series == null ||
             !string.IsNullOrEmpty(_calmelinVS.GetSeries()?.UID))
-          _series = DalviLioFactory.Instance.WrapCDRSeries((CDRDATALib.ICDRSeries)_calmelinVS.GetSeries(),
+          _series = DalviLioFactory.Instance.WrapCDRSeries(_calmelinVS.GetSeries(),
                                                             false);
         return _series;
       }

@@ -91,7 +91,7 @@ namespace DalviLio
 
 		public ICalmelinPatient CreateCalmelinPatient()
 		{
-			var newCdrPatient = (CDRDATALib.ICDRPatient)((GartaNo.DalviLioFactory)new GartaNo.DalviLioFactory()).CreatePatient();
+			var newCdrPatient = (CDRDATALib.ICDRPatient)new GartaNo.DalviLioFactory().CreatePatient();
 				return new OnepixPatient(newCdrPatient);
 		}
 		public ICalmelinPatient WrapCDRPatient(CDRDATALib.ICDRPatient cdrPatient, bool replaceCachedObject = false)
@@ -173,7 +173,7 @@ namespace DalviLio
 		public ICalmelinViewSet CreateCalmelinViewSet()
         {
 			// A view set made here belongs to no study. Only its series gets a creation date.
-			var vs = ((GartaNo.DalviLioFactory)new GartaNo.DalviLioFactory()).CreateUnassignedViewSet();
+			var vs = new GartaNo.DalviLioFactory().CreateUnassignedViewSet();
 
 			ICalmelinViewSet retVal = new CalmelinViewSet(vs);
 			vs.GetSeries().Date = DateTime.Now;
@@ -205,8 +205,8 @@ namespace DalviLio
         ICalmelinViewSet IDalviLioFactoryInternal.CreateCalmelinViewSet(ICalmelinStudy study)
         {            
             ICalmelinViewSet retVal;
-            var factory = (GartaNo.DalviLioFactory)new GartaNo.DalviLioFactory();
-            var cdrStudy = (CDRDATALib.ICDRStudy)((CalmelinStudy)study)._cdrStudy;
+            var factory = new GartaNo.DalviLioFactory();
+            var cdrStudy = ((CalmelinStudy)study)._cdrStudy;
             // The study is passed by ref, so it is held in a local first.
             var vs = factory.CreateViewSet(ref cdrStudy);
 
@@ -217,7 +217,7 @@ namespace DalviLio
 			retVal = new CalmelinViewSet(vs);
             // The series wrapper is built directly and linked back to the study; it is not put in
             // the cache.
-            retVal.Series = new CalmelinSeries((CDRDATALib.ICDRSeries)vs.GetSeries());
+            retVal.Series = new CalmelinSeries(vs.GetSeries());
 			((CalmelinSeries)retVal.Series).Study = study;
             return retVal;
         }
@@ -242,7 +242,7 @@ namespace DalviLio
 
 		public ICalmelinViewSetItem CreateCalmelinViewSetItem()
 		{
-			return new OnepixViewSetItem((GartaNo.OnepixViewSetItem)new GartaNo.OnepixViewSetItem());
+			return new OnepixViewSetItem(new GartaNo.OnepixViewSetItem());
 		}
 
 		public ICalmelinViewSetItem WrapCalmelinViewSetItem(GartaNo.ICalmelinViewSetItem onepixViewSetItem, bool replaceCachedObject = false)
@@ -264,7 +264,7 @@ namespace DalviLio
 
 		public ICalmelinChangeItem CreateCalmelinChangeItem()
         {
-            return new CalmelinChangeItem((CDRDATALib.CDRChangeItem)new CDRDATALib.CDRChangeItem());
+            return new CalmelinChangeItem(new CDRDATALib.CDRChangeItem());
         }
 		
 		public ICalmelinChangeItem CreateCalmelinChangeItem(CDRDATALib.ICDRChangeItem cdrChangeItem)

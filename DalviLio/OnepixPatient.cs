@@ -16,8 +16,7 @@ namespace DalviLio
 		/// </summary>
 		private void RecalcUniqueID()
 		{
-			var uniqueId = (Name + ID).GetHashCode().ToString();
-			_uniqueID = uniqueId;
+			_uniqueID = (Name + ID).GetHashCode().ToString();
 		}
 
 		public string UniqueID 

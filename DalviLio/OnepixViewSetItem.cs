@@ -259,7 +259,7 @@ namespace DalviLio
                     // The store indexer is used 1-based here, with 1 through Count inclusive.
                     for (int i = 1; i <= count; i++)
                     {
-                        ToothInfo tooth = new ToothInfo((int)_viewSetItem[i]);
+                        ToothInfo tooth = new ToothInfo(_viewSetItem[i]);
                         teeth.Add(tooth);
                     }
                 }

@@ -220,7 +220,6 @@ namespace DalviLio.UpdateStrategy
             // The study saved is the one changed here, wrapped afresh.
             if (image.UID == study.ViewSetUID)
             {
-                string temp = study.ViewSetUID;
                 study.ViewSetUID = "";
                 studyDB.ViewSetNumber = 0;
                 await DalviLioFactory.Instance.WrapCDRStudy(study, true).UpdateAsync();
