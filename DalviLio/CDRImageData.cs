@@ -402,7 +402,6 @@ namespace DalviLio
                 {
                     throw new CalmelinImageUpdateException("Failed to save CDRViewSet");
                 }
-                return;
             });
         }
 
@@ -434,7 +433,6 @@ namespace DalviLio
                         ex = new CalmelinImageExportException(String.Format("Export type: '{0}' not supported for viewsets yet", type.ToString()));
                         break;
                 }
-                return;
             });
             if (ex != null)
             {

@@ -497,7 +497,6 @@ namespace DalviLio
 					format = PixelFormats.Rgb24;
 					break;
 				default:
-					format = PixelFormats.Default;
 					callback(null, null, false, new CalmelinImageLoadException($"Unknown image depth: {copy.Depth}"));
 					return;
 			}
