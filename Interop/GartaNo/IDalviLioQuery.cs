@@ -1,10 +1,7 @@
-using System.CodeDom.Compiler;
 using System.Collections;
-using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using System.Runtime.Versioning;
 
 namespace GartaNo;
 

@@ -1,8 +1,5 @@
-using System.CodeDom.Compiler;
-using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using System.Runtime.Versioning;
 using CDRDATALib;
 
 namespace GartaNo;
