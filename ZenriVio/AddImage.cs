@@ -28,9 +28,9 @@ namespace ZenriVio
             }
             CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix] QueryInterface");
 
-            CDRDataFactory fact = (CDRDataFactory)Activator.CreateInstance(System.Type.GetTypeFromCLSID(new Guid("169591B7-5A92-11D5-81EA-00B0D0403E92")));
+            CDRDataFactory factory = (CDRDataFactory)Activator.CreateInstance(System.Type.GetTypeFromCLSID(new Guid("169591B7-5A92-11D5-81EA-00B0D0403E92")));
             CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix] Factory");
-            CDRDATALib.ICDRImage2 tempImage = fact.CreateUnassignedImage() as CDRDATALib.ICDRImage2;
+            CDRDATALib.ICDRImage2 tempImage = factory.CreateUnassignedImage() as CDRDATALib.ICDRImage2;
             CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix] CreateUnassigned");
             if (tempImage == null)
             {
@@ -46,10 +46,10 @@ namespace ZenriVio
             //Rotate파일만 덮어씌우기
             // Read through a copy in memory, so that the file is not held open while it is saved
             // over.
-            using (Image downImg = Image.FromStream(new MemoryStream(File.ReadAllBytes(imagePath))))
+            using (Image fileImage = Image.FromStream(new MemoryStream(File.ReadAllBytes(imagePath))))
             {
-                downImg.RotateFlip(RotateFlipType.Rotate90FlipNone);
-                downImg.Save(imagePath, ImageFormat.Tiff);
+                fileImage.RotateFlip(RotateFlipType.Rotate90FlipNone);
+                fileImage.Save(imagePath, ImageFormat.Tiff);
             }
 
             // With BitmapCacheOption.OnLoad the decoder reads the frames when it is created, so the
@@ -59,11 +59,11 @@ namespace ZenriVio
             TiffBitmapDecoder decoder = new TiffBitmapDecoder(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
             stream.Close();
             CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix] Decode");
-            BitmapSource myBitmapSource = decoder.Frames[0];
+            BitmapSource bitmapSource = decoder.Frames[0];
             CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix] oneframe");
-            bool haveToflip = false;
+            bool haveToFlip = false;
             bool haveToMirrorFlip = false;
-            int haveToRotate = 0;
+            int rotationAngle = 0;
             // View types and orientations not handled here keep rotation 0, with only the
             // unconditional mirror below.
             switch ((CDRDatatypeEnum)viewSetItem.Type)
@@ -71,49 +71,49 @@ namespace ZenriVio
                 case CDRDatatypeEnum.CDR_BITEWINGS_RIGHT:
                     if (viewSetItem.Orientation == (int)CDROrientationEnum.CDR_RIGHT)
                     {
-                        haveToRotate = 270;
-                        haveToflip = true;
+                        rotationAngle = 270;
+                        haveToFlip = true;
                     }
                     break;
                 case CDRDatatypeEnum.CDR_OCCLUSAL_LOWERARCH:
                     if (viewSetItem.Orientation == (int)CDROrientationEnum.CDR_RIGHT)
                     {
-                        haveToRotate = 90;
-                        haveToflip = true;
+                        rotationAngle = 90;
+                        haveToFlip = true;
                     }
                     break;
                 case CDRDatatypeEnum.CDR_CEPH_LATERAL_RIGHT:
                     if (viewSetItem.Orientation == (int)CDROrientationEnum.CDR_RIGHT)
                     {
-                        haveToRotate = 270;
-                        haveToflip = true;
+                        rotationAngle = 270;
+                        haveToFlip = true;
                     }
                     else
                     {
-                        haveToRotate = 180;
-                        haveToflip = true;
+                        rotationAngle = 180;
+                        haveToFlip = true;
                     }
                     break;
                 case CDRDatatypeEnum.CDR_CEPH_PA:
                     if (viewSetItem.Orientation == (int)CDROrientationEnum.CDR_RIGHT)
                     {
-                        haveToRotate = 270;
-                        haveToflip = true;
+                        rotationAngle = 270;
+                        haveToFlip = true;
                     }
                     // The vertical flip is set for CEPH_PA whatever the orientation, so the
                     // assignment inside the if only adds the rotation.
-                    haveToflip = true;
+                    haveToFlip = true;
                     break;
                 case CDRDatatypeEnum.CDR_CEPH_AP:
-                    haveToRotate = 180;
-                    haveToflip = true;
+                    rotationAngle = 180;
+                    haveToFlip = true;
                     break;
                 case CDRDatatypeEnum.CDR_CEPH_LATERAL_LEFT:
-                    haveToRotate = 180;
+                    rotationAngle = 180;
                     haveToMirrorFlip = true;
                     break;
                 case CDRDatatypeEnum.CDR_VIEW_REF_PA:
-                    haveToflip = true;
+                    haveToFlip = true;
                     break;
                 case CDRDatatypeEnum.CDR_VIEW_REF_AP:
                     haveToMirrorFlip = true;
@@ -121,65 +121,65 @@ namespace ZenriVio
             }
             // Order matters: rotation first, then mirror, then vertical flip. Each step wraps the
             // previous source, and reordering them changes the result for non-symmetric cases.
-            TransformedBitmap tb = new TransformedBitmap();
-            tb.BeginInit();
-            tb.Source = myBitmapSource;
+            TransformedBitmap rotated = new TransformedBitmap();
+            rotated.BeginInit();
+            rotated.Source = bitmapSource;
             // RotateTransform takes degrees. A value of 0 (unlisted view types) leaves the pixels
             // as they are.
-            RotateTransform rotateTransform = new RotateTransform(haveToRotate);
-            tb.Transform = rotateTransform;
-            tb.EndInit();
-            myBitmapSource = tb;
+            RotateTransform rotateTransform = new RotateTransform(rotationAngle);
+            rotated.Transform = rotateTransform;
+            rotated.EndInit();
+            bitmapSource = rotated;
 
-            TransformedBitmap tb2 = new TransformedBitmap();
-            tb2.BeginInit();
-            tb2.Source = myBitmapSource;
+            TransformedBitmap mirrored = new TransformedBitmap();
+            mirrored.BeginInit();
+            mirrored.Source = bitmapSource;
             // This horizontal mirror is applied to every image, whatever the view type. When
             // haveToMirrorFlip is also set, the second mirror cancels it.
-            ScaleTransform transform = new ScaleTransform(-1, 1, 0, 0);
-            tb2.Transform = transform;
-            tb2.EndInit();
-            myBitmapSource = tb2;
+            ScaleTransform mirrorTransform = new ScaleTransform(-1, 1, 0, 0);
+            mirrored.Transform = mirrorTransform;
+            mirrored.EndInit();
+            bitmapSource = mirrored;
             if (haveToMirrorFlip)
             {
-                TransformedBitmap tb_mirror = new TransformedBitmap();
-                tb_mirror.BeginInit();
-                tb_mirror.Source = myBitmapSource;
-                ScaleTransform trans_mirror = new ScaleTransform(-1, 1, 0, 0);
-                tb_mirror.Transform = trans_mirror;
-                tb_mirror.EndInit();
-                myBitmapSource = tb_mirror;
+                TransformedBitmap mirroredBack = new TransformedBitmap();
+                mirroredBack.BeginInit();
+                mirroredBack.Source = bitmapSource;
+                ScaleTransform mirrorBackTransform = new ScaleTransform(-1, 1, 0, 0);
+                mirroredBack.Transform = mirrorBackTransform;
+                mirroredBack.EndInit();
+                bitmapSource = mirroredBack;
             }
-            if (haveToflip)
+            if (haveToFlip)
             {
-                TransformedBitmap tb_flip = new TransformedBitmap();
-                tb_flip.BeginInit();
-                tb_flip.Source = myBitmapSource;
-                ScaleTransform trans_flip = new ScaleTransform(1, -1, 0, 0);
-                tb_flip.Transform = trans_flip;
-                tb_flip.EndInit();
-                myBitmapSource = tb_flip;
+                TransformedBitmap flipped = new TransformedBitmap();
+                flipped.BeginInit();
+                flipped.Source = bitmapSource;
+                ScaleTransform flipTransform = new ScaleTransform(1, -1, 0, 0);
+                flipped.Transform = flipTransform;
+                flipped.EndInit();
+                bitmapSource = flipped;
             }
 
-            int width = myBitmapSource.PixelWidth;
-            int height = myBitmapSource.PixelHeight;
+            int width = bitmapSource.PixelWidth;
+            int height = bitmapSource.PixelHeight;
             // Stride is rounded up to whole bytes for one row, e.g. width 1000 at 16 bpp gives
             // 2000 bytes. The buffers hold exactly height rows.
-            int stride = (myBitmapSource.PixelWidth * myBitmapSource.Format.BitsPerPixel + 7) / 8;
-            int bytesNumber = myBitmapSource.PixelHeight * stride;
-            byte[] mydata = new byte[bytesNumber];
-            byte[] mydataFlipped = new byte[bytesNumber];
+            int stride = (bitmapSource.PixelWidth * bitmapSource.Format.BitsPerPixel + 7) / 8;
+            int bytesNumber = bitmapSource.PixelHeight * stride;
+            byte[] pixels = new byte[bytesNumber];
+            byte[] invertedPixels = new byte[bytesNumber];
 
-            myBitmapSource.CopyPixels(mydata, stride, 0);
+            bitmapSource.CopyPixels(pixels, stride, 0);
             tempImage.Width = width;
             tempImage.Height = height;
 #region monochrome
             CaltetixAcquisitionModule.WriteLog("[AddImageToOnepix] Convert to monochrome");
             // Integer division gives 2 for 16 bpp, 3 for 24 bpp and 1 for 8 bpp. The loops below
             // read only the low two bytes of each pixel.
-            int bytesPerPixel = myBitmapSource.Format.BitsPerPixel / 8;
-            ushort maxVal = (ushort)(0);
-            ushort minVal = (ushort)(65535);
+            int bytesPerPixel = bitmapSource.Format.BitsPerPixel / 8;
+            ushort maxVal = 0;
+            ushort minVal = ushort.MaxValue;
             if (bytesPerPixel > 1)
             {
                 for (int i = 0; i < height; i++)
@@ -187,7 +187,7 @@ namespace ZenriVio
                     int idx = stride * i;
                     for (int j = 0; j < width; j++)
                     {
-                        ushort val = (ushort)(mydata[idx + j * bytesPerPixel] | mydata[idx + j * bytesPerPixel + 1] << 8);
+                        ushort val = (ushort)(pixels[idx + j * bytesPerPixel] | pixels[idx + j * bytesPerPixel + 1] << 8);
                         // With else-if, a pixel that sets a new maximum is never also tested as a
                         // minimum. minVal is not read again after this loop.
                         if (val > maxVal)
@@ -208,7 +208,7 @@ namespace ZenriVio
                     int idx = stride * i;
                     for (int j = 0; j < width; j++)
                     {
-                        byte val = mydata[idx + j];
+                        byte val = pixels[idx + j];
                         if (val > maxVal)
                         {
                             maxVal = val;
@@ -220,7 +220,7 @@ namespace ZenriVio
                     }
                 }
             }
-            short bitStored = 8;
+            short bitsStored = 8;
 
             // The smallest all-ones mask that holds the brightest raw value, e.g. maxVal 3000 or
             // 2100 gives log2 12 and a mask of 4095, so no sample exceeds the mask.
@@ -235,14 +235,14 @@ namespace ZenriVio
                     {
                         // Inverts each 16-bit sample against that mask, then shifts right by 4,
                         // e.g. mask 4095 and raw 1000 give 3095 >> 4 = 193.
-                        ushort val = (ushort)((ushort)(maxIntensityOneBits - ((ushort)(mydata[idx + j * bytesPerPixel] | mydata[idx + j * bytesPerPixel + 1] << 8))) >> 4);
-                        mydataFlipped[idx + j * bytesPerPixel] = (byte)(val & 255);
-                        mydataFlipped[idx + j * bytesPerPixel + 1] = (byte)((val >> 8) & 255);
+                        ushort val = (ushort)((ushort)(maxIntensityOneBits - ((ushort)(pixels[idx + j * bytesPerPixel] | pixels[idx + j * bytesPerPixel + 1] << 8))) >> 4);
+                        invertedPixels[idx + j * bytesPerPixel] = (byte)(val & 255);
+                        invertedPixels[idx + j * bytesPerPixel + 1] = (byte)((val >> 8) & 255);
                     }
                 }
                 // BitsStored is 12 while the shifted values fit in 12 bits. That holds only when
                 // the mask is 65535 or less.
-                bitStored = 12;
+                bitsStored = 12;
             }
             else
             {
@@ -252,11 +252,11 @@ namespace ZenriVio
                     for (int j = 0; j < width; j++)
                     {
                         // An 8-bit sample is inverted against the mask.
-                        byte val = (byte)(maxIntensityOneBits - mydata[idx + j]);
-                        mydataFlipped[idx + j] = val;
+                        byte val = (byte)(maxIntensityOneBits - pixels[idx + j]);
+                        invertedPixels[idx + j] = val;
                     }
                 }
-                bitStored = 8;
+                bitsStored = 8;
             }
 
 #endregion monochrome
@@ -269,21 +269,21 @@ namespace ZenriVio
             tempImage.AcqDate = DateTime.Now;
             tempImage.Width = width;
             tempImage.Height = height;
-            tempImage.Depth = bitStored;
-            tempImage.BitsAlloc = (short)myBitmapSource.Format.BitsPerPixel;
-            tempImage.BitsStored = bitStored;
-            tempImage.HighBit = (short)(bitStored - 1);
+            tempImage.Depth = bitsStored;
+            tempImage.BitsAlloc = (short)bitmapSource.Format.BitsPerPixel;
+            tempImage.BitsStored = bitsStored;
+            tempImage.HighBit = (short)(bitsStored - 1);
             // PixelRep 0 means unsigned samples. MONOCHROME1 means lower values display brighter,
             // which matches the inversion above.
-            tempImage.PixelRep = (int)0;
+            tempImage.PixelRep = 0;
             tempImage.SamplesPerPixel = 1;
             tempImage.Photometric = CDRDATALib.PHOTOMETRIC_REPRESENTATION.PHOTO_REP_MONOCHROME1;
             tempImage.ClassUID = "1.2.840.10008.5.1.4.1.1.1.3";
-            object temppixel = mydataFlipped as object;
+            object pixelArray = invertedPixels;
             // 24-bit input skips the monochrome result and is stored as RGB. The loop swaps bytes
             // 0 and 2 of each triple to turn BGR into RGB, assuming stride is a multiple of 3 with
             // no row padding.
-            if (myBitmapSource.Format.BitsPerPixel == 24)
+            if (bitmapSource.Format.BitsPerPixel == 24)
             {
                 CaltetixAcquisitionModule.WriteLog("[AcquireImage] bitsper pixel 24");
                 tempImage.BitsAlloc = 8;
@@ -294,13 +294,13 @@ namespace ZenriVio
                 tempImage.SamplesPerPixel = 3;
                 for (int i = 0; i < bytesNumber; i = i + 3)
                 {
-                    byte temp = mydata[i];
-                    mydata[i] = mydata[i + 2];
-                    mydata[i + 2] = temp;
+                    byte temp = pixels[i];
+                    pixels[i] = pixels[i + 2];
+                    pixels[i + 2] = temp;
                 }
-                temppixel = mydata as object;
+                pixelArray = pixels;
             }
-            tempImage.PutPixelsSingleDim(width, (short)myBitmapSource.Format.BitsPerPixel, ref temppixel);
+            tempImage.PutPixelsSingleDim(width, (short)bitmapSource.Format.BitsPerPixel, ref pixelArray);
 
             // This is the only write into the caller's image. Any exception earlier leaves it
             // unchanged.
