@@ -56,9 +56,9 @@ namespace ZenriVio
                 // With no resolver, DTD and external entity references in the settings file are
                 // not fetched.
                 conffile.XmlResolver = null;
-                string conffilname = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\Schick Technologies\\CDR\\CDRSettings.xml";
+                string settingsPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\Schick Technologies\\CDR\\CDRSettings.xml";
 
-                string xmlstr = File.ReadAllText(conffilname);
+                string xmlstr = File.ReadAllText(settingsPath);
                 conffile.LoadXml(xmlstr);
 
                 XmlNode docelm = conffile.DocumentElement;
@@ -125,9 +125,6 @@ namespace ZenriVio
                     rBtnContinuousCapture.Checked = false;
                     rBtnContinuousSave.Checked = false;
                     rBtnOneTime.Checked = true;
-
-                    rBtnOneTime.Checked = true;
-                    chboxAutoContrast.Checked = true;
                 }
             }
             catch
@@ -137,13 +134,13 @@ namespace ZenriVio
         private void buttonOK_Click(object sender, EventArgs e)
         {
             // One flag per text box, in the order they are parsed below.
-            bool[] textBoxVaild = new bool[5];
-            bool isVaild = true;
+            bool[] textBoxValid = new bool[5];
+            bool isValid = true;
 
             // Clear Flags
             for (int i = 0; i < 5; i++)
             {
-                textBoxVaild[i] = false;
+                textBoxValid[i] = false;
             }
 
             ushort incidentThreshold = 440;
@@ -152,28 +149,28 @@ namespace ZenriVio
             double acquisitionTime = 0.0;
             ushort numberOfAverage = 1;
 
-            textBoxVaild[0] = UInt16.TryParse(tboxIncidentThreshold.Text, out incidentThreshold);
-            textBoxVaild[1] = UInt16.TryParse(tboxIntegEndThreshold.Text, out integEndThreshold);
-            textBoxVaild[2] = double.TryParse(tboxIntegTime.Text, out integTime);
-            textBoxVaild[3] = double.TryParse(tboxAcquisitionTime.Text, out acquisitionTime);
-            textBoxVaild[4] = UInt16.TryParse(tboxNumberOfAverage.Text, out numberOfAverage);
+            textBoxValid[0] = UInt16.TryParse(tboxIncidentThreshold.Text, out incidentThreshold);
+            textBoxValid[1] = UInt16.TryParse(tboxIntegEndThreshold.Text, out integEndThreshold);
+            textBoxValid[2] = double.TryParse(tboxIntegTime.Text, out integTime);
+            textBoxValid[3] = double.TryParse(tboxAcquisitionTime.Text, out acquisitionTime);
+            textBoxValid[4] = UInt16.TryParse(tboxNumberOfAverage.Text, out numberOfAverage);
 
             double readTime;
-            if (textBoxVaild[3])
+            if (textBoxValid[3])
             {
                readTime = acquisitionTime * 1000000 * 15 / 7168.0;
             }
 
             for (int i = 0; i < 5; i++)
             {
-                if (textBoxVaild[i] == false)
+                if (textBoxValid[i] == false)
                 {
-                    isVaild = false;
+                    isValid = false;
                 }
             }
 
             // All five fields must parse before anything is written to the file.
-            if (!isVaild)
+            if (!isValid)
             {
                 MessageBox.Show("Please input valid value.",
                                                 "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -191,11 +188,11 @@ namespace ZenriVio
 
             XmlDocument conffile = new XmlDocument();
             conffile.XmlResolver = null;
-            string conffilname = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\Schick Technologies\\CDR\\CDRSettings.xml";
+            string settingsPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\Schick Technologies\\CDR\\CDRSettings.xml";
 
             // A first save, before the file exists, starts from an empty settings document.
-            Directory.CreateDirectory(Path.GetDirectoryName(conffilname));
-            string xmlstr = File.Exists(conffilname) ? File.ReadAllText(conffilname) : "<CDRSettings />";
+            Directory.CreateDirectory(Path.GetDirectoryName(settingsPath));
+            string xmlstr = File.Exists(settingsPath) ? File.ReadAllText(settingsPath) : "<CDRSettings />";
             conffile.LoadXml(xmlstr);
 
             XmlNode docelm = conffile.DocumentElement;
@@ -268,7 +265,7 @@ namespace ZenriVio
 
             // This rewrites the whole shared file. Read or save errors propagate out of this
             // handler, and DialogResult is set only after a successful save.
-            conffile.Save(conffilname);
+            conffile.Save(settingsPath);
 
             // Setting DialogResult closes the dialog when it is shown modally.
             this.DialogResult = System.Windows.Forms.DialogResult.OK;
@@ -281,11 +278,11 @@ namespace ZenriVio
         /// </summary>
         private void tboxIncidentThreshold_TextChanged(object sender, EventArgs e)
         {
-            int s = -1;
+            int value = -1;
 
-            if (Int32.TryParse(tboxIncidentThreshold.Text, out s))
+            if (Int32.TryParse(tboxIncidentThreshold.Text, out value))
             {
-                if ((s < 0) || (s > 1023))
+                if ((value < 0) || (value > 1023))
                 {
                     tboxIncidentThreshold.Text = "440";
                 }
@@ -294,11 +291,11 @@ namespace ZenriVio
 
         private void tboxIntegEndThreshold_TextChanged(object sender, EventArgs e)
         {
-            int s = -1;
+            int value = -1;
 
-            if (Int32.TryParse(tboxIntegEndThreshold.Text, out s))
+            if (Int32.TryParse(tboxIntegEndThreshold.Text, out value))
             {
-                if ((s < 0) || (s > 1023))
+                if ((value < 0) || (value > 1023))
                 {
                     tboxIntegEndThreshold.Text = "437";
                 }
@@ -307,13 +304,13 @@ namespace ZenriVio
 
         private void tboxIntegTime_TextChanged(object sender, EventArgs e)
         {
-            double s = -1;
+            double value = -1;
 
-            if (double.TryParse(tboxIntegTime.Text, out s))
+            if (double.TryParse(tboxIntegTime.Text, out value))
             {
                 // The negated form also resets NaN, because every comparison with NaN is false.
                 // The accepted range is greater than 0 up to 1000 inclusive.
-                if (!(s > 0) || !(s <= 1000.0))
+                if (!(value > 0) || !(value <= 1000.0))
                 {
                     tboxIntegTime.Text = "100";
                 }
@@ -322,12 +319,12 @@ namespace ZenriVio
 
         private void tboxAcquisitionTime_TextChanged(object sender, EventArgs e)
         {
-            double s = -1;
+            double value = -1;
 
-            if (double.TryParse(tboxAcquisitionTime.Text, out s))
+            if (double.TryParse(tboxAcquisitionTime.Text, out value))
             {
                 // The accepted range is greater than 0 up to 100 inclusive. NaN is reset as well.
-                if (!(s > 0) || !(s <= 100.0))
+                if (!(value > 0) || !(value <= 100.0))
                 {
                     tboxAcquisitionTime.Text = "1";
                 }
@@ -336,12 +333,12 @@ namespace ZenriVio
 
         private void tboxNumberOfAverage_TextChanged(object sender, EventArgs e)
         {
-            int s = -1;
+            int value = -1;
 
-            if (Int32.TryParse(tboxNumberOfAverage.Text, out s))
+            if (Int32.TryParse(tboxNumberOfAverage.Text, out value))
             {
                 // The accepted range is 1 to 100. Zero is rejected, unlike the thresholds.
-                if ((s <= 0) || (s > 100))
+                if ((value <= 0) || (value > 100))
                 {
                     tboxNumberOfAverage.Text = "3";
                 }

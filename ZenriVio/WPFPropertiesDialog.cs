@@ -26,52 +26,52 @@ namespace ZenriVio
             try
             {
                 // Defaults, shown only when the plug-in's category is absent from the file.
-                UInt16 CONFIG_MIN_INCIDENT_THRESHOLD_LINE = 440;
-                UInt16 CONFIG_MIN_INTEG_END_THRESHOLD_LINE = 437;
-                double CONFIG_INTEG_TIME = 100;
-                double CONFIG_ACQUISITION_TIMEOUT = 1;
-                UInt16 CONFIG_NUMBER_OF_AVERAGE = 3;
-                int CONFIG_CONTINUOUS_CAPTURE = 0;
+                UInt16 incidentThreshold = 440;
+                UInt16 integEndThreshold = 437;
+                double integTime = 100;
+                double acquisitionTime = 1;
+                UInt16 numberOfAverage = 3;
+                int continuousCapture = 0;
                 XmlDocument xdoc = new XmlDocument();
                 // No resolver, so external entities and DTDs referenced by the file are never
                 // fetched.
                 xdoc.XmlResolver = null;
 
-                string pathAppData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Schick Technologies\CDR\CDRSettings.xml";
-                string rawText = System.IO.File.ReadAllText(pathAppData);
+                string settingsPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Schick Technologies\CDR\CDRSettings.xml";
+                string rawText = System.IO.File.ReadAllText(settingsPath);
                 xdoc.LoadXml(rawText);
 
                 // Only the first matching category is used. An empty result falls through to the
                 // defaults branch.
-                XmlNodeList nlist = xdoc.DocumentElement.SelectNodes("//category[@name='Software\\Schick Technologies, Inc.\\CDR\\Caltetix']");
+                XmlNodeList categories = xdoc.DocumentElement.SelectNodes("//category[@name='Software\\Schick Technologies, Inc.\\CDR\\Caltetix']");
 
-                if (nlist.Count != 0)
+                if (categories.Count != 0)
                 {
-                    XmlElement cat = (XmlElement)nlist.Item(0);
+                    XmlElement category = (XmlElement)categories.Item(0);
 
                     // Attributes.Item(2) is the third attribute, which depends on the name, type,
                     // value order that buttonOk_Click writes. Reordering those SetAttribute calls
                     // breaks loading.
-                    CONFIG_MIN_INCIDENT_THRESHOLD_LINE = UInt16.Parse(cat.SelectNodes("settings[@name='SettingsIncidentThreshold']").Item(0).Attributes.Item(2).Value);
-                    CONFIG_MIN_INTEG_END_THRESHOLD_LINE = UInt16.Parse(cat.SelectNodes("settings[@name='SettingsIntegEndThreshold']").Item(0).Attributes.Item(2).Value);
-                    CONFIG_INTEG_TIME = Double.Parse(cat.SelectNodes("settings[@name='SettingsIntegTime']").Item(0).Attributes.Item(2).Value);
-                    CONFIG_ACQUISITION_TIMEOUT = Double.Parse(cat.SelectNodes("settings[@name='SettingsAcquisitionTime']").Item(0).Attributes.Item(2).Value);
-                    CONFIG_NUMBER_OF_AVERAGE = UInt16.Parse(cat.SelectNodes("settings[@name='SettingsNumberOfAverage']").Item(0).Attributes.Item(2).Value);
+                    incidentThreshold = UInt16.Parse(category.SelectNodes("settings[@name='SettingsIncidentThreshold']").Item(0).Attributes.Item(2).Value);
+                    integEndThreshold = UInt16.Parse(category.SelectNodes("settings[@name='SettingsIntegEndThreshold']").Item(0).Attributes.Item(2).Value);
+                    integTime = Double.Parse(category.SelectNodes("settings[@name='SettingsIntegTime']").Item(0).Attributes.Item(2).Value);
+                    acquisitionTime = Double.Parse(category.SelectNodes("settings[@name='SettingsAcquisitionTime']").Item(0).Attributes.Item(2).Value);
+                    numberOfAverage = UInt16.Parse(category.SelectNodes("settings[@name='SettingsNumberOfAverage']").Item(0).Attributes.Item(2).Value);
 
-                    CONFIG_CONTINUOUS_CAPTURE = int.Parse(cat.SelectNodes("settings[@name='SettingsContinuousCapture']").Item(0).Attributes.Item(2).Value);
+                    continuousCapture = int.Parse(category.SelectNodes("settings[@name='SettingsContinuousCapture']").Item(0).Attributes.Item(2).Value);
 
                     // Not shown here, only kept for buttonOk_Click to write back. A missing or
                     // non-boolean entry throws here, so the fields below are never set.
-                    autoContrast = bool.Parse(cat.SelectNodes("settings[@name='SettingsAutoContrast']").Item(0).Attributes.Item(2).Value);
-                    tboxIncidentThreshold.Text = CONFIG_MIN_INCIDENT_THRESHOLD_LINE.ToString();
-                    tboxIntegEndThreshold.Text = CONFIG_MIN_INTEG_END_THRESHOLD_LINE.ToString();
+                    autoContrast = bool.Parse(category.SelectNodes("settings[@name='SettingsAutoContrast']").Item(0).Attributes.Item(2).Value);
+                    tboxIncidentThreshold.Text = incidentThreshold.ToString();
+                    tboxIntegEndThreshold.Text = integEndThreshold.ToString();
                     // Parse and ToString both use the current culture, so "100.5" round-trips only
                     // while the culture stays the same.
-                    tboxIntegTime.Text = CONFIG_INTEG_TIME.ToString();
-                    tboxAcquisitionTime.Text = CONFIG_ACQUISITION_TIMEOUT.ToString();
-                    tboxNumberOfAverage.Text = CONFIG_NUMBER_OF_AVERAGE.ToString();
+                    tboxIntegTime.Text = integTime.ToString();
+                    tboxAcquisitionTime.Text = acquisitionTime.ToString();
+                    tboxNumberOfAverage.Text = numberOfAverage.ToString();
                     // Values outside 0 to 2 fall back to one-time capture.
-                    switch (CONFIG_CONTINUOUS_CAPTURE)
+                    switch (continuousCapture)
                     {
                         case 0:
                             rBtnOneTime.IsChecked = true;
@@ -89,14 +89,13 @@ namespace ZenriVio
                 }
                 else
                 {
-                    tboxIncidentThreshold.Text = CONFIG_MIN_INCIDENT_THRESHOLD_LINE.ToString();
-                    tboxIntegEndThreshold.Text = CONFIG_MIN_INTEG_END_THRESHOLD_LINE.ToString();
-                    tboxIntegTime.Text = CONFIG_INTEG_TIME.ToString();
-                    tboxAcquisitionTime.Text = CONFIG_ACQUISITION_TIMEOUT.ToString();
-                    tboxNumberOfAverage.Text = CONFIG_NUMBER_OF_AVERAGE.ToString();
+                    tboxIncidentThreshold.Text = incidentThreshold.ToString();
+                    tboxIntegEndThreshold.Text = integEndThreshold.ToString();
+                    tboxIntegTime.Text = integTime.ToString();
+                    tboxAcquisitionTime.Text = acquisitionTime.ToString();
+                    tboxNumberOfAverage.Text = numberOfAverage.ToString();
                     rBtnContinuousCapture.IsChecked = false;
                     rBtnContinuousSave.IsChecked = false;
-                    rBtnOneTime.IsChecked = true;
                     rBtnOneTime.IsChecked = true;
                 }
             }
@@ -113,32 +112,32 @@ namespace ZenriVio
         }
         private void buttonOk_Click(object sender, RoutedEventArgs e)
         {
-            bool[] flg = new bool[5];
-            bool ret = true;
+            bool[] textBoxValid = new bool[5];
+            bool isValid = true;
             for (int i = 0; i < 5; i++)
             {
-                flg[i] = false;
+                textBoxValid[i] = false;
             }
             // These initial values are overwritten by the TryParse calls. A failed parse leaves 0,
             // not these numbers.
             UInt16 incidentThreshold = 440;
             UInt16 integEndThreshold = 437;
-            double integTime = 100.0f;
-            double acquisitionTime = 0.0f;
+            double integTime = 100.0;
+            double acquisitionTime = 0.0;
             UInt16 numberOfAverage = 1;
-            flg[0] = UInt16.TryParse(tboxIncidentThreshold.Text, out incidentThreshold);
-            flg[1] = UInt16.TryParse(tboxIntegEndThreshold.Text, out integEndThreshold);
-            flg[2] = double.TryParse(tboxIntegTime.Text, out integTime);
-            flg[3] = double.TryParse(tboxAcquisitionTime.Text, out acquisitionTime);
+            textBoxValid[0] = UInt16.TryParse(tboxIncidentThreshold.Text, out incidentThreshold);
+            textBoxValid[1] = UInt16.TryParse(tboxIntegEndThreshold.Text, out integEndThreshold);
+            textBoxValid[2] = double.TryParse(tboxIntegTime.Text, out integTime);
+            textBoxValid[3] = double.TryParse(tboxAcquisitionTime.Text, out acquisitionTime);
 
-            flg[4] = UInt16.TryParse(tboxNumberOfAverage.Text, out numberOfAverage);
+            textBoxValid[4] = UInt16.TryParse(tboxNumberOfAverage.Text, out numberOfAverage);
 
             for (int i = 0; i < 5; i++)
             {
-                if (flg[i] == false)
-                    ret = false;
+                if (textBoxValid[i] == false)
+                    isValid = false;
             }
-            if (ret == false)
+            if (isValid == false)
             {
                 // A parse failure keeps the dialog open, and the file is left untouched.
                 System.Windows.Forms.MessageBox.Show("Please input valid value.", "Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
@@ -161,31 +160,31 @@ namespace ZenriVio
             // edited since the dialog opened are preserved.
             XmlDocument xdoc = new XmlDocument();
             xdoc.XmlResolver = null;
-            string pathAppData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Schick Technologies\CDR\CDRSettings.xml";
+            string settingsPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Schick Technologies\CDR\CDRSettings.xml";
             // A first save, before the file exists, starts from an empty settings document.
-            Directory.CreateDirectory(Path.GetDirectoryName(pathAppData));
-            string rawText = File.Exists(pathAppData) ? System.IO.File.ReadAllText(pathAppData) : "<CDRSettings />";
+            Directory.CreateDirectory(Path.GetDirectoryName(settingsPath));
+            string rawText = File.Exists(settingsPath) ? System.IO.File.ReadAllText(settingsPath) : "<CDRSettings />";
             xdoc.LoadXml(rawText);
             XmlElement root = xdoc.DocumentElement;
 
-            XmlNodeList nlist = xdoc.DocumentElement.SelectNodes("//category[@name='Software\\Schick Technologies, Inc.\\CDR\\Caltetix']");
-            XmlElement cat;
-            if (nlist.Count != 0)
+            XmlNodeList categories = xdoc.DocumentElement.SelectNodes("//category[@name='Software\\Schick Technologies, Inc.\\CDR\\Caltetix']");
+            XmlElement category;
+            if (categories.Count != 0)
             {
-                cat = (XmlElement)nlist.Item(0);
+                category = (XmlElement)categories.Item(0);
 
                 // RemoveAll drops attributes as well as children, so the name must be set again.
                 // Any setting under this category other than the seven below is not written back.
-                cat.RemoveAll();
+                category.RemoveAll();
 
-                cat.SetAttribute("name", "Software\\Schick Technologies, Inc.\\CDR\\Caltetix");
+                category.SetAttribute("name", "Software\\Schick Technologies, Inc.\\CDR\\Caltetix");
 
             }
             else
             {
-                cat = xdoc.CreateElement("category");
-                cat.SetAttribute("name", "Software\\Schick Technologies, Inc.\\CDR\\Caltetix");
-                root.AppendChild(cat);
+                category = xdoc.CreateElement("category");
+                category.SetAttribute("name", "Software\\Schick Technologies, Inc.\\CDR\\Caltetix");
+                root.AppendChild(category);
             }
             // Each entry is written as name, type, value. The constructor reads the value by
             // position, so keep this order.
@@ -193,46 +192,46 @@ namespace ZenriVio
             setting.SetAttribute("name", "SettingsIncidentThreshold");
             setting.SetAttribute("type", "ushort");
             setting.SetAttribute("value", incidentThreshold.ToString() );
-            cat.AppendChild(setting);
+            category.AppendChild(setting);
 
             setting = xdoc.CreateElement("settings");
             setting.SetAttribute("name", "SettingsIntegEndThreshold");
             setting.SetAttribute("type", "ushort");
             setting.SetAttribute("value", integEndThreshold.ToString());
-            cat.AppendChild(setting);
+            category.AppendChild(setting);
 
             setting = xdoc.CreateElement("settings");
             setting.SetAttribute("name", "SettingsIntegTime");
             setting.SetAttribute("type", "double");
             setting.SetAttribute("value", integTime.ToString());
-            cat.AppendChild(setting);
+            category.AppendChild(setting);
 
             setting = xdoc.CreateElement("settings");
             setting.SetAttribute("name", "SettingsAcquisitionTime");
             setting.SetAttribute("type", "double");
             setting.SetAttribute("value", acquisitionTime.ToString());
-            cat.AppendChild(setting);
+            category.AppendChild(setting);
 
             setting = xdoc.CreateElement("settings");
             setting.SetAttribute("name", "SettingsNumberOfAverage");
             setting.SetAttribute("type", "ushort");
             setting.SetAttribute("value", numberOfAverage.ToString());
-            cat.AppendChild(setting);
+            category.AppendChild(setting);
 
             setting = xdoc.CreateElement("settings");
             setting.SetAttribute("name", "SettingsContinuousCapture");
             setting.SetAttribute("type", "int");
             setting.SetAttribute("value", continuousCapture.ToString());
-            cat.AppendChild(setting);
+            category.AppendChild(setting);
 
             setting = xdoc.CreateElement("settings");
             setting.SetAttribute("name", "SettingsAutoContrast");
             setting.SetAttribute("type", "bool");
             setting.SetAttribute("value", autoContrast.ToString());
-            cat.AppendChild(setting);
+            category.AppendChild(setting);
             // Overwrites the shared file in place. An I/O failure here is not caught and
             // propagates out of the click handler.
-            xdoc.Save(pathAppData);
+            xdoc.Save(settingsPath);
      
 
             this.DialogResult = true;
