@@ -63,8 +63,8 @@ namespace VistaEasy
             // file without waiting for the scanner program. The handle is made first, so that the
             // thread can hand the lists over to this one.
             CreateHandle();
-            var t = new Thread(LoadDevicesAndModes);
-            t.Start();
+            var loadThread = new Thread(LoadDevicesAndModes);
+            loadThread.Start();
 
             XmlDocument doc = new XmlDocument();
             // No external resources referenced by the file are resolved while loading.
@@ -77,42 +77,42 @@ namespace VistaEasy
             // 700 for x2/y2.
             if(categories.Count != 0)
             {
-                XmlElement root = (XmlElement)categories.Item(0);
+                XmlElement category = (XmlElement)categories.Item(0);
 
-                XmlNode sc = root.SelectNodes("settings[@name='PrescanWindowUndecorated']").Item(0);
+                XmlNode setting = category.SelectNodes("settings[@name='PrescanWindowUndecorated']").Item(0);
                 // Item(2) is the third attribute, which is "value" when written in the order name,
                 // type, value as SaveButton_Click does; reordering the attributes breaks this
                 // read.
-                PrescanWindowUndecoratedCheckBox.Checked = sc.Attributes.Item(2).Value == "1";
+                PrescanWindowUndecoratedCheckBox.Checked = setting.Attributes.Item(2).Value == "1";
 
-                sc = root.SelectNodes("settings[@name='AutoClosePrescanWindow']").Item(0);
-                AutoClosePrescanWindowCheckBox.Checked = sc.Attributes.Item(2).Value == "1";
+                setting = category.SelectNodes("settings[@name='AutoClosePrescanWindow']").Item(0);
+                AutoClosePrescanWindowCheckBox.Checked = setting.Attributes.Item(2).Value == "1";
 
-                sc = root.SelectNodes("settings[@name='MinimizeScanDialog']").Item(0);
-                MinimizeScanDialogCheckBox.Checked = sc.Attributes.Item(2).Value == "1";
+                setting = category.SelectNodes("settings[@name='MinimizeScanDialog']").Item(0);
+                MinimizeScanDialogCheckBox.Checked = setting.Attributes.Item(2).Value == "1";
 
-                sc = root.SelectNodes("settings[@name='UseVistaEasyView']").Item(0);
-                UseVistaEasyViewCheckBox.Checked = sc.Attributes.Item(2).Value == "1";
+                setting = category.SelectNodes("settings[@name='UseVistaEasyView']").Item(0);
+                UseVistaEasyViewCheckBox.Checked = setting.Attributes.Item(2).Value == "1";
 
-                sc = root.SelectNodes("settings[@name='x1']").Item(0);
-                x1_tb.Text = sc.Attributes.Item(2).Value;
+                setting = category.SelectNodes("settings[@name='x1']").Item(0);
+                x1_tb.Text = setting.Attributes.Item(2).Value;
 
-                sc = root.SelectNodes("settings[@name='y1']").Item(0);
-                y1_tb.Text = sc.Attributes.Item(2).Value;
+                setting = category.SelectNodes("settings[@name='y1']").Item(0);
+                y1_tb.Text = setting.Attributes.Item(2).Value;
 
-                sc = root.SelectNodes("settings[@name='x2']").Item(0);
-                x2_tb.Text = sc.Attributes.Item(2).Value;
+                setting = category.SelectNodes("settings[@name='x2']").Item(0);
+                x2_tb.Text = setting.Attributes.Item(2).Value;
 
-                sc = root.SelectNodes("settings[@name='y2']").Item(0);
-                y2_tb.Text = sc.Attributes.Item(2).Value;
+                setting = category.SelectNodes("settings[@name='y2']").Item(0);
+                y2_tb.Text = setting.Attributes.Item(2).Value;
 
                 // The saved device and mode are chosen again once the devices are listed, and
                 // kept by a save that chooses no device.
-                sc = root.SelectNodes("settings[@name='SelectedDevice']").Item(0);
-                SavedDevice = sc == null ? null : sc.Attributes.Item(2).Value;
+                setting = category.SelectNodes("settings[@name='SelectedDevice']").Item(0);
+                SavedDevice = setting == null ? null : setting.Attributes.Item(2).Value;
 
-                sc = root.SelectNodes("settings[@name='SelectedMode']").Item(0);
-                SavedMode = sc == null ? null : sc.Attributes.Item(2).Value;
+                setting = category.SelectNodes("settings[@name='SelectedMode']").Item(0);
+                SavedMode = setting == null ? null : setting.Attributes.Item(2).Value;
             }
         }
 
@@ -208,82 +208,82 @@ namespace VistaEasy
 
             XmlNodeList categories = root.SelectNodes("category[@name='Software\\Schick Technologies, Inc.\\CDR\\VistaEasyXC']");
 
-            XmlElement el;
+            XmlElement category;
             if(categories.Count != 0)
             {
-                el = (XmlElement)categories.Item(0);
+                category = (XmlElement)categories.Item(0);
                 // RemoveAll drops the attributes as well as the children, so the name attribute
                 // must be set again or the category could not be found on the next load.
-                el.RemoveAll();
-                el.SetAttribute("name", "Software\\Schick Technologies, Inc.\\CDR\\VistaEasyXC");
+                category.RemoveAll();
+                category.SetAttribute("name", "Software\\Schick Technologies, Inc.\\CDR\\VistaEasyXC");
             }
             else
             {
-                el = xmlDoc.CreateElement("category");
-                el.SetAttribute("name", "Software\\Schick Technologies, Inc.\\CDR\\VistaEasyXC");
-                root.AppendChild(el);
+                category = xmlDoc.CreateElement("category");
+                category.SetAttribute("name", "Software\\Schick Technologies, Inc.\\CDR\\VistaEasyXC");
+                root.AppendChild(category);
             }
 
-            XmlElement newElem;
-            newElem = xmlDoc.CreateElement("settings");
-            newElem.SetAttribute("name", "PrescanWindowUndecorated");
-            newElem.SetAttribute("type", "ushort");
-            newElem.SetAttribute("value", (PrescanWindowUndecoratedCheckBox.Checked ? 1 : 0).ToString());
-            el.AppendChild(newElem);
+            XmlElement setting;
+            setting = xmlDoc.CreateElement("settings");
+            setting.SetAttribute("name", "PrescanWindowUndecorated");
+            setting.SetAttribute("type", "ushort");
+            setting.SetAttribute("value", (PrescanWindowUndecoratedCheckBox.Checked ? 1 : 0).ToString());
+            category.AppendChild(setting);
 
-            newElem = xmlDoc.CreateElement("settings");
-            newElem.SetAttribute("name", "AutoClosePrescanWindow");
-            newElem.SetAttribute("type", "ushort");
-            newElem.SetAttribute("value", (AutoClosePrescanWindowCheckBox.Checked ? 1 : 0).ToString());
-            el.AppendChild(newElem);
+            setting = xmlDoc.CreateElement("settings");
+            setting.SetAttribute("name", "AutoClosePrescanWindow");
+            setting.SetAttribute("type", "ushort");
+            setting.SetAttribute("value", (AutoClosePrescanWindowCheckBox.Checked ? 1 : 0).ToString());
+            category.AppendChild(setting);
 
-            newElem = xmlDoc.CreateElement("settings");
-            newElem.SetAttribute("name", "MinimizeScanDialog");
-            newElem.SetAttribute("type", "ushort");
-            newElem.SetAttribute("value", (MinimizeScanDialogCheckBox.Checked ? 1 : 0).ToString());
-            el.AppendChild(newElem);
+            setting = xmlDoc.CreateElement("settings");
+            setting.SetAttribute("name", "MinimizeScanDialog");
+            setting.SetAttribute("type", "ushort");
+            setting.SetAttribute("value", (MinimizeScanDialogCheckBox.Checked ? 1 : 0).ToString());
+            category.AppendChild(setting);
 
-            newElem = xmlDoc.CreateElement("settings");
-            newElem.SetAttribute("name", "UseVistaEasyView");
-            newElem.SetAttribute("type", "ushort");
-            newElem.SetAttribute("value", (UseVistaEasyViewCheckBox.Checked ? 1 : 0).ToString());
-            el.AppendChild(newElem);
+            setting = xmlDoc.CreateElement("settings");
+            setting.SetAttribute("name", "UseVistaEasyView");
+            setting.SetAttribute("type", "ushort");
+            setting.SetAttribute("value", (UseVistaEasyViewCheckBox.Checked ? 1 : 0).ToString());
+            category.AppendChild(setting);
 
-            newElem = xmlDoc.CreateElement("settings");
-            newElem.SetAttribute("name", "x1");
-            newElem.SetAttribute("type", "ushort");
-            newElem.SetAttribute("value", x1_tb.Text);
-            el.AppendChild(newElem);
+            setting = xmlDoc.CreateElement("settings");
+            setting.SetAttribute("name", "x1");
+            setting.SetAttribute("type", "ushort");
+            setting.SetAttribute("value", x1_tb.Text);
+            category.AppendChild(setting);
 
-            newElem = xmlDoc.CreateElement("settings");
-            newElem.SetAttribute("name", "x2");
-            newElem.SetAttribute("type", "ushort");
-            newElem.SetAttribute("value", x2_tb.Text);
-            el.AppendChild(newElem);
+            setting = xmlDoc.CreateElement("settings");
+            setting.SetAttribute("name", "x2");
+            setting.SetAttribute("type", "ushort");
+            setting.SetAttribute("value", x2_tb.Text);
+            category.AppendChild(setting);
 
-            newElem = xmlDoc.CreateElement("settings");
-            newElem.SetAttribute("name", "y1");
-            newElem.SetAttribute("type", "ushort");
-            newElem.SetAttribute("value", y1_tb.Text);
-            el.AppendChild(newElem);
+            setting = xmlDoc.CreateElement("settings");
+            setting.SetAttribute("name", "y1");
+            setting.SetAttribute("type", "ushort");
+            setting.SetAttribute("value", y1_tb.Text);
+            category.AppendChild(setting);
 
-            newElem = xmlDoc.CreateElement("settings");
-            newElem.SetAttribute("name", "y2");
-            newElem.SetAttribute("type", "ushort");
-            newElem.SetAttribute("value", y2_tb.Text);
-            el.AppendChild(newElem);
+            setting = xmlDoc.CreateElement("settings");
+            setting.SetAttribute("name", "y2");
+            setting.SetAttribute("type", "ushort");
+            setting.SetAttribute("value", y2_tb.Text);
+            category.AppendChild(setting);
 
-            newElem = xmlDoc.CreateElement("settings");
-            newElem.SetAttribute("name", "SelectedDevice");
-            newElem.SetAttribute("type", "string");
-            newElem.SetAttribute("value", (string)devicesComboBox.SelectedItem ?? SavedDevice);
-            el.AppendChild(newElem);
+            setting = xmlDoc.CreateElement("settings");
+            setting.SetAttribute("name", "SelectedDevice");
+            setting.SetAttribute("type", "string");
+            setting.SetAttribute("value", (string)devicesComboBox.SelectedItem ?? SavedDevice);
+            category.AppendChild(setting);
 
-            newElem = xmlDoc.CreateElement("settings");
-            newElem.SetAttribute("name", "SelectedMode");
-            newElem.SetAttribute("type", "string");
-            newElem.SetAttribute("value", devicesComboBox.SelectedItem == null ? SavedMode : (string)modesComboBox.SelectedItem);
-            el.AppendChild(newElem);
+            setting = xmlDoc.CreateElement("settings");
+            setting.SetAttribute("name", "SelectedMode");
+            setting.SetAttribute("type", "string");
+            setting.SetAttribute("value", devicesComboBox.SelectedItem == null ? SavedMode : (string)modesComboBox.SelectedItem);
+            category.AppendChild(setting);
 
             // Overwrites the shared file in place.
             xmlDoc.Save(filepath);

@@ -72,9 +72,9 @@ namespace VistaEasy
                 OnPropertyChanged("SelectedDevice");
                 // Single needs exactly one device with this name. No match or a duplicate name
                 // throws.
-                var filterModes = Devices.Where(item => item.DeviceName == SelectedDevice).Single().Modes.Select(item => item.ModeName);
+                var modeNames = Devices.Where(item => item.DeviceName == SelectedDevice).Single().Modes.Select(item => item.ModeName);
                 Modes.Clear();
-                foreach (string item in filterModes)
+                foreach (string item in modeNames)
                 {
                     Modes.Add(item);
                 }
@@ -122,9 +122,9 @@ namespace VistaEasy
                 // The scanner software is started only when it is not already running.
                 if (!VistaEasy.IsVistaEasyRunning())
                 {
-                    RegistryKey rk = Registry.LocalMachine.OpenSubKey(VistaScanPath);
-                    string value = (string)(rk.GetValue("VistaScanEasyApp"));
-                    rk.Close();
+                    RegistryKey keyVista = Registry.LocalMachine.OpenSubKey(VistaScanPath);
+                    string value = (string)(keyVista.GetValue("VistaScanEasyApp"));
+                    keyVista.Close();
                     // The registry value is a command line ending in " /Vistascaneasy" (15
                     // characters). For example "scan.exe /Vistascaneasy" is cut to "scan.exe", and
                     // the switch is passed back as Arguments.
@@ -149,8 +149,8 @@ namespace VistaEasy
                 VistaEasy.WriteLog("[PropertiesDialog]");
                 VistaEasy.WriteLog("[PropertiesDialog] Count device = " + Devices.Count);
                 // Device names fill the device combo box in the order GetDevices returns them.
-                var filterDevices = Devices.Select(item => item.DeviceName);
-                foreach (var device in filterDevices)
+                var deviceNames = Devices.Select(item => item.DeviceName);
+                foreach (var device in deviceNames)
                 {
                     VistaEasy.WriteLog("[PropertiesDialog] Add device in comboBox: " + device);
                     NameDevices.Add(device);
@@ -230,41 +230,41 @@ namespace VistaEasy
             XmlNodeList vistaCategories = xDoc.DocumentElement.SelectNodes("category[@name='Software\\Schick Technologies, Inc.\\CDR\\VistaEasyXC']");
             if (vistaCategories.Count != 0)
             {
-                XmlElement vistaSettings = (XmlElement)vistaCategories.Item(0);
+                XmlElement vistaCategory = (XmlElement)vistaCategories.Item(0);
                 // Once the category exists, each of these settings must exist too. A missing one
                 // gives a null Item(0), and the exception leaves the constructor.
-                XmlNode temp = vistaSettings.SelectNodes("settings[@name='PrescanWindowUndecorated']").Item(0);
+                XmlNode setting = vistaCategory.SelectNodes("settings[@name='PrescanWindowUndecorated']").Item(0);
                 // Item(2) takes the third attribute, which is "value" only because Save writes
                 // name, type, value in that order. Reordering those attributes breaks loading.
-                PrescanWindowUndecoratedCheckBox.IsChecked = temp.Attributes.Item(2).Value == "1" ? true : false;
-                temp = vistaSettings.SelectNodes("settings[@name='AutoClosePrescanWindow']").Item(0);
-                AutoClosePrescanWindowCheckBox.IsChecked = temp.Attributes.Item(2).Value == "1" ? true : false;
-                temp = vistaSettings.SelectNodes("settings[@name='MinimizeScanDialog']").Item(0);
-                MinimizeScanDialogCheckBox.IsChecked = temp.Attributes.Item(2).Value == "1" ? true : false;
-                temp = vistaSettings.SelectNodes("settings[@name='UseVistaEasyView']").Item(0);
-                UseVistaEasyViewCheckBox.IsChecked = temp.Attributes.Item(2).Value == "1" ? true : false;
-                temp = vistaSettings.SelectNodes("settings[@name='x1']").Item(0);
-                x1_tb.Text = temp.Attributes.Item(2).Value;
-                temp = vistaSettings.SelectNodes("settings[@name='y1']").Item(0);
-                y1_tb.Text = temp.Attributes.Item(2).Value;
-                temp = vistaSettings.SelectNodes("settings[@name='x2']").Item(0);
-                x2_tb.Text = temp.Attributes.Item(2).Value;
-                temp = vistaSettings.SelectNodes("settings[@name='y2']").Item(0);
-                y2_tb.Text = temp.Attributes.Item(2).Value;
+                PrescanWindowUndecoratedCheckBox.IsChecked = setting.Attributes.Item(2).Value == "1";
+                setting = vistaCategory.SelectNodes("settings[@name='AutoClosePrescanWindow']").Item(0);
+                AutoClosePrescanWindowCheckBox.IsChecked = setting.Attributes.Item(2).Value == "1";
+                setting = vistaCategory.SelectNodes("settings[@name='MinimizeScanDialog']").Item(0);
+                MinimizeScanDialogCheckBox.IsChecked = setting.Attributes.Item(2).Value == "1";
+                setting = vistaCategory.SelectNodes("settings[@name='UseVistaEasyView']").Item(0);
+                UseVistaEasyViewCheckBox.IsChecked = setting.Attributes.Item(2).Value == "1";
+                setting = vistaCategory.SelectNodes("settings[@name='x1']").Item(0);
+                x1_tb.Text = setting.Attributes.Item(2).Value;
+                setting = vistaCategory.SelectNodes("settings[@name='y1']").Item(0);
+                y1_tb.Text = setting.Attributes.Item(2).Value;
+                setting = vistaCategory.SelectNodes("settings[@name='x2']").Item(0);
+                x2_tb.Text = setting.Attributes.Item(2).Value;
+                setting = vistaCategory.SelectNodes("settings[@name='y2']").Item(0);
+                y2_tb.Text = setting.Attributes.Item(2).Value;
                 // The saved device and mode, which may be absent, are chosen again once the
                 // devices are listed, and kept by a save that chooses no device.
-                temp = vistaSettings.SelectNodes("settings[@name='SelectedDevice']").Item(0);
-                savedDevice = temp == null ? null : temp.Attributes.Item(2).Value;
-                temp = vistaSettings.SelectNodes("settings[@name='SelectedMode']").Item(0);
-                savedMode = temp == null ? null : temp.Attributes.Item(2).Value;
+                setting = vistaCategory.SelectNodes("settings[@name='SelectedDevice']").Item(0);
+                savedDevice = setting == null ? null : setting.Attributes.Item(2).Value;
+                setting = vistaCategory.SelectNodes("settings[@name='SelectedMode']").Item(0);
+                savedMode = setting == null ? null : setting.Attributes.Item(2).Value;
             }
         }
 		
 		void devicesComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var modesFilter = Devices.Where(item => item.DeviceName == (string)devicesComboBox.SelectedItem).Single().Modes.Select(item => item.ModeName).ToArray();
+            var modeNames = Devices.Where(item => item.DeviceName == (string)devicesComboBox.SelectedItem).Single().Modes.Select(item => item.ModeName).ToArray();
             this.Modes.Clear();
-            foreach (string item in modesFilter)
+            foreach (string item in modeNames)
             {
                 this.Modes.Add(item);
             }
