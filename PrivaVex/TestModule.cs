@@ -47,14 +47,14 @@ namespace ZenviVo
         // Задание Английских имен меню
         const string MENU_NAME = "&Kavo";
         const string MENU_TAKE_NAME = "TakeKavo";
-        const string TYPE_NAME_1_S = "Left Max";
-        const string TYPE_NAME_2_F = "Maxillary";
-        const string TYPE_NAME_3_UA = "Right Max";
-        const string TYPE_NAME_4_LA = "Left Bite";
-        const string TYPE_NAME_5_UL = "Right Bite";
-        const string TYPE_NAME_6_UR = "Left Mand";
-        const string TYPE_NAME_7_LL = "Mandibular";
-        const string TYPE_NAME_8_LR = "Right Mand";
+        const string TYPE_NAME_LEFT_MAX = "Left Max";
+        const string TYPE_NAME_MAXILLARY = "Maxillary";
+        const string TYPE_NAME_RIGHT_MAX = "Right Max";
+        const string TYPE_NAME_LEFT_BITE = "Left Bite";
+        const string TYPE_NAME_RIGHT_BITE = "Right Bite";
+        const string TYPE_NAME_LEFT_MAND = "Left Mand";
+        const string TYPE_NAME_MANDIBULAR = "Mandibular";
+        const string TYPE_NAME_RIGHT_MAND = "Right Mand";
         const string VIEW_SET_NAME = "KavoSeries";
 
 
@@ -145,7 +145,7 @@ namespace ZenviVo
                 case 1:
                     return LocRM.GetString("Left") + " " + LocRM.GetString("Max");
                 case 2:
-                    return LocRM.GetString(TYPE_NAME_2_F);
+                    return LocRM.GetString(TYPE_NAME_MAXILLARY);
                 case 3:
                     return LocRM.GetString("Right") + " " + LocRM.GetString("Max");
                 case 4:
@@ -155,7 +155,7 @@ namespace ZenviVo
                 case 6:
                     return LocRM.GetString("Left") + " " + LocRM.GetString("Mand");
                 case 7:
-                    return LocRM.GetString(TYPE_NAME_7_LL);
+                    return LocRM.GetString(TYPE_NAME_MANDIBULAR);
                 case 8:
                     return LocRM.GetString("Right") + " " + LocRM.GetString("Mand");
                 default:
@@ -307,21 +307,21 @@ namespace ZenviVo
                 {
                     IsPatientInit = false;
                     _module.Uninit();
-                    int num = 0;
-                    DirectoryInfo d = new DirectoryInfo(IMAGE_OUTPUT_PATH);
-                    if (d.Exists)
+                    int deleted = 0;
+                    DirectoryInfo imageFolder = new DirectoryInfo(IMAGE_OUTPUT_PATH);
+                    if (imageFolder.Exists)
                     {
-                        FileInfo[] Files = d.GetFiles();
-                        foreach (FileInfo file in Files)
+                        FileInfo[] files = imageFolder.GetFiles();
+                        foreach (FileInfo file in files)
                         {
                             try
                             {
                                 file.Delete();
-                                num++;
+                                deleted++;
                             }
                             catch { }
                         }
-                        WriteLog("[Autoacquire] Deleted " + num + " files");
+                        WriteLog("[Autoacquire] Deleted " + deleted + " files");
                     }
                     else
                         WriteLog(String.Format("[Autoacquire] did not find IMAGE_OUTPUT_PATH {0}", IMAGE_OUTPUT_PATH));
@@ -426,7 +426,7 @@ namespace ZenviVo
 		// Used to Acquire an Image
         public void AcquireImage([In, MarshalAs(UnmanagedType.IDispatch)] object pImage, [In, MarshalAs(UnmanagedType.IDispatch)] object pViewSetItem)
         {
-            ICDRImage2 automode = pImage as ICDRImage2;
+            ICDRImage2 image = pImage as ICDRImage2;
             WriteLog("[AcquireImage] started");
             if (_AutoAcquire)
             {
@@ -435,7 +435,7 @@ namespace ZenviVo
                 // is open; otherwise the next call tries again.
                 if (!IsPatientInit)
                 {
-                    if (automode != null)
+                    if (image != null)
                     {
                         string fName = null;
                         string lName = null;
@@ -445,11 +445,11 @@ namespace ZenviVo
                             // The null-conditional chain can yield a null patient. Reading its
                             // fields then throws, the catch handles it, and the placeholder
                             // patient below is used.
-                            CDRDATALib.ICDRPatient g = automode.GetSeries()?.GetStudy()?.GetPatient();
-                            CDRDATALib.ICDRStudy study = automode.GetSeries()?.GetStudy();
-                            fName = g.FirstName;
-                            lName = g.LastName;
-                            ID = g.IDNumber;
+                            CDRDATALib.ICDRPatient patient = image.GetSeries()?.GetStudy()?.GetPatient();
+                            CDRDATALib.ICDRStudy study = image.GetSeries()?.GetStudy();
+                            fName = patient.FirstName;
+                            lName = patient.LastName;
+                            ID = patient.IDNumber;
                         }
                         catch (Exception)
                         {
@@ -507,11 +507,8 @@ namespace ZenviVo
         /// dcmodify, and the result is copied over the image's stored file. mpp is the pixel size
         /// in microns, used for spacing and thickness.
         /// </summary>
-        private static void addTiffToSeries(CDRDATALib.ICDRSeries series, string xmlPath, short mpp)
+        private static void addTiffToSeries(CDRDATALib.ICDRSeries series, string tiffPath, short mpp)
         {
-            string tiffPath = xmlPath;
-
-
             using FileStream tiffStream = new FileStream(tiffPath, FileMode.Open, FileAccess.Read, FileShare.Read);
             System.Windows.Media.Imaging.BitmapDecoder decoder = new System.Windows.Media.Imaging.TiffBitmapDecoder(tiffStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
             int oneFrameWidth = decoder.Frames[0].PixelWidth;
@@ -524,7 +521,7 @@ namespace ZenviVo
             ProgressBur myprogressBur = new ProgressBur(decoder.Frames.Count);
             myprogressBur.Show();
 
-            int cnt = decoder.Frames.Count;
+            int frameCount = decoder.Frames.Count;
             if (!System.IO.Directory.Exists(System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\CDRDicomFiles\\"))
             {
                 System.IO.Directory.CreateDirectory(System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\CDRDicomFiles\\");
@@ -536,10 +533,10 @@ namespace ZenviVo
             // turns it into a plain path. dcmodify.exe is expected to sit next to the assembly.
             appPath = Registry.GetValue("HKEY_CLASSES_ROOT\\CLSID\\{63073363-A0B6-43BE-BF64-9C05409B7372}\\InprocServer32", "CodeBase", "").ToString();
             WriteLog("ADDING1: " + appPath);
-            Uri test = new Uri(appPath);
-            string path1 = test.LocalPath;
-            WriteLog("ADDING1: " + path1);
-            appPath = Path.GetDirectoryName(path1);
+            Uri codeBase = new Uri(appPath);
+            string assemblyPath = codeBase.LocalPath;
+            WriteLog("ADDING1: " + assemblyPath);
+            appPath = Path.GetDirectoryName(assemblyPath);
             WriteLog("ADDING1: " + appPath);
             appPath = Path.Combine(appPath, "dcmodify.exe");
             List<string> filesToDelete = new List<string>();
@@ -577,11 +574,11 @@ namespace ZenviVo
                 img.AcqDate = DateTime.Now;
 
 
-                object type_to_put = oneFramePixelData;
+                object pixels = oneFramePixelData;
                 img.Number = (short)(i+1);
                 // Pixels are put before AddNew. ImageFileName, which is read next, is taken after
                 // AddNew has stored the image.
-                img.PutPixelsSingleDim(oneFrameWidth, (short)oneFrame.Format.BitsPerPixel, ref type_to_put);
+                img.PutPixelsSingleDim(oneFrameWidth, (short)oneFrame.Format.BitsPerPixel, ref pixels);
 
                 img.AddNew();
 
@@ -592,42 +589,42 @@ namespace ZenviVo
                 filename = filename.Substring(4);
                 filename = (int.Parse(filename) - 1).ToString("D4");
                 filename = @"DCT" + filename + ".dcm";
-                string tmpfilename = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Belvoto\\vatech3dcache\\" +
+                string cacheFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Belvoto\\vatech3dcache\\" +
                         img.GetSeries().UID + "\\";
                 string outfilename = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Belvoto\\vatech3dcache\\" +
                         img.GetSeries().UID + "\\" + filename;
                 string toOutfilename = img.ImageFileName;
 
-                if (!System.IO.Directory.Exists(tmpfilename))
+                if (!System.IO.Directory.Exists(cacheFolder))
                 {
-                    System.IO.Directory.CreateDirectory(tmpfilename);
+                    System.IO.Directory.CreateDirectory(cacheFolder);
                 }
               
-                img.ExportDicomImage(tmpfilename + filename);
+                img.ExportDicomImage(cacheFolder + filename);
                 // A separate unassigned image receives the DICOM file once dcmodify has been
                 // started on it.
                 CDRDATALib.ICDRImage2 imgstub = (object)((CDRDATALib.CDRDataFactory)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("169591B7-5A92-11D5-81EA-00B0D0403E92")))).CreateUnassignedImage() as CDRDATALib.ICDRImage2;
 
                 WriteLog("ADDING NEW TAGS: ");
-                string filePath = tmpfilename + filename;
+                string filePath = cacheFolder + filename;
                 WriteLog("ADDING NEW TAGS: Path to dcmodify.exe: " + appPath);
                 WriteLog("ADDING NEW TAGS: File name: " + filePath);
 
 
-                string meeeepos = (mpp / 1000.0).ToString("F3");
+                string sliceSpacing = (mpp / 1000.0).ToString("F3");
                 // Slice position in millimetres counts down from the top, so frame 0 sits highest.
-                // With cnt = 400 and mpp = 125, frame 0 gives 399 * 125 / 1000 = "49.875" and the
+                // With frameCount = 400 and mpp = 125, frame 0 gives 399 * 125 / 1000 = "49.875" and the
                 // last frame gives "0.000". The product is taken in int before dividing by 1000.0.
-                string meeeeepos = ((cnt - i - 1) * mpp / 1000.0).ToString("F3");
+                string slicePosition = ((frameCount - i - 1) * mpp / 1000.0).ToString("F3");
                
 
 
 
 
                 //make second number with 0 in the first letter if needed
-                if (meeeeepos.Split(new[] { '.', ',' })[0].Length == 1)
+                if (slicePosition.Split(new[] { '.', ',' })[0].Length == 1)
                 {
-                    meeeeepos = "0" + meeeeepos;
+                    slicePosition = "0" + slicePosition;
                 }
 
                 //comands to execute
@@ -646,19 +643,19 @@ namespace ZenviVo
                         // and Pixel Spacing. Slice Location drops the last digit of the position,
                         // so "49.875" is written as "49.87".
                         procStartInfo.Arguments = "\"" + filePath.Replace("\"", "") + "\""
-                                                      + " -i \"(0020,0032)=0\\0\\" + meeeeepos.Replace(',', '.') + " \"" +
-                                                      " -i \"(0020,1041)=" + meeeeepos.Substring(0, meeeeepos.Length - 1).Replace(',', '.') + " \" " +
-                                                      "-i \"(0018,0050)=" + meeeepos.Replace(',', '.') + " \" " +
+                                                      + " -i \"(0020,0032)=0\\0\\" + slicePosition.Replace(',', '.') + " \"" +
+                                                      " -i \"(0020,1041)=" + slicePosition.Substring(0, slicePosition.Length - 1).Replace(',', '.') + " \" " +
+                                                      "-i \"(0018,0050)=" + sliceSpacing.Replace(',', '.') + " \" " +
                                                       "-i \"(0020,0037)=1\\0\\0\\0\\1\\0 \" " +
                                                       "-i \"(0018,5101)=AP \" " +
-                                                      "-i \"(0028,0030)=" + meeeepos.Replace(',', '.') + "\\" + meeeepos.Replace(',', '.');
+                                                      "-i \"(0028,0030)=" + sliceSpacing.Replace(',', '.') + "\\" + sliceSpacing.Replace(',', '.');
                         Process.Start(procStartInfo).WaitForExit();
-                        WriteLog("ADDING NEW TAGS: (0020,0032)=0\\0\\" + meeeeepos.Replace(',', '.') + "     (0020, 1041)=" + meeeeepos.Substring(0, meeeeepos.Length - 1).Replace(',', '.'));
+                        WriteLog("ADDING NEW TAGS: (0020,0032)=0\\0\\" + slicePosition.Replace(',', '.') + "     (0020, 1041)=" + slicePosition.Substring(0, slicePosition.Length - 1).Replace(',', '.'));
                         WriteLog("ADDING1 NEW TAGS: " + procStartInfo.Arguments);
-                        imgstub.ImportDicomImage(tmpfilename + filename);
+                        imgstub.ImportDicomImage(cacheFolder + filename);
                         // dcmodify keeps the untouched file with ".bak" appended. These backups
                         // are collected here and deleted after all frames are done.
-                        filesToDelete.Add(tmpfilename + filename + ".bak");
+                        filesToDelete.Add(cacheFolder + filename + ".bak");
 
                     }
 
@@ -673,19 +670,19 @@ namespace ZenviVo
                 // been added.
                 filesToCopyPast.Add(new CopyPast(outfilename, toOutfilename));
             }
-            foreach (var node in filesToCopyPast)
+            foreach (var copy in filesToCopyPast)
             {
                 try
                 {
-                    System.IO.File.Copy(node.from, node.to, true);
+                    System.IO.File.Copy(copy.from, copy.to, true);
                 }
                 catch { }
             }
-            foreach (var FileToDelete in filesToDelete)
+            foreach (var fileToDelete in filesToDelete)
             {
                 try
                 {
-                    System.IO.File.Delete(FileToDelete);
+                    System.IO.File.Delete(fileToDelete);
                 }
                 catch { }
             }
@@ -751,14 +748,14 @@ namespace ZenviVo
             WriteLog("[AcquireImage] image SensorType: " + image.SensorType);
             WriteLog("[AcquireImage] image UID: " + image.UID);
 
-            ICDRSeries kaka = image.GetSeries();
-            if (kaka == null)
+            ICDRSeries series = image.GetSeries();
+            if (series == null)
             {
                 WriteLog("[AcquireImage] no series for you, sir!");
             }
             else
             {
-                WriteLog("[AcquireImage] series UID " + kaka.UID);
+                WriteLog("[AcquireImage] series UID " + series.UID);
             }
 
             if (image == null || viewsetitem == null)
@@ -855,9 +852,9 @@ namespace ZenviVo
 
 
             oneframe.CopyPixels(oneFramePixelData, oneFrameStride, 0);
-            string modality1 = "OT";
+            string modality = "OT";
             WriteLog("Find modality of picture");
-            string text1 = "";
+            string lastLine = "";
 
             // The modality is read from the last text line of the image file. That line is
             // lowercased and stripped to a-z, space and '-', then matched to a DICOM modality
@@ -865,142 +862,142 @@ namespace ZenviVo
             // the file is not found here.
             if (File.Exists(imagePath))
             {
-                StreamReader SR = new StreamReader(imagePath);
+                StreamReader reader = new StreamReader(imagePath);
                 string line;
-                while ((line = SR.ReadLine()) != null) { text1 = line; }
-                text1 = text1.Trim().ToLower();
-                string tttt = "";
-                foreach (char ch in text1)
+                while ((line = reader.ReadLine()) != null) { lastLine = line; }
+                lastLine = lastLine.Trim().ToLower();
+                string letters = "";
+                foreach (char ch in lastLine)
                 {
                     if ((ch >= 'a' && ch <= 'z') || ch == ' ' || ch == '-')
-                        tttt += ch;
+                        letters += ch;
                 }
-                switch (tttt)
+                switch (letters)
                 {
                     case "audio":
-                        modality1 = "AU";
+                        modality = "AU";
                         break;
                     case "biomagnetic imaging":
-                        modality1 = "BI";
+                        modality = "BI";
                         break;
                     case "color flow doppler":
-                        modality1 = "CD";
+                        modality = "CD";
                         break;
                     case "computed radiography":
-                        modality1 = "CR";
+                        modality = "CR";
                         break;
                     case "computed tomography":
-                        modality1 = "CT";
+                        modality = "CT";
                         break;
                     case "duplex doppler":
-                        modality1 = "DD";
+                        modality = "DD";
                         break;
                     case "diaphanography":
-                        modality1 = "DG";
+                        modality = "DG";
                         break;
                     case "digital subtraction angiography":
-                        modality1 = "DSA";
+                        modality = "DSA";
                         break;
                     case "digital radiography":
-                        modality1 = "DX";
+                        modality = "DX";
                         break;
                     case "electrocardiography":
-                        modality1 = "ECG";
+                        modality = "ECG";
                         break;
                     case "cardiac electrophysiology":
-                        modality1 = "EPS";
+                        modality = "EPS";
                         break;
                     case "endoscopy":
-                        modality1 = "ES";
+                        modality = "ES";
                         break;
                     case "general microscopy":
-                        modality1 = "GM";
+                        modality = "GM";
                         break;
                     case "hard copy":
-                        modality1 = "HC";
+                        modality = "HC";
                         break;
                     case "hemodynamic waveform":
-                        modality1 = "HD";
+                        modality = "HD";
                         break;
                     case "intraoral":
-                        modality1 = "IO";
+                        modality = "IO";
                         break;
                     case "intravascular ultrasound":
-                        modality1 = "IVUS";
+                        modality = "IVUS";
                         break;
                     case "laser surface scan":
-                        modality1 = "LS";
+                        modality = "LS";
                         break;
                     case "mammography":
-                        modality1 = "MG";
+                        modality = "MG";
                         break;
                     case "magnetic resonance":
-                        modality1 = "MR";
+                        modality = "MR";
                         break;
                     case "nuclear medicine":
-                        modality1 = "NM";
+                        modality = "NM";
                         break;
                     case "optical coherence tomography":
-                        modality1 = "OCT";
+                        modality = "OCT";
                         break;
                     case "ophthalmic photography":
-                        modality1 = "OP";
+                        modality = "OP";
                         break;
                     case "ophthalmic mapping":
-                        modality1 = "OPM";
+                        modality = "OPM";
                         break;
                     case "ophthalmic refraction":
-                        modality1 = "OPR";
+                        modality = "OPR";
                         break;
                     case "ophthalmic visual field":
-                        modality1 = "OPV";
+                        modality = "OPV";
                         break;
                     case "presentation state":
-                        modality1 = "PR";
+                        modality = "PR";
                         break;
                     case "positron emission tomography":
-                        modality1 = "PET";
+                        modality = "PET";
                         break;
                     case "panoramic":
-                        modality1 = "PX";
+                        modality = "PX";
                         break;
                     case "registration":
-                        modality1 = "REG";
+                        modality = "REG";
                         break;
                     case "radio fluoroscopy":
-                        modality1 = "RF";
+                        modality = "RF";
                         break;
                     case "radiographic imaging":
-                        modality1 = "RG";
+                        modality = "RG";
                         break;
                     case "thermography":
-                        modality1 = "TG";
+                        modality = "TG";
                         break;
                     case "ultrasound":
-                        modality1 = "US";
+                        modality = "US";
                         break;
                     case "external - camera photography":
-                        modality1 = "XC";
+                        modality = "XC";
                         break;
                     // "volume" marks a cone-beam scan. It skips contrast handling and inversion,
                     // and it makes a child CT series from every frame of the file.
                     case "volume":
-                        modality1 = "CBCT";
+                        modality = "CBCT";
                         break;
                     default:
-                        modality1 = "IO";
+                        modality = "IO";
                         break;
                 }
-                if (modality1 == "")
+                if (modality == "")
                 {
-                    modality1 = "IO";
+                    modality = "IO";
                 }
-                SR.Dispose();
-                SR.Close();
-                WriteLog("Modality : " + modality1);
+                reader.Dispose();
+                reader.Close();
+                WriteLog("Modality : " + modality);
             }
 
-            if (modality1 != "CBCT")
+            if (modality != "CBCT")
             {
                 // The contrast check reads the red channel of the original file as it sits on
                 // disk, not the rotated frame. The range 0–255 assumes 8-bit channel values.
@@ -1163,7 +1160,7 @@ namespace ZenviVo
                 newBitsPerPixel = 8;
             }
             // Microns per pixel used for the CT series when the file gives no pixel or voxel size.
-            short metadataValue = 19;
+            short micronsPerPixel = 19;
             try
             {
                 using System.Drawing.Image myimage = new System.Drawing.Bitmap(imagePath);
@@ -1192,69 +1189,69 @@ namespace ZenviVo
                 }
                 // If the XML failed to load, DocumentElement is null. Enumerating it then throws
                 // into the outer catch, and all metadata-derived values keep their defaults,
-                // including metadataValue 19.
-                XmlNode firstChild = doc.DocumentElement;
-                string hmtl = "";
-                foreach (XmlNode node in firstChild)
+                // including micronsPerPixel 19.
+                XmlNode root = doc.DocumentElement;
+                string pixelType = "";
+                foreach (XmlNode node in root)
                 {
                     if (node.Name.Contains("device"))
                     {
                         string manufacturer = node.Attributes.GetNamedItem("manufacturer").Value;
                         string deviceType = node.Attributes.GetNamedItem("TYPE").Value;
                         string deviceName = node.Attributes.GetNamedItem("name").Value;
-                        string DeviseSN = node.Attributes.GetNamedItem("SN").Value;
+                        string deviceSN = node.Attributes.GetNamedItem("SN").Value;
 
                         CDRimage.SensorType = deviceType;
-                        CDRimage.SensorNumber = DeviseSN;
+                        CDRimage.SensorNumber = deviceSN;
 
                         WriteLog("deviceManufacturer: " + manufacturer);
                         WriteLog("deviceType: " + deviceType);
                         WriteLog("deviceName: " + deviceName);
-                        WriteLog("DeviseSN: " + DeviseSN);
+                        WriteLog("DeviseSN: " + deviceSN);
                     }
                     if (node.Name.Contains("pixeldata"))
                     {
-                        string bbb = "";
-                        hmtl = node.Attributes.GetNamedItem("type").Value;
+                        string digits = "";
+                        pixelType = node.Attributes.GetNamedItem("type").Value;
                         // Only the digits of the pixel type are kept, so "uint16" becomes "16 bits
                         // no LUT ".
-                        foreach (char cc in hmtl)
+                        foreach (char cc in pixelType)
                         {
                             if (Char.IsDigit(cc))
-                                bbb += cc;
+                                digits += cc;
                         }
-                        hmtl = bbb;
-                        if (hmtl != "")
-                            hmtl += " bits no LUT ";
+                        pixelType = digits;
+                        if (pixelType != "")
+                            pixelType += " bits no LUT ";
                     }
-                    foreach (XmlNode node1 in node)
+                    foreach (XmlNode child in node)
                     {
-                        if (node1.Name.Contains("pixel_size_mm") || node1.Name.Contains("voxel_size_mm"))
+                        if (child.Name.Contains("pixel_size_mm") || child.Name.Contains("voxel_size_mm"))
                         {
-                            string xx = node1.Attributes.GetNamedItem("x").Value;
-                            string yy = node1.Attributes.GetNamedItem("y").Value;
+                            string xx = child.Attributes.GetNamedItem("x").Value;
+                            string yy = child.Attributes.GetNamedItem("y").Value;
                             string psize = xx + @"\" + yy;
                             // The size attribute is in millimetres and is scaled by 1000 into the
                             // micron fields.
-                            metadataValue = (short)(Convert.ToDouble(xx.Trim(), System.Globalization.CultureInfo.InvariantCulture) * 1000.0);
+                            micronsPerPixel = (short)(Convert.ToDouble(xx.Trim(), System.Globalization.CultureInfo.InvariantCulture) * 1000.0);
 
-                            CDRimage.MicronsPerPixel = metadataValue;
-                            CDRimage.MicronsPerPixelCal = metadataValue;
-                            CDRimage.SamplesPerPixel = metadataValue;
+                            CDRimage.MicronsPerPixel = micronsPerPixel;
+                            CDRimage.MicronsPerPixelCal = micronsPerPixel;
+                            CDRimage.SamplesPerPixel = micronsPerPixel;
                             WriteLog("Pixel_size_mm: " + psize);
                         }
-                        if (node1.Name.Contains("xray"))
+                        if (child.Name.Contains("xray"))
                         {
-                            string kv = node1.Attributes.GetNamedItem("kv").Value;
-                            string mA = node1.Attributes.GetNamedItem("ma").Value;
-                            string msec = node1.Attributes.GetNamedItem("msec").Value;
+                            string kv = child.Attributes.GetNamedItem("kv").Value;
+                            string mA = child.Attributes.GetNamedItem("ma").Value;
+                            string msec = child.Attributes.GetNamedItem("msec").Value;
 
                             // GetNamedItem returns null when there is no "dap" attribute, and
                             // reading Value then throws. The catch rebuilds the text without the
                             // dose part.
                             try
                             {
-                                string indef = node1.Attributes.GetNamedItem("dap").Value;
+                                string dap = child.Attributes.GetNamedItem("dap").Value;
 
                                 string xray = "";
                                 if (kv != "" && mA != "")
@@ -1268,11 +1265,11 @@ namespace ZenviVo
                                     // of the result is "16 bits no LUT (70kV 7mA 2sec)".
                                     xray += " " + (int)(Convert.ToDouble(msec.Trim(), System.Globalization.CultureInfo.InvariantCulture) / 1000.0) + "sec";
                                 }
-                                if(indef != "")
+                                if(dap != "")
                                 {
-                                    xray += " "+ indef+ "mGyCm2";
+                                    xray += " "+ dap+ "mGyCm2";
                                 }
-                                CDRimage.SensorMode = hmtl + "(" + xray + ")";
+                                CDRimage.SensorMode = pixelType + "(" + xray + ")";
                             }
                             catch
                             {
@@ -1285,7 +1282,7 @@ namespace ZenviVo
                                 {
                                     xray += " " + (int)(Convert.ToDouble(msec.Trim(), System.Globalization.CultureInfo.InvariantCulture) / 1000.0) + "sec";
                                 }
-                                CDRimage.SensorMode = hmtl + "(" + xray + ")";
+                                CDRimage.SensorMode = pixelType + "(" + xray + ")";
                             }
                         }
                     }
@@ -1318,13 +1315,13 @@ namespace ZenviVo
             CDRimage.HorizontalFlip = true;
 
             CDRimage.SensorType = CDRimage.SensorType ?? "";
-            object type_to_put = oneFramePixelDataNew;
+            object pixels = oneFramePixelDataNew;
             // Cone-beam frames keep the uninverted pixels and MONOCHROME2. All other frames send
             // the inverted buffer as MONOCHROME1.
-            if (modality1 == "CBCT")
+            if (modality == "CBCT")
             {
                 CDRimage.Photometric = CDRDATALib.PHOTOMETRIC_REPRESENTATION.PHOTO_REP_MONOCHROME2;
-                type_to_put = oneFramePixelData;
+                pixels = oneFramePixelData;
             }
             if (oneframe.Format.BitsPerPixel == 24)
             {
@@ -1345,29 +1342,29 @@ namespace ZenviVo
                     oneFramePixelData[i] = oneFramePixelData[i + 2];
                     oneFramePixelData[i + 2] = temp;
                 }
-                type_to_put = oneFramePixelData;
+                pixels = oneFramePixelData;
             }
-            CDRimage.PutPixelsSingleDim(oneFrameWidth, (short)oneframe.Format.BitsPerPixel, ref type_to_put);
+            CDRimage.PutPixelsSingleDim(oneFrameWidth, (short)oneframe.Format.BitsPerPixel, ref pixels);
             image.CopyFrom(CDRimage, 0);
 
             // An unassigned host image has no series: then only the pixels and attributes are set.
-            if (kaka != null) kaka.Modality = modality1;
+            if (series != null) series.Modality = modality;
             // The image placed in the host series is marked "OT". Its Comments field is set to the
             // new CT child series UID, so the two can be linked.
-            if (modality1 == "CBCT" && kaka != null)
+            if (modality == "CBCT" && series != null)
             {
-                kaka.Modality = "OT";
+                series.Modality = "OT";
             }
             // Create a child series
-            if (modality1 == "CBCT" && kaka != null)
+            if (modality == "CBCT" && series != null)
             {
-                CDRDATALib.ICDRStudy study1 = kaka.GetStudy();
-                CDRDATALib.ICDRSeries child_series = study1.CreateSeries();
+                CDRDATALib.ICDRStudy study = series.GetStudy();
+                CDRDATALib.ICDRSeries child_series = study.CreateSeries();
                 child_series.Modality = "CT";
                 child_series.Number = "1";
                 WriteLog("[Calmelin---] Modality == CBCT");
-                addTiffToSeries(child_series, imagePath, metadataValue);
-                study1.Update();
+                addTiffToSeries(child_series, imagePath, micronsPerPixel);
+                study.Update();
                 image.Comments = child_series.UID;
             }
             DirectoryInfo directory = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\ICDRImages\\");
