@@ -518,8 +518,8 @@ namespace ZenviVo
             int oneFrameStride = (oneFrameWidth * decoder.Frames[0].Format.BitsPerPixel + 7) / 8;
             int oneFrameStrideHeight = oneFrameHeight * oneFrameStride;
 
-            ProgressBur myprogressBur = new ProgressBur(decoder.Frames.Count);
-            myprogressBur.Show();
+            ProgressBarForm progressForm = new ProgressBarForm(decoder.Frames.Count);
+            progressForm.Show();
 
             int frameCount = decoder.Frames.Count;
             if (!System.IO.Directory.Exists(System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\CDRDicomFiles\\"))
@@ -543,7 +543,7 @@ namespace ZenviVo
             List<CopyPast> filesToCopyPast = new List<CopyPast>();
             for (int i = 0; i < decoder.Frames.Count; i++)
             {
-                myprogressBur.Add1();
+                progressForm.Add1();
                 BitmapFrame oneFrame = decoder.Frames[i];
                 CDRDATALib.ICDRImage2 img = series.CreateImage() as CDRDATALib.ICDRImage2;
                
@@ -686,7 +686,7 @@ namespace ZenviVo
                 }
                 catch { }
             }
-            myprogressBur.Close();
+            progressForm.Close();
         }
 
         //// rotate method

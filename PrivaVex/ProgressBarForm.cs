@@ -8,11 +8,11 @@ namespace ZenviVo
     /// Progress window shown while the CT series is built from the TIFF frames: one step per
     /// frame.
     /// </summary>
-    public class ProgressBur : Form
+    public class ProgressBarForm : Form
     {
         private ProgressBar progressBar1;
 
-        public ProgressBur(int count)
+        public ProgressBarForm(int count)
         {
             progressBar1 = new ProgressBar();
             progressBar1.Minimum = 0;
