@@ -112,7 +112,7 @@ namespace ZenviVo
         public IAM_Module(string imagePath)
         {
             module_nci = new IAM_API.nci_configuration();
-            module_nci.api_version = 2;
+            module_nci.api_version = IAM_API.NCI_API_VERSION;
 
             // struct_size must be set after the other fields are declared but before any NCI call,
             // since the SDK reads it to tell which struct layout it was given.
@@ -344,9 +344,9 @@ namespace ZenviVo
             else
             {
                 // Value 0 is treated as unset and falls back to Instrumentarium Dental.
-                if (module_nci.brand == 0) module_nci.brand = IAM_API.eNciBrand.nci_brand_instrumentariumdental;
+                if (module_nci.brand == IAM_API.eNciBrand.nci_brand_undefined) module_nci.brand = IAM_API.eNciBrand.nci_brand_instrumentariumdental;
 
-                if ((int)IAM_API.NCI_OpenS(ref module_nci) < 0)
+                if (IAM_API.NCI_OpenS(ref module_nci) < 0)
                 {
                     string msg = GetLastError();
                     WriteLog("[IAM_sdk] Open: " + msg);
@@ -391,7 +391,7 @@ namespace ZenviVo
                 module_nci.patient_id = _patientId;
             }
 
-            if ((int)IAM_API.NCI_SetS(ref module_nci) < 0)
+            if (IAM_API.NCI_SetS(ref module_nci) < 0)
             {
                 WriteLog("[IAM_sdk] Update: " + GetLastError());
                 retVal = false;
@@ -416,7 +416,7 @@ namespace ZenviVo
         {
             seted = false;
             bool retVal = true;
-            if ((int)IAM_API.NCI_CloseS(IAM_API.eNciCloseArg.nci_close_force) < 0)
+            if (IAM_API.NCI_CloseS(IAM_API.eNciCloseArg.nci_close_force) < 0)
             {
                 WriteLog("[IAM_sdk] Close: " + GetLastError());
                 retVal = false;
@@ -456,7 +456,7 @@ namespace ZenviVo
             {
                 // Sent to the SDK with the configuration before settings are shown.
                 module_nci.parent_hwnd = (ulong)hwnd.ToInt64();
-                if ((int)IAM_API.NCI_SetS(ref module_nci) < 0 || (int)IAM_API.NCI_ShowS(IAM_API.eNciShowArg.nci_show_settings) < 0)
+                if (IAM_API.NCI_SetS(ref module_nci) < 0 || IAM_API.NCI_ShowS(IAM_API.eNciShowArg.nci_show_settings) < 0)
                 {
                     WriteLog("[IAM_sdk] Show: " + GetLastError());
                     retVal = false;
@@ -475,7 +475,7 @@ namespace ZenviVo
             bool retVal = true;
             if (isOpened)
             {
-                if ((int)IAM_API.NCI_ShowS(IAM_API.eNciShowArg.nci_show_default) < 0)
+                if (IAM_API.NCI_ShowS(IAM_API.eNciShowArg.nci_show_default) < 0)
                 {
                     WriteLog("[IAM_sdk] Show: " + GetLastError());
                     retVal = false;

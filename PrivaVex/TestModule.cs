@@ -346,8 +346,7 @@ namespace ZenviVo
         /// <returns>true или false</returns>
         public bool IsDriverLoaded()
         {
-            string LOG_DEBUG = "[Calmelin]IsDriverLoaded";
-            WriteLog(LOG_DEBUG);
+            WriteLog("[Calmelin]IsDriverLoaded");
             return true;
         }
 
@@ -603,7 +602,7 @@ namespace ZenviVo
                 img.ExportDicomImage(cacheFolder + filename);
                 // A separate unassigned image receives the DICOM file once dcmodify has been
                 // started on it.
-                CDRDATALib.ICDRImage2 imgstub = (object)((CDRDATALib.CDRDataFactory)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("169591B7-5A92-11D5-81EA-00B0D0403E92")))).CreateUnassignedImage() as CDRDATALib.ICDRImage2;
+                CDRDATALib.ICDRImage2 imgstub = ((CDRDATALib.CDRDataFactory)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("169591B7-5A92-11D5-81EA-00B0D0403E92")))).CreateUnassignedImage() as CDRDATALib.ICDRImage2;
 
                 WriteLog("ADDING NEW TAGS: ");
                 string filePath = cacheFolder + filename;
@@ -769,7 +768,7 @@ namespace ZenviVo
             // Create an unassigned image 
             CDRDATALib.CDRDataFactory factory = (CDRDATALib.CDRDataFactory)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("169591B7-5A92-11D5-81EA-00B0D0403E92")));
             WriteLog("[AcquireImage] Factory");
-            ICDRImage2 CDRimage = (object)factory.CreateUnassignedImage() as ICDRImage2;
+            ICDRImage2 CDRimage = factory.CreateUnassignedImage() as ICDRImage2;
             WriteLog("[AcquireImage] CreateUnassigned");
             if (CDRimage == null)
             {
@@ -1007,7 +1006,7 @@ namespace ZenviVo
                 {
                     for (int j = 0; j < bmp.Height; j++)
                     {
-                        int pixval = (int)bmp.GetPixel(i, j).R;
+                        int pixval = bmp.GetPixel(i, j).R;
                         if (max < pixval)
                             max = pixval;
                         if (min > pixval)
@@ -1151,7 +1150,7 @@ namespace ZenviVo
 
                             // 8-bit samples are inverted against the same ceiling without any
                             // shift. With val_max 255, a value of 40 becomes 215.
-                            Byte val = (Byte)((Byte)val_max - (Byte)oneFramePixelData[index + x]);
+                            Byte val = (Byte)((Byte)val_max - oneFramePixelData[index + x]);
 
                             oneFramePixelDataNew[index + x] = val;
                         }
@@ -1326,10 +1325,10 @@ namespace ZenviVo
             if (oneframe.Format.BitsPerPixel == 24)
             {
                 WriteLog("[AcquireImage] bitsper pixel");
-                CDRimage.BitsAlloc = (short)8;
-                CDRimage.BitsStored = (short)8;
+                CDRimage.BitsAlloc = 8;
+                CDRimage.BitsStored = 8;
                 CDRimage.Depth = 8;
-                CDRimage.HighBit = (short)(8-1);
+                CDRimage.HighBit = 8-1;
                 CDRimage.Photometric = CDRDATALib.PHOTOMETRIC_REPRESENTATION.PHOTO_REP_RGB;
                 CDRimage.SamplesPerPixel = 3;
 
@@ -1367,8 +1366,6 @@ namespace ZenviVo
                 study.Update();
                 image.Comments = child_series.UID;
             }
-            DirectoryInfo directory = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\ICDRImages\\");
-
             WriteLog("[AcquireImage] finished");
 
         }
