@@ -1,6 +1,6 @@
 /*
  * Stand-in for the IAM device SDK "ncihl-sdk" (the NCI_* entry points declared in
- * 006_CDRDATALib/src/MiteVio/IAM_API.cs). It replaces the vendor library and its device with a
+ * PrivaVex/MiteVio/IAM_API.cs). It replaces the vendor library and its device with a
  * plain simulated device: Open reports the device connected, Show(default) takes an exposure,
  * writes it as a TIFF into image_path (a folder ending in a separator, as the callers give it: the
  * file is named <image id>.tif) and reports it as an image event, then reports the GUI hidden;

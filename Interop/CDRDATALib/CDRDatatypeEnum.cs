@@ -3,7 +3,7 @@ namespace CDRDATALib
     /// <summary>
     /// View (data) type of a view set slot, as ICDRViewSetItem.Type carries it. No copy of the type
     /// library in the tree declares it, so only the members callers use are here. The one value the
-    /// tree shows is the right bitewing: 005's module names slot type 5 "Right Bite" (types 1-8 are
+    /// tree shows is the right bitewing: ZenviVo's module names slot type 5 "Right Bite" (types 1-8 are
     /// the intraoral slots). The other values are not known in the tree; they are set above that
     /// range so that they never match an intraoral slot.
     /// </summary>
@@ -20,7 +20,7 @@ namespace CDRDATALib
     }
 
     /// <summary>
-    /// Orientation of a view set slot (ICDRViewSetItem.Orientation); 005's module reads 1 as the
+    /// Orientation of a view set slot (ICDRViewSetItem.Orientation); ZenviVo's module reads 1 as the
     /// right-hand orientation.
     /// </summary>
     public enum CDROrientationEnum
