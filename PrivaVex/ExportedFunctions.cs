@@ -9,7 +9,6 @@ internal class ExportedFunctions
     public static Guid GetAcquisitionCLSID()
     {
         // UUID - {B413504A-E13B-4407-8C54-CD0F71FAB2FE}. Do not change this value.
-        Guid guid = new Guid("B413504A-E13B-4407-8C54-CD0F71FAB2FE");
-        return guid;
+        return new Guid("B413504A-E13B-4407-8C54-CD0F71FAB2FE");
     }
 }

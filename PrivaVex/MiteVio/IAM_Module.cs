@@ -49,7 +49,7 @@ namespace MiteVio
             _logger = logger;
 
             module_nci = new IAM_API.nci_configuration();
-            module_nci.api_version = 2;
+            module_nci.api_version = IAM_API.NCI_API_VERSION;
             module_nci.struct_size = Marshal.SizeOf(module_nci);
             module_nci.application_id = "calmelin_module";
             module_nci.patient_id = "123";
@@ -72,7 +72,7 @@ namespace MiteVio
         {
             _logger = _logger ?? LogManager.GetCurrentClassLogger();
             module_nci = new IAM_API.nci_configuration();
-            module_nci.api_version = 2;
+            module_nci.api_version = IAM_API.NCI_API_VERSION;
             module_nci.struct_size = Marshal.SizeOf(module_nci);
             module_nci.application_id = "calmelin_module";
             module_nci.patient_id = ID;
@@ -126,12 +126,12 @@ namespace MiteVio
                 doc.XmlResolver = null;
                 string file_machine = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Schick Technologies\\CDR\\CDRSettings.xml";
                 doc.LoadXml(System.IO.File.ReadAllText(file_machine));
-                XmlElement root1 = doc.DocumentElement;
+                XmlElement root = doc.DocumentElement;
                 // A missing category, setting or value attribute throws here and is caught below,
                 // which also makes the dialog show.
-                XmlNodeList groups1 = root1.SelectNodes("category[@name='Software\\Schick Technologies, Inc.\\CDR\\PXIAMSDK']");
-                XmlElement g1 = (XmlElement)groups1.Item(0);
-                XmlNodeList nodes = g1.SelectNodes("setting[@name='Brand']");
+                XmlNodeList categories = root.SelectNodes("category[@name='Software\\Schick Technologies, Inc.\\CDR\\PXIAMSDK']");
+                XmlElement category = (XmlElement)categories.Item(0);
+                XmlNodeList nodes = category.SelectNodes("setting[@name='Brand']");
                 // Reads the third attribute by position, so the setting must keep its name, type,
                 // value order as written by the dialog's OK handler.
                 string brand = nodes.Item(0).Attributes.Item(2).Value;
@@ -165,7 +165,7 @@ namespace MiteVio
                     // The dialog must run on the owner window's dispatcher thread; Wait blocks the
                     // calling thread until it closes, so this method must not be called from that
                     // same dispatcher thread or it will deadlock.
-                    var thread = CalmeLin.Dispatcher.BeginInvoke(new Action(() =>
+                    var operation = CalmeLin.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         // The owner is disabled while the dialog is open and always re-enabled in
                         // finally, even if the dialog throws.
@@ -196,7 +196,7 @@ namespace MiteVio
                             CalmeLin.Focus();
                         }
                     }), DispatcherPriority.Normal, new object[0]);
-                    var retVal = thread.Wait();
+                    operation.Wait();
 
                     if (exception != null)
                     {
@@ -250,8 +250,8 @@ namespace MiteVio
         {
             if (Interlocked.Exchange(ref topMostPolling, 1) == 1)
                 return;
-            bool flag = false;
-            while (!flag)
+            bool result = false;
+            while (!result)
             {
                 Thread.Sleep(300);
                 var processes = Process.GetProcessesByName("nci_hl");
@@ -262,7 +262,7 @@ namespace MiteVio
                     IntPtr HWND_TOPMOST = new IntPtr(-1);
                     // Flags 0x0001, 0x0002 and 0x0040 keep size and position and show the window
                     // while making it topmost.
-                    flag = SetWindowPos(proc.MainWindowHandle, HWND_TOPMOST, 0, 0, 0, 0,
+                    result = SetWindowPos(proc.MainWindowHandle, HWND_TOPMOST, 0, 0, 0, 0,
                         0x0002 | 0x0001 | 0x0040);
                 }
                 else

@@ -75,38 +75,38 @@ namespace MiteVio
             string file_machine = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Schick Technologies\\CDR\\CDRSettings.xml";
             Directory.CreateDirectory(Path.GetDirectoryName(file_machine));
             doc.LoadXml(File.Exists(file_machine) ? File.ReadAllText(file_machine) : "<CDRSettings />");
-            XmlElement root1 = doc.DocumentElement;
+            XmlElement root = doc.DocumentElement;
 
 
-            XmlNodeList groups1 = root1.SelectNodes("category[@name='Software\\Schick Technologies, Inc.\\CDR\\PXIAMSDK']");
-            XmlElement g1;
-            if (groups1.Count == 00)
+            XmlNodeList categories = root.SelectNodes("category[@name='Software\\Schick Technologies, Inc.\\CDR\\PXIAMSDK']");
+            XmlElement category;
+            if (categories.Count == 0)
             {
-                g1 = doc.CreateElement("category");
-                g1.SetAttribute("name", "Software\\Schick Technologies, Inc.\\CDR\\PXIAMSDK");
-                root1.AppendChild(g1);
+                category = doc.CreateElement("category");
+                category.SetAttribute("name", "Software\\Schick Technologies, Inc.\\CDR\\PXIAMSDK");
+                root.AppendChild(category);
             }
             else
             {
-                g1 = (XmlElement)groups1.Item(0);
+                category = (XmlElement)categories.Item(0);
                 // RemoveAll drops every child and attribute of the category, so the name is set
                 // again and only the Brand setting remains.
-                g1.RemoveAll();
-                g1.SetAttribute("name", "Software\\Schick Technologies, Inc.\\CDR\\PXIAMSDK");
+                category.RemoveAll();
+                category.SetAttribute("name", "Software\\Schick Technologies, Inc.\\CDR\\PXIAMSDK");
             }
 
             // Attributes are written as name, type, value; the module reads the value by that
             // position.
-            XmlElement correctedDetLine = doc.CreateElement("setting");
-            correctedDetLine.SetAttribute("name", "Brand");
-            correctedDetLine.SetAttribute("type", "string");
+            XmlElement brandSetting = doc.CreateElement("setting");
+            brandSetting.SetAttribute("name", "Brand");
+            brandSetting.SetAttribute("type", "string");
             if (radioButton1.IsChecked.Value)
-                correctedDetLine.SetAttribute("value", "Instrumentarium Dental");
+                brandSetting.SetAttribute("value", "Instrumentarium Dental");
             else if (radioButton2.IsChecked.Value)
-                correctedDetLine.SetAttribute("value", "Soredex");
+                brandSetting.SetAttribute("value", "Soredex");
             else
-                correctedDetLine.SetAttribute("value", "KaVo");
-            g1.AppendChild(correctedDetLine);
+                brandSetting.SetAttribute("value", "KaVo");
+            category.AppendChild(brandSetting);
 
             doc.Save(file_machine);
 
