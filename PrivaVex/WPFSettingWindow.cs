@@ -52,20 +52,20 @@ namespace ZenviVo
                 document.XmlResolver = null;
                 string path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\Schick Technologies\\CDR\\CDRSettings.xml";
                 document.LoadXml(System.IO.File.ReadAllText(path));
-                XmlNodeList list = document.DocumentElement.SelectNodes("//category[@name='Software\\Schick Technologies, Inc.\\CDR\\wellazo']");
-                if (list.Count != 0)
+                XmlNodeList categories = document.DocumentElement.SelectNodes("//category[@name='Software\\Schick Technologies, Inc.\\CDR\\wellazo']");
+                if (categories.Count != 0)
                 {
-                    XmlElement element = (XmlElement)list.Item(0);
+                    XmlElement category = (XmlElement)categories.Item(0);
                     // Attribute 2 is read by position, so stored elements must keep the name,
                     // type, value order. A stored value of 2 selects index 1, which is item "2".
-                    int num = ushort.Parse(element.SelectNodes("settings[@name='BinMode']").Item(0).Attributes.Item(2).Value);
-                    this.comboBox1.SelectedIndex = num - 1;
-                    XmlNode node = element.SelectNodes("settings[@name='Use16BitRawImage']").Item(0);
-                    bool @checked = true;
+                    int binMode = ushort.Parse(category.SelectNodes("settings[@name='BinMode']").Item(0).Attributes.Item(2).Value);
+                    this.comboBox1.SelectedIndex = binMode - 1;
+                    XmlNode node = category.SelectNodes("settings[@name='Use16BitRawImage']").Item(0);
+                    bool use16Bit = true;
                     // TryParse writes false on failure, so an unparsable value leaves the box
                     // unchecked despite the true initializer.
-                    bool.TryParse(node.Attributes.Item(2).Value, out @checked);
-                    this.checkBoxUse16BitRawImage.IsChecked = new bool?(@checked);
+                    bool.TryParse(node.Attributes.Item(2).Value, out use16Bit);
+                    this.checkBoxUse16BitRawImage.IsChecked = use16Bit;
                 }
                 else
                 {
@@ -101,39 +101,39 @@ namespace ZenviVo
                 string path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\Schick Technologies\\CDR\\CDRSettings.xml";
                 document.LoadXml(System.IO.File.ReadAllText(path));
                 XmlElement documentElement = document.DocumentElement;
-                XmlNodeList list = documentElement.SelectNodes("//category[@name='Software\\Schick Technologies, Inc.\\CDR\\wellazo']");
-                XmlElement newChild;
-                if (list.Count != 0)
+                XmlNodeList categories = documentElement.SelectNodes("//category[@name='Software\\Schick Technologies, Inc.\\CDR\\wellazo']");
+                XmlElement category;
+                if (categories.Count != 0)
                 {
-                    newChild = (XmlElement)list.Item(0);
+                    category = (XmlElement)categories.Item(0);
                     // RemoveAll also strips attributes, so the name has to be set again. Any other
                     // settings in this category are discarded.
-                    newChild.RemoveAll();
-                    newChild.SetAttribute("name", @"Software\Schick Technologies, Inc.\CDR\wellazo");
+                    category.RemoveAll();
+                    category.SetAttribute("name", @"Software\Schick Technologies, Inc.\CDR\wellazo");
                 }
                 else
                 {
-                    newChild = document.CreateElement("category");
-                    newChild.SetAttribute("name", @"Software\Schick Technologies, Inc.\CDR\wellazo");
-                    documentElement.AppendChild(newChild);
+                    category = document.CreateElement("category");
+                    category.SetAttribute("name", @"Software\Schick Technologies, Inc.\CDR\wellazo");
+                    documentElement.AppendChild(category);
                 }
-                XmlElement element3 = document.CreateElement("settings");
-                element3.SetAttribute("name", "BinMode");
-                element3.SetAttribute("type", "int");
-                element3.SetAttribute("value", this.comboBox1.SelectedItem.ToString());
-                newChild.AppendChild(element3);
-                element3 = document.CreateElement("settings");
-                element3.SetAttribute("name", "Use16BitRawImage");
-                element3.SetAttribute("type", "boolean");
+                XmlElement setting = document.CreateElement("settings");
+                setting.SetAttribute("name", "BinMode");
+                setting.SetAttribute("type", "int");
+                setting.SetAttribute("value", this.comboBox1.SelectedItem.ToString());
+                category.AppendChild(setting);
+                setting = document.CreateElement("settings");
+                setting.SetAttribute("name", "Use16BitRawImage");
+                setting.SetAttribute("type", "boolean");
                 // A bool? prints "True" or "False", which bool.TryParse in the constructor reads
                 // back.
-                element3.SetAttribute("value", this.checkBoxUse16BitRawImage.IsChecked.ToString());
-                newChild.AppendChild(element3);
+                setting.SetAttribute("value", this.checkBoxUse16BitRawImage.IsChecked.ToString());
+                category.AppendChild(setting);
                 document.Save(path);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                MessageBox.Show(exception2.Message);
+                MessageBox.Show(exception.Message);
             }
             // Runs even after an error message, so the dialog always closes as accepted.
             base.DialogResult = true;
@@ -141,7 +141,7 @@ namespace ZenviVo
 
         private void cancel_Click(object sender, RoutedEventArgs e)
         {
-            base.DialogResult = new bool?(false);
+            base.DialogResult = false;
         }
 
         [EditorBrowsable(EditorBrowsableState.Never), GeneratedCode("PresentationBuildTasks", "4.0.0.0"), DebuggerNonUserCode]
